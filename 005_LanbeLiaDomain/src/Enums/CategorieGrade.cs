@@ -1,0 +1,14 @@
+namespace LanbeLia.Domain.Enums;
+
+/// <summary>Catégories de grades militaires (organigramme hiérarchique).</summary>
+public enum CategorieGrade
+{
+    /// <summary>
+    /// Members run from highest to lowest category.
+    /// </summary>
+    OfficiersGeneraux,
+    OfficiersSuperieurs,
+    OfficiersSubalternes,
+    SousOfficiers,
+    MilitairesDuRang
+}
