@@ -36,7 +36,7 @@ public interface ISessionUtilisateur
     /// <summary>
     /// Adding a level between existing values changes who passes this comparison.
     /// </summary>
-    public bool EstAdministrateur => Niveau >= NiveauAdministration.Administrateur;
+    public bool EstAdministrateur => Niveau >= NiveauAdministration.AdminComptes;
     /// <summary>Vrai si le compte détient l'accréditation opérationnelle
     /// demandée. N'influence pas les fonctions d'administration, réservées
     /// au niveau d'administration.</summary>
@@ -55,7 +55,7 @@ public interface ISessionUtilisateur
         Guid posteId,
         Guid? compteId = null,
         string? identifiant = null,
-        NiveauAdministration niveau = NiveauAdministration.Lecteur,
+        NiveauAdministration niveau = NiveauAdministration.Aucun,
         Accreditations accreditations = Accreditations.Aucune);
 
     /// <summary>Complète les détails d'affichage de la session ouverte.</summary>

@@ -1,5 +1,3 @@
-using LanbeLia.Application.Documents;
-
 namespace LanbeLia.Application.Messagerie;
 
 /// <summary>

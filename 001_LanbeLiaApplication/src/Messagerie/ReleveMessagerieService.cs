@@ -288,6 +288,33 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
         }
     }
 
+    /// <summary>Traite un message relevé : ignoré s'il est déjà en base, sinon reçu, rangé, compté,
+    /// et accusé à l'expéditeur sauf quarantaine ou auto-copie.</summary>
+    private async Task TraiterMessageAsync(LanbeLia.Application.Messagerie.Crypto.MessageChiffre message,
+        Contexte contexte, Avancement avancement, CancellationToken cancellationToken)
+    {
+        if (await _depot.ExisteAsync(_contexte.CompteId, message.MessageId, cancellationToken))
+        {
+            return;
+        }
+
+        LanbeLia.Domain.Messagerie.MessageLocal local = await RecevoirAsync(message, contexte, cancellationToken);
+        await _depot.AjouterAsync(local, cancellationToken);
+
+        if (local.Dossier == LanbeLia.Domain.Messagerie.DossierMessage.Quarantaine)
+        {
+            avancement.Quarantaine++;
+            return;
+        }
+
+        avancement.Recus++;
+
+        if (message.ExpediteurId != _contexte.UtilisateurId)
+        {
+            await AccuserReceptionAsync(message, cancellationToken);
+        }
+    }
+
     /// <summary>Dépose un accusé de réception signé à l'attention de l'expéditeur.</summary>
     private async Task AccuserReceptionAsync(LanbeLia.Application.Messagerie.Crypto.MessageChiffre message,
         CancellationToken cancellationToken)

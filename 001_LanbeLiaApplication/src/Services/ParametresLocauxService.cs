@@ -47,7 +47,7 @@ public sealed class ParametresLocauxService : IParametresLocauxService
         // sent.
         PosteEmploi? poste = await ChargerPosteAsync(p.PosteActifId, cancellationToken);
         // Lors d'un premier choix du poste local, ouvre une session minimale. Une session déjà ouverte n'est jamais écrasée.
-        if (poste is not null && !_session.EstAuthentifiee) _session.Ouvrir(poste.Id, null, null, NiveauAdministration.ResponsablePostejProgramme, Accreditations.Consultation);
+        if (poste is not null && !_session.EstOuverte) _session.Ouvrir(poste.Id, null, null, NiveauAdministration.Aucun, Accreditations.Annuaire);
         return OrganizationMapper.ToDto(p, structure, poste);
     }
     public async Task OuvrirSessionPosteActifAsync(CancellationToken cancellationToken = default)
@@ -55,7 +55,7 @@ public sealed class ParametresLocauxService : IParametresLocauxService
         var p = await _parametres.GetAsync(cancellationToken);
         var poste = await ChargerPosteAsync(p.PosteActifId, cancellationToken);
         // Only an existing, active post opens a session. Any other case closes the current one.
-        if (poste is { EstActif: true }) _session.Ouvrir(poste.Id, null, null, NiveauAdministration.ResponsablePostejProgramme, Accreditations.Consultation);
+        if (poste is { EstActif: true }) _session.Ouvrir(poste.Id, null, null, NiveauAdministration.Aucun, Accreditations.Annuaire);
         else _session.Fermer();
     }
     private async Task<PosteEmploi?> ValiderPosteAsync(Guid? posteId, CancellationToken cancellationToken)

@@ -55,6 +55,7 @@ public sealed class SessionUtilisateur : ISessionUtilisateur
     public string? Grade { get { lock (_verrou) { return _grade; } } }
     public Guid? StructureId { get { lock (_verrou) { return _structureId; } } }
     public bool ModeConnecte { get { lock (_verrou) { return _modeConnecte; } } }
+    public bool EstOuverte { get { lock (_verrou) { return _posteId is not null; } } }
 
     public void Ouvrir(Guid posteId, Guid? compteId = null, string? identifiant = null,
         NiveauAdministration niveau = NiveauAdministration.Aucun,
@@ -68,9 +69,8 @@ public sealed class SessionUtilisateur : ISessionUtilisateur
             _niveau = niveau;
             // A super-administrator always receives all four accreditations, whatever is passed
             // in.
-            _accreditations = niveau == NiveauAdministration.SuperAdministrateur
-                ? Accreditations.Parametrage | Accreditations.Pilotage
-                    | Accreditations.Redaction | Accreditations.Revision
+            _accreditations = niveau == NiveauAdministration.SuperAdmin
+                ? Accreditations.Toutes
                 : accreditations;
             // Opening a session clears the previous display name, grade and unit. DefinirDetails
             // must be called again after each Ouvrir.

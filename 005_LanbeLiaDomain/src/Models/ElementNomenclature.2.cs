@@ -4,16 +4,8 @@ namespace LanbeLia.Domain.Models;
 /// A node of the planning code tree; CodeComplet is stored alongside SegmentLocal rather than
 /// rebuilt here.
 /// </summary>
-public sealed class ElementNomenclature
+public sealed partial class ElementNomenclature
 {
-    public Guid Id { get; set; } = Guid.NewGuid();
-    public string CodeComplet { get; set; } = string.Empty;
-    public string SegmentLocal { get; set; } = string.Empty;
-    public string Libelle { get; set; } = string.Empty;
-    public int Niveau { get; set; }
-    public Guid? ParentId { get; set; }
-    public Guid StructureAuteurId { get; set; }
-
     public ElementNomenclature? Parent { get; set; }
     public ICollection<ElementNomenclature> Enfants { get; set; } = new List<ElementNomenclature>();
     public StructureOrganisationnelle? StructureAuteur { get; set; }

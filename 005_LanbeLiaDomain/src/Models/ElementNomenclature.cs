@@ -6,7 +6,7 @@ namespace LanbeLia.Domain.Models;
 /// Élément d'une nomenclature opérationnelle (NO) à 5 niveaux numériques autonomes (BR-ORG-010 à BR-ORG-015).
 /// Un parent est immuable par ses subordonnés ; toute création naît chez l'auteur (BR-ORG-012).
 /// </summary>
-public class ElementNomenclature
+public partial class ElementNomenclature
 {
     /// <summary>
     /// Identifier assigned with Guid.NewGuid() by NomenclatureRules.CreerEnfant; children point to
@@ -23,7 +23,7 @@ public class ElementNomenclature
     public string SegmentLocal { get; set; } = null!;
 
     /// <summary>Code complet à points (ex. <c>45.645.001.001.001</c>) — référence canonique portée du Niveau 1 jusqu'au Niveau 5.</summary>
-    public string? CodeComplet { get; set; }
+    public string CodeComplet { get; set; } = string.Empty;
 
     /// <summary>Niveau de l'élément dans la nomenclature : 1 (racine ministérielle) à 5.</summary>
     public int Niveau { get; set; }

@@ -1,3 +1,4 @@
+using LanbeLia.Domain.Enums;
 using LanbeLia.Domain.Models;
 
 namespace LanbeLia.Domain.Organization;

@@ -77,7 +77,7 @@ public static class PolitiqueComptes
             && arbre.EstDansSousArbre(sa, cible.StructureId)
             // le bord : un chef de structure ne gère pas sa propre tête, et ne gère un
             // chef de structure que s'il est SUPÉRIEUR à lui et non pair
-            && (cible.Niveau == NiveauAdministration.Utilisateur
+            && (cible.Niveau == NiveauAdministration.Aucun
                 || arbre.EstAncetreStrict(sa, cible.StructureId));
     }
 

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using LanbeLia.Application.Abstractions;
-using LanbeLia.Application.Exceptions;
 using LanbeLia.Application.Messagerie;
 using LanbeLia.Application.Services;
 using LanbeLia.Contracts.Organigramme;
