@@ -35,10 +35,10 @@ public static class CompteMapper
             DerniereConnexion = c.DerniereConnexion
         };
 
-    /// <summary>Transforme un masque d'accréditations en liste des noms individuels (hors TousDroits, vide).</summary>
+    /// <summary>Transforme un masque d'accréditations en liste des noms individuels (hors Toutes, vide).</summary>
     public static IReadOnlyList<string> VersListe(Accreditations accreditations) =>
         Enum.GetValues<Accreditations>()
-            .Where(a => a is not Accreditations.Aucune and not Accreditations.TousDroits && accreditations.HasFlag(a))
+            .Where(a => a is not Accreditations.Aucune and not Accreditations.Toutes && accreditations.HasFlag(a))
             .Select(a => a.ToString())
             .ToList();
 

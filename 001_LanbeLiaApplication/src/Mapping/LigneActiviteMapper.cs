@@ -109,7 +109,7 @@ public static class LigneActiviteMapper
             CibleT4 = request.CibleT4,
             ResultatAttenduPeriode = ParseCible(request.CibleReference),
             ResultatObtenuPeriode = 0,
-            Statut = StatutExecution.EnEchec
+            Statut = StatutExecution.NonCommence
         };
     }
 

@@ -65,8 +65,8 @@ public sealed class ActivationMessagerieService : IActivationMessagerieService
 
         var secrets = _coffre.Deriver(motDePasse, compte.Identifiant, _identite.ContexteDerivation);
         // A remote session is created only here, on a brand-new activation; restoration connects
-        // with creerSession false.
-        await _connexion.ConnecterAsync(compte.Id, compte.Identifiant, secrets.MotDePasseDistant, creerSession: true, cancellationToken);
+        // with creerSiAbsent false.
+        await _connexion.ConnecterAsync(compte.Id, compte.Identifiant, secrets.MotDePasseDistant, creerSiAbsent: true, cancellationToken);
 
         // Un compte possédant déjà des clés distantes ne se réinitialise pas : on restaure.
         if (await ExisteCoffreDistantAsync(cancellationToken))
@@ -106,7 +106,7 @@ public sealed class ActivationMessagerieService : IActivationMessagerieService
         }
 
         var secrets = _coffre.Deriver(motDePasse, compte.Identifiant, _identite.ContexteDerivation);
-        await _connexion.ConnecterAsync(compte.Id, compte.Identifiant, secrets.MotDePasseDistant, creerSession: false, cancellationToken);
+        await _connexion.ConnecterAsync(compte.Id, compte.Identifiant, secrets.MotDePasseDistant, creerSiAbsent: false, cancellationToken);
 
         var coffre = await _annuaire.LireCoffreAsync(_contexte.UtilisateurId, cancellationToken)
             ?? throw new DomainException("Aucune sauvegarde de clés n'existe pour ce compte : activez la messagerie.");

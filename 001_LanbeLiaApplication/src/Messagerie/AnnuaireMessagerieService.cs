@@ -122,10 +122,10 @@ public sealed class AnnuaireMessagerieService : IAnnuaireMessagerieService
                     organisation.Postes.TryGetValue(c.PosteId, out var p) && p.EstChefStructure &&
                     organisation.Structures.TryGetValue(p.StructureId, out var s) && s.ParentId == maStructure)),
             Groupe("Tous mes subordonnés",
-                correspondants.Where(c => organisation.Sens(_contexte.PosteId, c.PosteId) == SensHierarchique.Subordonne)),
+                correspondants.Where(c => organisation.Sens(_contexte.PosteId, c.PosteId) == SensHierarchique.Descendant)),
             Groupe("Ma chaîne hiérarchique",
                 correspondants.Where(c =>
-                    organisation.Sens(_contexte.PosteId, c.PosteId) == SensHierarchique.Hierarchique &&
+                    organisation.Sens(_contexte.PosteId, c.PosteId) == SensHierarchique.Montant &&
                     organisation.Postes.TryGetValue(c.PosteId, out var p) && p.EstChefStructure))
         };
 
@@ -138,10 +138,10 @@ public sealed class AnnuaireMessagerieService : IAnnuaireMessagerieService
         var organisation = await _contexte.OrganisationAsync(cancellationToken);
         var annuaire = await _contexte.AnnuaireAsync(cancellationToken);
 
-        // Recipients missing from the directory count as Inconnu rather than being dropped, so
+        // Recipients missing from the directory count as Transverse rather than being dropped, so
         // they still constrain the allowed types.
         var sens = destinataires
-            .Select(id => annuaire.TryGetValue(id, out var fiche) ? organisation.Sens(_contexte.PosteId, fiche.PosteId) : SensHierarchique.Inconnu)
+            .Select(id => annuaire.TryGetValue(id, out var fiche) ? organisation.Sens(_contexte.PosteId, fiche.PosteId) : SensHierarchique.Transverse)
             .ToList();
 
         return RegleHierarchieMessages.TypesAutorises(sens).Select(t => t.ToString()).ToList();
@@ -261,8 +261,8 @@ public sealed class AnnuaireMessagerieService : IAnnuaireMessagerieService
     /// </summary>
     private static string LibelleRelation(SensHierarchique sens) => sens switch
     {
-        SensHierarchique.Subordonne => "Subordonné",
-        SensHierarchique.Hierarchique => "Supérieur",
+        SensHierarchique.Descendant => "Subordonné",
+        SensHierarchique.Montant => "Supérieur",
         _ => "Transverse"
     };
 

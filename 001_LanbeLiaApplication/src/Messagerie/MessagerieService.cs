@@ -87,7 +87,7 @@ public sealed class MessagerieService : IMessagerieService
 
         // A receipt is only sent the first time an incoming or archived message is opened.
         // Messages the user sent are already marked read and never trigger one.
-        if (message.Dossier is DossierMessage.BoiteReception or DossierMessage.Archive
+        if (message.Dossier is DossierMessage.Reception or DossierMessage.Archives
             && !message.EstLu)
         {
             message.EstLu = true;
@@ -175,7 +175,7 @@ public sealed class MessagerieService : IMessagerieService
             CompteId = _contexte.CompteId,
             MessageId = messageId,
             ConversationId = charge.ConversationId,
-            Dossier = DossierMessage.Envoi,
+            Dossier = DossierMessage.BoiteEnvoi,
             ExpediteurId = _contexte.UtilisateurId,
             ExpediteurNom = _contexte.NomAffiche,
             ExpediteurPosteCode = monPosteCode,
@@ -186,13 +186,13 @@ public sealed class MessagerieService : IMessagerieService
             Classification = classification,
             Sens = destinataires.Select(d => d.Sens).Distinct().Count() == 1
                 ? destinataires[0].Sens
-                : SensHierarchique.Transversal,
+                : SensHierarchique.Transverse,
             ActionAttendue = RegleHierarchieMessages.ActionPour(type),
             EcheanceReponse = demande.EcheanceReponse,
             ReponseAMessageId = reponseA,
             DateCreation = maintenant.UtcDateTime,
             EstLu = true,
-            EtatDistribution = EtatDistribution.EnAttente,
+            EtatDistribution = EtatDistribution.EnAttenteEnvoi,
             // Chiffré, comme chaque archivage du poste : posséder le compte Windows ne doit pas
             // suffire à lire les messages encore en attente que la base garde.
             EnvoiEnAttenteProtege = _contexte.ProtegerArchive(new EnvoiEnAttente(messageChiffre, blocs).Serialiser()),
@@ -204,7 +204,7 @@ public sealed class MessagerieService : IMessagerieService
                 Nom = d.Nom,
                 PosteCode = d.PosteCode,
                 EstCopie = d.EstCopie,
-                Etat = EtatDistribution.Distribue,
+                Etat = EtatDistribution.Envoye,
             }).ToList(),
         };
         foreach (var p in piecesJointes)
@@ -228,8 +228,8 @@ public sealed class MessagerieService : IMessagerieService
         // payload.
         if (await TenterDepotAsync(messageChiffre, blocs, cancellationToken))
         {
-            local.Dossier = DossierMessage.EnvoyesParDepot;
-            local.EtatDistribution = EtatDistribution.Distribue;
+            local.Dossier = DossierMessage.Envoyes;
+            local.EtatDistribution = EtatDistribution.Envoye;
             // Once deposited, the queued encrypted payload is dropped so that no retry can send
             // the same message twice.
             local.EnvoiEnAttenteProtege = null;
@@ -244,9 +244,9 @@ public sealed class MessagerieService : IMessagerieService
         var message = await ChargerAsync(id, cancellationToken);
         // A message still in Envoi keeps its queued payload. Moving it to Archive would take it
         // out of the retry queue.
-        if (message.Dossier == DossierMessage.Envoi)
+        if (message.Dossier == DossierMessage.BoiteEnvoi)
             throw new DomainException("Un message en attente d'envoi ne peut pas être archivé.");
-        message.Dossier = DossierMessage.Archive;
+        message.Dossier = DossierMessage.Archives;
         await _depot.MettreAJourAsync(message, cancellationToken);
     }
 
@@ -280,7 +280,7 @@ public sealed class MessagerieService : IMessagerieService
         var cle = await _depot.GetTrousseauAsync(compte, cancellationToken);
         var etat = await _depot.GetEtatReleveAsync(compte, cancellationToken);
         // Only the first page of 200 is read, so the pending count tops out at 200.
-        var atteintes = await _depot.ListerAsync(compte, DossierMessage.Envoi, null, 0, TaillePage, cancellationToken);
+        var atteintes = await _depot.ListerAsync(compte, DossierMessage.BoiteEnvoi, null, 0, TaillePage, cancellationToken);
         var maintenant = _horloge.GetLocalNow();
         // The stored date is treated as UTC whatever Kind it was loaded with, then converted to
         // local time for display and for the manual-fetch delay.

@@ -20,8 +20,8 @@ public sealed record OrganisationMessagerie(
         if (!Postes.TryGetValue(posteExpediteur, out var expediteur) ||
             !Postes.TryGetValue(posteDestinataire, out var destinataire))
         {
-            // An unknown sender or recipient gives Incorrect rather than an exception.
-            return SensHierarchique.Incorrect;
+            // An unknown sender or recipient gives Transverse rather than an exception.
+            return SensHierarchique.Transverse;
         }
 
         // The direction comes from the two posts' positions within the same tree.

@@ -254,7 +254,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
             await _transport.DeposerAsync(envoi.Message, envoi.PiecesJointes, cancellationToken);
 
             message.Dossier = LanbeLia.Domain.Messagerie.DossierMessage.Envoyes;
-            message.EtatDistribution = LanbeLia.Domain.Messagerie.EtatDistribution.Depose;
+            message.EtatDistribution = LanbeLia.Domain.Messagerie.EtatDistribution.Envoye;
             message.EnvoiEnAttenteProtege = null;
             await _depot.MettreAJourAsync(message, cancellationToken);
             avancement.Envoyes++;
@@ -367,7 +367,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
 
         // §4.5 : sens hiérarchique déduit de l'organisation pour un expéditeur connu de l'annuaire.
         LanbeLia.Domain.Messagerie.SensHierarchique sens = deMoi || fiche is null
-            ? LanbeLia.Domain.Messagerie.SensHierarchique.Lateral
+            ? LanbeLia.Domain.Messagerie.SensHierarchique.Transverse
             : contexte.Organisation.Sens(fiche.PosteId, _contexte.PosteId);
 
         // §4.5 : un message dont le type n'est pas admis depuis ce poste est mis en quarantaine
@@ -453,7 +453,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
             ConversationId = string.IsNullOrWhiteSpace(charge.ConversationId) ? message.MessageId
                 : charge.ConversationId,
             Dossier = deMoi ? LanbeLia.Domain.Messagerie.DossierMessage.Envoyes
-                : LanbeLia.Domain.Messagerie.DossierMessage.BoiteReception,
+                : LanbeLia.Domain.Messagerie.DossierMessage.Reception,
             ExpediteurId = message.ExpediteurId,
             // Nom vérifié par l'annuaire, à défaut le nom déclaré dans la charge.
             ExpediteurNom = fiche?.NomAffiche ?? charge.ExpediteurNom,
@@ -466,13 +466,13 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
             Sens = sens,
             ActionAttendue = action,
             EtatAction = deMoi || action == LanbeLia.Domain.Messagerie.ActionAttendue.Aucune
-                ? null : LanbeLia.Domain.Messagerie.EtatAction.EnAttente,
+                ? null : LanbeLia.Domain.Messagerie.EtatAction.AFaire,
             EcheanceReponse = charge.EcheanceReponse,
             ReponseAMessageId = charge.ReponseAMessageId,
             DateCreation = message.CreeLe.UtcDateTime,
             DateReception = _horloge.GetUtcNow().UtcDateTime,
-            EtatDistribution = deMoi ? LanbeLia.Domain.Messagerie.EtatDistribution.Depose
-                : LanbeLia.Domain.Messagerie.EtatDistribution.Relevee,
+            EtatDistribution = deMoi ? LanbeLia.Domain.Messagerie.EtatDistribution.Envoye
+                : LanbeLia.Domain.Messagerie.EtatDistribution.Recu,
             EstLu = deMoi,
             TacheJointeJson = charge.Tache is null ? null : ChargeMessage.SerialiserTache(charge.Tache),
             Destinataires = charge.Destinataires.Select(d =>
@@ -483,7 +483,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
                     Nom = d.Nom,
                     PosteCode = d.PosteCode,
                     EstCopie = d.EstCopie,
-                    Etat = LanbeLia.Domain.Messagerie.EtatDistribution.Depose,
+                    Etat = LanbeLia.Domain.Messagerie.EtatDistribution.Envoye,
                 }).ToList(),
         };
     }
@@ -504,7 +504,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
             Objet = "(message non vérifié)",
             DateCreation = message.CreeLe.UtcDateTime,
             DateReception = _horloge.GetUtcNow().UtcDateTime,
-            EtatDistribution = LanbeLia.Domain.Messagerie.EtatDistribution.Relevee,
+            EtatDistribution = LanbeLia.Domain.Messagerie.EtatDistribution.Recu,
             MotifQuarantaine = motif,
         };
 
@@ -551,7 +551,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
 
                 LanbeLia.Domain.Messagerie.EtatDistribution nouveau = accuse.Type == TypeAccuse.Lu
                     ? LanbeLia.Domain.Messagerie.EtatDistribution.Lu
-                    : LanbeLia.Domain.Messagerie.EtatDistribution.Relevee;
+                    : LanbeLia.Domain.Messagerie.EtatDistribution.Recu;
 
                 // Un accusé tardif corrige un « non distribué » ; sinon l'état ne fait que monter.
                 if (destinataire.Etat != LanbeLia.Domain.Messagerie.EtatDistribution.NonDistribue
@@ -577,7 +577,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
 
             // Une fois tous les destinataires servis, les pièces jointes n'ont plus besoin du relais.
             if (mon.Destinataires.All(d => d.Etat is
-                LanbeLia.Domain.Messagerie.EtatDistribution.Relevee
+                LanbeLia.Domain.Messagerie.EtatDistribution.Recu
                 or LanbeLia.Domain.Messagerie.EtatDistribution.Lu))
             {
                 await _transport.PurgerPiecesJointesAsync(mon.MessageId, cancellationToken);
@@ -607,10 +607,10 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
 
         foreach (LanbeLia.Domain.Messagerie.MessageLocal message in candidats)
         {
-            // Only recipients still at Depose are marked NonDistribue. Recipients already Relevee
+            // Only recipients still at Envoye are marked NonDistribue. Recipients already Recu
             // or Lu are left as they are.
             List<LanbeLia.Domain.Messagerie.DestinataireMessageLocal> absents = message.Destinataires
-                .Where(d => d.Etat == LanbeLia.Domain.Messagerie.EtatDistribution.Depose).ToList();
+                .Where(d => d.Etat == LanbeLia.Domain.Messagerie.EtatDistribution.Envoye).ToList();
 
             foreach (LanbeLia.Domain.Messagerie.DestinataireMessageLocal destinataire in absents)
             {
@@ -646,7 +646,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
             CompteId = _contexte.CompteId,
             MessageId = $"ndr-{origine.MessageId}-{maintenant.Ticks}",
             ConversationId = origine.ConversationId,
-            Dossier = LanbeLia.Domain.Messagerie.DossierMessage.BoiteReception,
+            Dossier = LanbeLia.Domain.Messagerie.DossierMessage.Reception,
             ExpediteurId = "mailer-daemon",
             ExpediteurNom = "Mailer-Daemon (système)",
             ExpediteurPosteCode = "SYSTEME",
@@ -654,13 +654,13 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
             CorpsProtege = _contexte.ProtegerArchive(System.Text.Encoding.UTF8.GetBytes(corps)),
             Type = LanbeLia.Domain.Messagerie.TypeMessage.Information,
             Precedence = LanbeLia.Domain.Messagerie.Precedence.Flash,
-            Classification = LanbeLia.Domain.Messagerie.Classification.Normal,
-            Sens = LanbeLia.Domain.Messagerie.SensHierarchique.Lateral,
+            Classification = LanbeLia.Domain.Messagerie.Classification.NonProtege,
+            Sens = LanbeLia.Domain.Messagerie.SensHierarchique.Transverse,
             ActionAttendue = LanbeLia.Domain.Messagerie.ActionAttendue.Aucune,
             ReponseAMessageId = origine.MessageId,
             DateCreation = maintenant,
             DateReception = maintenant,
-            EtatDistribution = LanbeLia.Domain.Messagerie.EtatDistribution.Relevee,
+            EtatDistribution = LanbeLia.Domain.Messagerie.EtatDistribution.Recu,
         };
     }
 

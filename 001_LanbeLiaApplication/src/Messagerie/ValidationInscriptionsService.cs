@@ -87,7 +87,7 @@ public sealed class ValidationInscriptionsService : IValidationInscriptionsServi
         }
 
         // 2. activer le compte
-        await _administration.DefinirActifAsync(utilisateurId, estActif: true, cancellationToken).ConfigureAwait(false);
+        await _administration.DefinirActifAsync(utilisateurId, actif: true, cancellationToken).ConfigureAwait(false);
 
         // 3. poste connu + chef de structure + sans rôle ⇒ AdminComptes (jamais SuperAdmin)
         if (fiche.NiveauAdministration == Aucun
@@ -116,7 +116,7 @@ public sealed class ValidationInscriptionsService : IValidationInscriptionsServi
         await _propositions.MettreAJourPropositionAsync(proposition.Id, "Rejetee", null, AuteurId(), cancellationToken)
             .ConfigureAwait(false);
         // Rejection also deactivates the account, after the proposal has been marked.
-        await _administration.DefinirActifAsync(utilisateurId, estActif: false, cancellationToken).ConfigureAwait(false);
+        await _administration.DefinirActifAsync(utilisateurId, actif: false, cancellationToken).ConfigureAwait(false);
         await _annuaire.SynchroniserAsync(cancellationToken).ConfigureAwait(false);
     }
 
@@ -132,7 +132,7 @@ public sealed class ValidationInscriptionsService : IValidationInscriptionsServi
         {
             throw new DomainException("Seul le super-administrateur peut désactiver un administrateur.");
         }
-        await _administration.DefinirActifAsync(utilisateurId, estActif: false, cancellationToken).ConfigureAwait(false);
+        await _administration.DefinirActifAsync(utilisateurId, actif: false, cancellationToken).ConfigureAwait(false);
         await _annuaire.SynchroniserAsync(cancellationToken).ConfigureAwait(false);
     }
 

@@ -300,7 +300,7 @@ public sealed class AuthentificationService : IAuthentificationService
             HashMotDePasse = MotDePasseHasher.Hacher(motDePasse, _options.IterationsPbkdf2),
             PosteEmploiId = poste.Id,
             NiveauAdministration = NiveauRecopie(enLigne, identifiant),
-            Accreditations = enLigne.Accreditations & Accreditations.TousLesBesoins,
+            Accreditations = enLigne.Accreditations & Accreditations.Toutes,
             DateCreation = MaintenantUtc,
         };
         await _comptes.AddAsync(compte, cancellationToken);
@@ -315,17 +315,17 @@ public sealed class AuthentificationService : IAuthentificationService
     private static NiveauAdministration NiveauRecopie(
         CompteEnLigneDto enLigne, string identifiant)
     {
-        // Administrateur is kept as is. SuperAdministrateur survives only for the ComptePromu
-        // identifier and becomes Administrateur for any other account. Every other value,
-        // including unexpected ones, becomes Utilisateur.
+        // AdminComptes is kept as is. SuperAdmin survives only for the ComptePromu
+        // identifier and becomes AdminComptes for any other account. Every other value,
+        // including unexpected ones, becomes Aucun.
         return enLigne.NiveauAdministration switch
         {
-            NiveauAdministration.Administrateur => NiveauAdministration.Administrateur,
-            NiveauAdministration.SuperAdministrateur
+            NiveauAdministration.AdminComptes => NiveauAdministration.AdminComptes,
+            NiveauAdministration.SuperAdmin
                 when identifiant == ComptePromu
-                => NiveauAdministration.SuperAdministrateur,
-            NiveauAdministration.SuperAdministrateur => NiveauAdministration.Administrateur,
-            _ => NiveauAdministration.Utilisateur,
+                => NiveauAdministration.SuperAdmin,
+            NiveauAdministration.SuperAdmin => NiveauAdministration.AdminComptes,
+            _ => NiveauAdministration.Aucun,
         };
     }
 

@@ -86,10 +86,10 @@ public sealed class CompteUtilisateurService : ICompteUtilisateurService
         // Créer un administrateur, c'est aussi décider de son périmètre
         PolitiqueComptes.EnsureChangementNiveau(
             contexte.Acteur,
-            ancienNiveau: NiveauAdministration.Aucun,
-            nouveauNiveau: niveau,
-            ancienNiveauEffectif: NiveauAdministration.Aucun,
-            nouveauNiveauEffectif: PolitiqueComptes.NiveauEffectif(niveau, poste.EstChefStructure));
+            ancienAttribue: NiveauAdministration.Aucun,
+            nouveauAttribue: niveau,
+            ancienEffectif: NiveauAdministration.Aucun,
+            nouveauEffectif: PolitiqueComptes.NiveauEffectif(niveau, poste.EstChefStructure));
 
         var compte = new CompteUtilisateur
         {

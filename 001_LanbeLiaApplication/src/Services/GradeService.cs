@@ -33,7 +33,7 @@ public sealed class GradeService : IGradeService
                 Libelle = p.Libelle,
                 Categorie = p.Categorie,
                 CategorieLibelle = LibelleCategorie(p.Categorie),
-                Composante = Composante.Personnalise.ToString(),
+                Composante = Composante.Commun.ToString(),
                 EstPersonnalise = true,
                 Affichage = p.Code + " — " + p.Libelle
             }))
@@ -73,7 +73,7 @@ public sealed class GradeService : IGradeService
             Libelle = entite.Libelle,
             Categorie = entite.Categorie,
             CategorieLibelle = LibelleCategorie(entite.Categorie),
-            Composante = Composante.Personnalise.ToString(),
+            Composante = Composante.Commun.ToString(),
             EstPersonnalise = true,
             Affichage = entite.Code + " — " + entite.Libelle
         };

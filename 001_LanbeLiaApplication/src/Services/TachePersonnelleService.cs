@@ -189,7 +189,7 @@ public sealed class TachePersonnelleService : ITachePersonnelleService
         => TacheMapper.ToDto(
             tache,
             contexte.CodePoste(tache.PosteProprietaireId),
-            lectureSeule: !PolitiqueAcces.PeutModifierTache(contexte.Lecteur, tache),
+            estLectureSeule: !PolitiqueAcces.PeutModifierTache(contexte.Lecteur, tache),
             AujourdHui);
 
     /// <summary>Poste actif et structure suffisent aux règles récursives du domaine.</summary>

@@ -10,5 +10,7 @@ public enum CategorieGrade
     OfficiersSuperieurs,
     OfficiersSubalternes,
     SousOfficiers,
-    MilitairesDuRang
+    MilitairesDuRang,
+    /// <summary>Grades ajoutés localement, hors catalogue officiel.</summary>
+    Personnalise
 }
