@@ -42,9 +42,9 @@ internal sealed class ClientFirestore
     /// Un document rendu sans champs donne des champs vides. Tout le reste — base absente,
     /// accès refusé, quota — remonte.
     /// </summary>
-    public async Task<JsonObject?> LireAsync(string chemin, CancellationToken cancellationToken)
+    public async Task<JsonObject?> LireAsync(string chemin, CancellationToken cancellationToken, bool anonyme = false)
     {
-        using var reponse = await EnvoyerAsync(() => new HttpRequestMessage(HttpMethod.Get, _options.UrlFirestore + "/" + chemin), cancellationToken);
+        using var reponse = await EnvoyerAsync(() => new HttpRequestMessage(HttpMethod.Get, _options.UrlFirestore + "/" + chemin), cancellationToken, anonyme);
         // Only a 404 without this marker means a missing document. The same status with "does not
         // exist for project" means the database itself is absent, so it falls through to
         // VerifierAsync and is thrown.
@@ -82,22 +82,22 @@ internal sealed class ClientFirestore
 
     /// <summary>
     /// Exécute une requête structurée (`:runQuery`) et rend, pour chaque résultat, le
-    /// nom du document et ses champs ; `parent` est le chemin du parent quand la
+    /// nom du document et ses champs ; `cheminParent` est le chemin du parent quand la
     /// collection interrogée est une sous-collection, sinon la requête porte sur la
     /// racine. Les lignes sans document sont écartées.
     /// </summary>
-    public async Task<IReadOnlyList<(string Id, JsonObject Champs)>> RequeteAsync(string? parent, JsonObject requete, CancellationToken cancellationToken)
+    public async Task<IReadOnlyList<(string Nom, JsonObject Champs)>> RequeteAsync(string? cheminParent, JsonObject requete, CancellationToken cancellationToken)
     {
         // With a null parent the query runs from the document root. Otherwise it is scoped to the
         // given parent's subcollection.
-        var url = parent is null ? _options.UrlFirestore + ":runQuery" : _options.UrlFirestore + "/" + parent + ":runQuery";
+        var url = cheminParent is null ? _options.UrlFirestore + ":runQuery" : _options.UrlFirestore + "/" + cheminParent + ":runQuery";
         var corps = new JsonObject { ["structuredQuery"] = requete.DeepClone() };
         using var reponse = await EnvoyerAsync(
             () => new HttpRequestMessage(HttpMethod.Post, url) { Content = JsonContent.Create(corps) },
             cancellationToken);
         await VerifierAsync(reponse, cancellationToken);
         var lignes = await reponse.Content.ReadFromJsonAsync<JsonArray>(cancellationToken) ?? [];
-        // Only rows that carry a "document" are kept. The Id is the last path segment of the full
+        // Only rows that carry a "document" are kept. The Nom is the last path segment of the full
         // name, so ".../documents/messages/abc" gives "abc".
         return lignes
             .Select(l => l?["document"]?.AsObject())
@@ -202,12 +202,12 @@ internal sealed class ClientFirestore
     /// qui a pu être renouvelé entre-temps) ; si le serveur refuse au motif d'un jeton
     /// expiré, le nouveau jeton n'est demandé qu'une fois de plus, jamais en boucle.
     /// </summary>
-    private async Task<HttpResponseMessage> EnvoyerAsync(Func<HttpRequestMessage> fabrique, CancellationToken cancellationToken)
+    private async Task<HttpResponseMessage> EnvoyerAsync(Func<HttpRequestMessage> fabrique, CancellationToken cancellationToken, bool anonyme = false)
     {
         // Any status other than 401 is returned unchecked. The caller decides through
         // VerifierAsync.
-        var reponse = await EnvoyerUneFoisAsync(fabrique, cancellationToken);
-        if (reponse.StatusCode != HttpStatusCode.Unauthorized)
+        var reponse = await EnvoyerUneFoisAsync(fabrique, cancellationToken, anonyme);
+        if (anonyme || reponse.StatusCode != HttpStatusCode.Unauthorized)
         {
             return reponse;
         }
@@ -220,11 +220,12 @@ internal sealed class ClientFirestore
         return await EnvoyerUneFoisAsync(fabrique, cancellationToken);
     }
 
-    private async Task<HttpResponseMessage> EnvoyerUneFoisAsync(Func<HttpRequestMessage> fabrique, CancellationToken cancellationToken)
+    private async Task<HttpResponseMessage> EnvoyerUneFoisAsync(Func<HttpRequestMessage> fabrique, CancellationToken cancellationToken, bool anonyme = false)
     {
         // The request is disposed once sent. The caller owns and must dispose the response.
         using var requete = fabrique();
-        requete.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", await _connexion.JetonAsync(cancellationToken));
+        // Une lecture publique part sans jeton : elle doit aboutir avant toute connexion.
+        if (!anonyme) requete.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", await _connexion.JetonAsync(cancellationToken));
         return await _http.SendAsync(requete, cancellationToken);
     }
 

@@ -108,7 +108,7 @@ public sealed partial class ConnexionFirebase : IConnexionDistante, IIdentiteMes
             ["grant_type"] = "refresh_token",
             ["refresh_token"] = etat.JetonRafraichissement,
         });
-        using var reponse = await _http.PostAsync("https://securetoken.googleapis.com/v1/token?key=" + _options.ApiKey, contenu, cancellationToken);
+        using var reponse = await _http.PostAsync(_options.UrlJeton + "?key=" + _options.ApiKey, contenu, cancellationToken);
         var corps = await reponse.Content.ReadFromJsonAsync<JsonObject>(cancellationToken);
         if (!reponse.IsSuccessStatusCode || corps?["id_token"] is null)
         {
@@ -149,7 +149,7 @@ public sealed partial class ConnexionFirebase : IConnexionDistante, IIdentiteMes
         if (_session.CompteId is not { } compte) throw new AccesDistantRefuseException("Aucun compte connecté.");
         // The update goes through JetonAsync, so it uses a token refreshed if it is near expiry.
         var jeton = await JetonAsync(cancellationToken);
-        using var reponse = await _http.PostAsJsonAsync("https://identitytoolkit.googleapis.com/v1/accounts:update?key=" + _options.ApiKey,
+        using var reponse = await _http.PostAsJsonAsync(_options.UrlAuthentification + "accounts:update?key=" + _options.ApiKey,
             new { idToken = jeton, password = nouveauMotDePasseDistant, returnSecureToken = true }, cancellationToken);
         var corps = await reponse.Content.ReadFromJsonAsync<JsonObject>(cancellationToken);
         if (!reponse.IsSuccessStatusCode || corps?["refreshToken"] is null)
@@ -230,7 +230,7 @@ public sealed partial class ConnexionFirebase : IConnexionDistante, IIdentiteMes
 
     private async Task<ReponseAuth> AppelerAuthAsync(string methode, string adresse, string motDePasse, CancellationToken cancellationToken)
     {
-        using var reponse = await _http.PostAsJsonAsync("https://identitytoolkit.googleapis.com/v1/" + methode + "?key=" + _options.ApiKey,
+        using var reponse = await _http.PostAsJsonAsync(_options.UrlAuthentification + methode + "?key=" + _options.ApiKey,
             new { email = adresse, password = motDePasse, returnSecureToken = true }, cancellationToken);
         var corps = await reponse.Content.ReadFromJsonAsync<JsonObject>(cancellationToken);
         if (reponse.IsSuccessStatusCode)

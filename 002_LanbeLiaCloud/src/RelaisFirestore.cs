@@ -416,7 +416,8 @@ public sealed class RelaisFirestore : ITransportMessagerie, IAnnuaireDistant, IA
 
     public async Task<IReadOnlyList<StructureReferentielDto>> LireStructuresAsync(CancellationToken cancellationToken = default)
     {
-        var champs = await _client.LireAsync("referentiel/structures", cancellationToken);
+        // Document public : la demande de compte le lit avant que le compte existe.
+        var champs = await _client.LireAsync("referentiel/structures", cancellationToken, anonyme: true);
         if (champs is null || ValeursFirestore.LireOctets(champs, "contenu") is not { } contenu)
         {
             // An absent document or one without content gives an empty list rather than null.

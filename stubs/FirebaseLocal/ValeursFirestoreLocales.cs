@@ -43,10 +43,12 @@ internal static partial class ValeursFirestoreLocales
 
     /// <summary>
     /// Vérifie une valeur (exactement un type) et rend sa forme normalisée. Un champ à JSON
-    /// null, sans type de valeur, est refusé : la valeur nulle s'écrit <c>{"nullValue": null}</c>.
+    /// null, sans type de valeur (le client l'envoie pour un champ facultatif absent), vaut
+    /// <c>{"nullValue": null}</c>.
     /// </summary>
     public static JsonObject Normaliser(JsonNode? noeud, string ou, bool dansTableau = false)
     {
+        if (noeud is null) return new JsonObject { ["nullValue"] = null };
         if (noeud is not JsonObject objet || objet.Count != 1)
             throw ErreurFirebaseLocale.Invalide($"{ou} : valeur Firestore attendue (un objet portant exactement un type de valeur).");
         var (type, brut) = objet.First();

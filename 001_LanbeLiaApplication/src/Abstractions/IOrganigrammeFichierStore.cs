@@ -11,11 +11,11 @@ public interface IOrganigrammeFichierStore
     /// <summary>Chemin par défaut du fichier.</summary>
     string CheminParDefaut { get; }
 
-    /// <summary>Charge le fichier.</summary>
-    Task<OrganigrammeFichierDto> ChargerAsync(string chemin, CancellationToken cancellationToken = default);
+    /// <summary>Charge le fichier (sans chemin : le chemin par défaut).</summary>
+    Task<OrganigrammeFichierDto> ChargerAsync(string? chemin, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Overwrites the file at the given path with the whole document.
     /// </summary>
-    Task EnregistrerAsync(string chemin, OrganigrammeFichierDto document, CancellationToken cancellationToken = default);
+    Task EnregistrerAsync(string? chemin, OrganigrammeFichierDto document, CancellationToken cancellationToken = default);
 }

@@ -65,7 +65,7 @@ public sealed class ChiffrementPiecesJointes : IChiffrementPiecesJointes
         // An empty list is refused here, because Chiffrer never produces zero blocks.
         if (blocs.Count == 0 || blocs.Any(b => b is null))
         {
-            throw new EchecCryptographiqueException(MotifEchecCrypto.BlocAbsentOuCorrompu);
+            throw new EchecCryptographiqueException(MotifEchecCrypto.PieceJointeIncomplete);
         }
 
         using var assemble = new MemoryStream();
@@ -81,7 +81,7 @@ public sealed class ChiffrementPiecesJointes : IChiffrementPiecesJointes
         }
         catch (Exception e) when (e is CryptographicException or ArgumentException)
         {
-            throw new EchecCryptographiqueException(MotifEchecCrypto.BlocAbsentOuCorrompu, e);
+            throw new EchecCryptographiqueException(MotifEchecCrypto.PieceJointeIncomplete, e);
         }
 
         var clair = assemble.ToArray();
@@ -89,7 +89,7 @@ public sealed class ChiffrementPiecesJointes : IChiffrementPiecesJointes
         // here.
         if (!CryptographicOperations.FixedTimeEquals(SHA256.HashData(clair), empreinteAttendue))
         {
-            throw new EchecCryptographiqueException(MotifEchecCrypto.BlocAbsentOuCorrompu);
+            throw new EchecCryptographiqueException(MotifEchecCrypto.PieceJointeIncomplete);
         }
 
         return clair;

@@ -113,7 +113,7 @@ public sealed class CoffreCles : ICoffreCles
             var nonce = RandomNumberGenerator.GetBytes(AesGcmOutils.TailleNonce);
             return new CoffreScelle(
                 Version: VersionCoffre,
-                Iterations: _iterations,
+                IterationsDerivation: _iterations,
                 Nonce: nonce,
                 Chiffre: AesGcmOutils.Chiffrer(cle, nonce, clair, DonneesAssociees(proprietaireId)));
         }
@@ -146,14 +146,14 @@ public sealed class CoffreCles : ICoffreCles
         // The version is checked before decryption because it is part of the associated data.
         if (coffre.Version != VersionCoffre)
         {
-            throw new EchecCryptographiqueException(MotifEchecCrypto.FormatInvalide);
+            throw new EchecCryptographiqueException(MotifEchecCrypto.CoffreIllisible);
         }
 
         // A nonce of the wrong length or a missing ciphertext reports the same reason as a bad
         // tag.
         if (coffre.Nonce is not { Length: AesGcmOutils.TailleNonce } || coffre.Chiffre is null)
         {
-            throw new EchecCryptographiqueException(MotifEchecCrypto.TagEncryptionKeyInvalide);
+            throw new EchecCryptographiqueException(MotifEchecCrypto.CoffreIllisible);
         }
 
         byte[] clair;
@@ -164,7 +164,7 @@ public sealed class CoffreCles : ICoffreCles
         }
         catch (CryptographicException e)
         {
-            throw new EchecCryptographiqueException(MotifEchecCrypto.TagEncryptionKeyInvalide, e);
+            throw new EchecCryptographiqueException(MotifEchecCrypto.CoffreIllisible, e);
         }
 
         try
@@ -231,7 +231,7 @@ public sealed class CoffreCles : ICoffreCles
         }
         catch (Exception e) when (e is EndOfStreamException or ArgumentOutOfRangeException or IOException)
         {
-            throw new EchecCryptographiqueException(MotifEchecCrypto.TagEncryptionKeyInvalide, e);
+            throw new EchecCryptographiqueException(MotifEchecCrypto.CoffreIllisible, e);
         }
     }
 }

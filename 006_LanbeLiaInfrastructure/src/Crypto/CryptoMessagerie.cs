@@ -156,12 +156,12 @@ public sealed class CryptoMessagerie : ICryptoMessagerie
         ArgumentNullException.ThrowIfNull(destinataire);
         ArgumentNullException.ThrowIfNull(expediteur);
 
-        // Version is checked first so that a newer format surfaces as VersionInconnue and not as a
+        // Version is checked first so that a newer format surfaces as VersionNonSupportee and not as a
         // format error.
         if (message.VersionProtocole != Version)
-            throw new EchecCryptographiqueException(MotifEchecCrypto.VersionInconnue);
+            throw new EchecCryptographiqueException(MotifEchecCrypto.VersionNonSupportee);
         if (!FormeValide(message))
-            throw new EchecCryptographiqueException(MotifEchecCrypto.Format);
+            throw new EchecCryptographiqueException(MotifEchecCrypto.ContenuAltere);
 
         // Authentifier AVANT d'ouvrir l'enveloppe : le serveur relaie des octets, il ne
         // signe rien ; c'est ici que se décide l'identité de l'expéditeur.
@@ -173,7 +173,7 @@ public sealed class CryptoMessagerie : ICryptoMessagerie
         CleEnveloppee? enveloppe = message.Enveloppes.FirstOrDefault(
             e => string.Equals(e.DestinataireId, destinataireId, StringComparison.Ordinal));
         if (enveloppe is null)
-            throw new EchecCryptographiqueException(MotifEchecCrypto.DestinataireInconnu);
+            throw new EchecCryptographiqueException(MotifEchecCrypto.NonDestinataire);
 
         try
         {
@@ -181,9 +181,9 @@ public sealed class CryptoMessagerie : ICryptoMessagerie
         }
         catch (Exception e) when (e is CryptographicException or ArgumentException)
         {
-            // Decryption failures are collapsed into one Format reason, so callers cannot tell a
+            // Decryption failures are collapsed into one ContenuAltere reason, so callers cannot tell a
             // bad envelope from a bad ciphertext.
-            throw new EchecCryptographiqueException(MotifEchecCrypto.Format, e);
+            throw new EchecCryptographiqueException(MotifEchecCrypto.ContenuAltere, e);
         }
     }
 

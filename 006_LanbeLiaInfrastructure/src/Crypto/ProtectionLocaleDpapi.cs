@@ -31,8 +31,8 @@ public sealed class ProtectionLocaleDpapi : IProtectionLocale
         catch (CryptographicException e)
         {
             // A blob from another account, another usage or altered bytes all end up as
-            // DecryptageImpossible.
-            throw new EchecCryptographiqueException(MotifEchecCrypto.DecryptageImpossible, e);
+            // ProtectionLocaleIllisible.
+            throw new EchecCryptographiqueException(MotifEchecCrypto.ProtectionLocaleIllisible, e);
         }
     }
 

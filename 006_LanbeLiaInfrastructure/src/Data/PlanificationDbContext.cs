@@ -71,10 +71,10 @@ public sealed class PlanificationDbContext : DbContext
         // limit of 32 also bounds member names here.
         b.Property(x => x.TypeStructure).HasConversion<string>().HasMaxLength(32);
         b.Property(x => x.OrdreAffichage).HasDefaultValue(0);
-        // The defaults Aucun, Droite and true are database defaults. A value equal to the CLR
+        // The defaults Subordonne, Gauche and true are database defaults. A value equal to the CLR
         // default may be left out of the INSERT, which leaves the column default in effect.
-        b.Property(x => x.Rattachement).HasConversion<string>().HasMaxLength(16).HasDefaultValue(Rattachement.Aucun);
-        b.Property(x => x.Cote).HasConversion<string>().HasMaxLength(16).HasDefaultValue(CoteAppui.Droite);
+        b.Property(x => x.Rattachement).HasConversion<string>().HasMaxLength(16).HasDefaultValue(Rattachement.Subordonne);
+        b.Property(x => x.Cote).HasConversion<string>().HasMaxLength(16).HasDefaultValue(CoteAppui.Gauche);
         b.Property(x => x.EmpilementVerticalFeuilles).HasDefaultValue(true);
         b.HasIndex(x => x.Sigle).IsUnique();
         // Restrict means a structure with children cannot be deleted until they are moved or
@@ -290,7 +290,7 @@ public sealed class PlanificationDbContext : DbContext
                 Sigle = "EMAA",
                 Libelle = "État-Major de l'Armée de l'Air",
                 Niveau = 3,
-                TypeStructure = TypeStructure.Cemaa,
+                TypeStructure = TypeStructure.EtatMajorArmee,
                 ParentId = PlanificationSeedIds.Cemga,
                 EstActive = true,
                 OrdreAffichage = 1
@@ -301,7 +301,7 @@ public sealed class PlanificationDbContext : DbContext
                 Sigle = "COMZ-N",
                 Libelle = "Commandement de Zone Nord (stub)",
                 Niveau = 3,
-                TypeStructure = TypeStructure.Coma,
+                TypeStructure = TypeStructure.CommandementZone,
                 ParentId = PlanificationSeedIds.Cemga,
                 EstActive = true,
                 OrdreAffichage = 2
@@ -312,7 +312,7 @@ public sealed class PlanificationDbContext : DbContext
                 Sigle = "DPMAA",
                 Libelle = "Direction de la Planification et des Moyens de l'Armée de l'Air",
                 Niveau = 4,
-                TypeStructure = TypeStructure.Direction,
+                TypeStructure = TypeStructure.ServiceOperatif,
                 ParentId = PlanificationSeedIds.Emaa,
                 EstActive = true,
                 OrdreAffichage = 1
@@ -323,7 +323,7 @@ public sealed class PlanificationDbContext : DbContext
                 Sigle = "DIAA",
                 Libelle = "Direction de l'Instruction de l'Armée de l'Air",
                 Niveau = 4,
-                TypeStructure = TypeStructure.Direction,
+                TypeStructure = TypeStructure.ServiceOperatif,
                 ParentId = PlanificationSeedIds.Emaa,
                 EstActive = true,
                 OrdreAffichage = 2
@@ -334,7 +334,7 @@ public sealed class PlanificationDbContext : DbContext
                 Sigle = "DSMAA",
                 Libelle = "Direction du Service de Santé de l'Armée de l'Air",
                 Niveau = 4,
-                TypeStructure = TypeStructure.Direction,
+                TypeStructure = TypeStructure.ServiceOperatif,
                 ParentId = PlanificationSeedIds.Emaa,
                 EstActive = true,
                 OrdreAffichage = 3
@@ -345,7 +345,7 @@ public sealed class PlanificationDbContext : DbContext
                 Sigle = "BA",
                 Libelle = "Base Aérienne",
                 Niveau = 4,
-                TypeStructure = TypeStructure.Direction,
+                TypeStructure = TypeStructure.ServiceOperatif,
                 ParentId = PlanificationSeedIds.Emaa,
                 EstActive = true,
                 OrdreAffichage = 4
@@ -356,7 +356,7 @@ public sealed class PlanificationDbContext : DbContext
                 Sigle = "EMAA-EM",
                 Libelle = "État-Major de l'Armée de l'Air (organique)",
                 Niveau = 4,
-                TypeStructure = TypeStructure.Service,
+                TypeStructure = TypeStructure.EtatMajorOrganique,
                 ParentId = PlanificationSeedIds.Emaa,
                 EstActive = true,
                 OrdreAffichage = 0
@@ -505,7 +505,7 @@ public sealed class PlanificationDbContext : DbContext
                 CibleT4 = 1,
                 ResultatAttenduPeriode = 1,
                 ResultatObtenuPeriode = 0,
-                Statut = StatutExecution.Planifie,
+                Statut = StatutExecution.NonCommence,
                 SourceVerificationObtenue = string.Empty,
                 CommentairesJustificatifs = string.Empty
             },
@@ -531,7 +531,7 @@ public sealed class PlanificationDbContext : DbContext
                 CibleT4 = 0,
                 ResultatAttenduPeriode = 1,
                 ResultatObtenuPeriode = 0,
-                Statut = StatutExecution.Planifie,
+                Statut = StatutExecution.NonCommence,
                 SourceVerificationObtenue = string.Empty,
                 CommentairesJustificatifs = string.Empty
             });

@@ -270,7 +270,7 @@ public sealed class RelaisDossierPartage
         // périodique de l'hôte revalider un compte que l'administration vient de suspendre.
         await EcrireJsonAsync(
             Chemin("annuaire", utilisateurId + ".json"),
-            fiche.Value with { EstActif = actif, MajLe = Horodater() },
+            fiche with { EstActif = actif, MajLe = Horodater() },
             cancellationToken);
     }
 
@@ -289,7 +289,7 @@ public sealed class RelaisDossierPartage
         // older periodic publication could win.
         await EcrireJsonAsync(
             Chemin("annuaire", utilisateurId + ".json"),
-            fiche.Value with { NiveauAdministration = niveauAdministration, MajLe = Horodater() },
+            fiche with { NiveauAdministration = niveauAdministration, MajLe = Horodater() },
             cancellationToken);
     }
 

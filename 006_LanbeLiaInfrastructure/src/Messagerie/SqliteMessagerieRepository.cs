@@ -80,8 +80,7 @@ public sealed class SqliteMessagerieRepository : IMessagerieRepository
                     || m.Dossier == DossierMessage.Archives)
                 && m.ActionAttendue != ActionAttendue.Aucune
                 && (m.EtatAction == EtatAction.AFaire
-                    || m.EtatAction == EtatAction.EnCours
-                    || m.EtatAction == EtatAction.EnAttente))
+                    || m.EtatAction == EtatAction.Acceptee))
             .ToListAsync(cancellationToken);
         // The sort runs in memory on the loaded list. A message with no reply deadline sorts after
         // every dated one within the same precedence.
@@ -101,13 +100,13 @@ public sealed class SqliteMessagerieRepository : IMessagerieRepository
         => Messages(compteId).FirstOrDefaultAsync(m => m.MessageId == messageId, cancellationToken);
 
     /// <summary>
-    /// Indique si le message est déjà en cache pour le compte, hors messages supprimés.
+    /// Indique si le message est déjà en cache pour le compte, tous dossiers confondus (un
+    /// message supprimé n'est plus en base).
     /// </summary>
     public Task<bool> ExisteAsync(
         Guid compteId, string messageId, CancellationToken cancellationToken = default)
         => _db.Messages.AnyAsync(
-            m => m.CompteId == compteId && m.MessageId == messageId
-                && m.Dossier != DossierMessage.TousSupprimes,
+            m => m.CompteId == compteId && m.MessageId == messageId,
             cancellationToken);
 
     /// <summary>
@@ -123,17 +122,17 @@ public sealed class SqliteMessagerieRepository : IMessagerieRepository
 
     /// <summary>
     /// Messages envoyés créés dans <c>[envoyesApres; envoyesAvant[</c> dont au
-    /// moins un destinataire est à l'état reçu.
+    /// moins un destinataire est encore à l'état envoyé (aucun accusé reçu).
     /// </summary>
     public async Task<IReadOnlyList<MessageLocal>> ListerEnSouffranceAsync(
         Guid compteId, DateTime envoyesApres, DateTime envoyesAvant,
         CancellationToken cancellationToken = default)
         => await Messages(compteId)
             .Where(
-                m => m.Dossier == DossierMessage.EnvoyesBoite
+                m => m.Dossier == DossierMessage.Envoyes
                     && m.DateCreation >= envoyesApres
                     && m.DateCreation < envoyesAvant
-                    && m.Destinataires.Any(d => d.Etat == EtatDestinataire.Recu))
+                    && m.Destinataires.Any(d => d.Etat == EtatDistribution.Envoye))
             .ToListAsync(cancellationToken);
 
     /// <summary>
@@ -158,8 +157,7 @@ public sealed class SqliteMessagerieRepository : IMessagerieRepository
                     || m.Dossier == DossierMessage.Archives)
                 && m.ActionAttendue != ActionAttendue.Aucune
                 && (m.EtatAction == EtatAction.AFaire
-                    || m.EtatAction == EtatAction.EnCours
-                    || m.EtatAction == EtatAction.EnAttente),
+                    || m.EtatAction == EtatAction.Acceptee),
             cancellationToken);
     public async Task AjouterAsync(
         MessageLocal message, CancellationToken cancellationToken = default)

@@ -12,9 +12,5 @@ namespace LanbeLia.Infrastructure.Messagerie.Migrations
     [Migration("20261003074138_InitialMessagerie")]
     partial class InitialMessagerie
     {
-        /// <inheritdoc />
-        protected override void BuildTargetModel(ModelBuilder modelBuilder)
-        {
-        }
     }
 }

@@ -13,6 +13,197 @@ namespace LanbeLia.Infrastructure.Messagerie.Migrations
     public partial class InitialMessagerie : Migration
     {
         /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            // SQLite stores the DateTime columns as TEXT, so date comparisons in queries work on
+            // the stored text rather than on a native date type.
+            migrationBuilder.CreateTable(
+                name: "Annuaire",
+                columns: table => new
+                {
+                    UtilisateurId = table.Column<string>(type: "TEXT", maxLength: 128, nullable: false),
+                    CompteId = table.Column<Guid>(type: "TEXT", nullable: true),
+                    NomAffiche = table.Column<string>(type: "TEXT", maxLength: 256, nullable: false),
+                    Grade = table.Column<string>(type: "TEXT", maxLength: 64, nullable: true),
+                    PosteId = table.Column<Guid>(type: "TEXT", nullable: false),
+                    EstActif = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ChiffrementSpki = table.Column<byte[]>(type: "BLOB", nullable: true),
+                    SignatureSpki = table.Column<byte[]>(type: "BLOB", nullable: true),
+                    MajLe = table.Column<DateTime>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Annuaire", x => x.UtilisateurId);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "ClesEpinglees",
+                columns: table => new
+                {
+                    CompteId = table.Column<Guid>(type: "TEXT", nullable: false),
+                    UtilisateurId = table.Column<string>(type: "TEXT", maxLength: 128, nullable: false),
+                    ChiffrementSpki = table.Column<byte[]>(type: "BLOB", nullable: false),
+                    SignatureSpki = table.Column<byte[]>(type: "BLOB", nullable: false),
+                    Empreinte = table.Column<string>(type: "TEXT", maxLength: 64, nullable: false),
+                    DatePremiereVue = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    EstVerifiee = table.Column<bool>(type: "INTEGER", nullable: false),
+                    NouvelleChiffrementSpki = table.Column<byte[]>(type: "BLOB", nullable: true),
+                    NouvelleSignatureSpki = table.Column<byte[]>(type: "BLOB", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_ClesEpinglees", x => new { x.CompteId, x.UtilisateurId });
+                });
+
+            migrationBuilder.CreateTable(
+                name: "EtatsReleve",
+                columns: table => new
+                {
+                    CompteId = table.Column<Guid>(type: "TEXT", nullable: false),
+                    CurseurMessages = table.Column<DateTimeOffset>(type: "TEXT", nullable: true),
+                    CurseurAccuses = table.Column<DateTimeOffset>(type: "TEXT", nullable: true),
+                    DerniereReleve = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    JourConsommation = table.Column<DateOnly>(type: "TEXT", nullable: false),
+                    MessagesEnvoyesJour = table.Column<int>(type: "INTEGER", nullable: false),
+                    OctetsEnvoyesJour = table.Column<long>(type: "INTEGER", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_EtatsReleve", x => x.CompteId);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Messages",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "TEXT", nullable: false),
+                    CompteId = table.Column<Guid>(type: "TEXT", nullable: false),
+                    MessageId = table.Column<string>(type: "TEXT", maxLength: 128, nullable: false),
+                    ConversationId = table.Column<string>(type: "TEXT", maxLength: 128, nullable: false),
+                    Dossier = table.Column<string>(type: "TEXT", maxLength: 16, nullable: false),
+                    ExpediteurId = table.Column<string>(type: "TEXT", maxLength: 128, nullable: false),
+                    ExpediteurNom = table.Column<string>(type: "TEXT", maxLength: 256, nullable: false),
+                    ExpediteurPosteCode = table.Column<string>(type: "TEXT", maxLength: 64, nullable: false),
+                    Objet = table.Column<string>(type: "TEXT", maxLength: 256, nullable: false),
+                    CorpsProtege = table.Column<byte[]>(type: "BLOB", nullable: false),
+                    Type = table.Column<string>(type: "TEXT", maxLength: 24, nullable: false),
+                    Precedence = table.Column<string>(type: "TEXT", maxLength: 16, nullable: false),
+                    Classification = table.Column<string>(type: "TEXT", maxLength: 24, nullable: false),
+                    Sens = table.Column<string>(type: "TEXT", maxLength: 16, nullable: false),
+                    ActionAttendue = table.Column<string>(type: "TEXT", maxLength: 16, nullable: false),
+                    EtatAction = table.Column<string>(type: "TEXT", maxLength: 24, nullable: true),
+                    EcheanceReponse = table.Column<DateOnly>(type: "TEXT", nullable: true),
+                    ReponseAMessageId = table.Column<string>(type: "TEXT", maxLength: 128, nullable: true),
+                    DateCreation = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    DateReception = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    EstLu = table.Column<bool>(type: "INTEGER", nullable: false),
+                    EstSuivi = table.Column<bool>(type: "INTEGER", nullable: false),
+                    EtatDistribution = table.Column<string>(type: "TEXT", maxLength: 16, nullable: false),
+                    EnvoiEnAttenteProtege = table.Column<byte[]>(type: "BLOB", nullable: true),
+                    TacheJointeJson = table.Column<string>(type: "TEXT", nullable: true),
+                    MotifQuarantaine = table.Column<string>(type: "TEXT", maxLength: 512, nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Messages", x => x.Id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Trousseaux",
+                columns: table => new
+                {
+                    CompteId = table.Column<Guid>(type: "TEXT", nullable: false),
+                    UtilisateurId = table.Column<string>(type: "TEXT", maxLength: 128, nullable: false),
+                    ChiffrementPrivProtege = table.Column<byte[]>(type: "BLOB", nullable: false),
+                    SignaturePrivProtege = table.Column<byte[]>(type: "BLOB", nullable: false),
+                    CleSecoursProtegee = table.Column<byte[]>(type: "BLOB", nullable: false),
+                    ChiffrementSpki = table.Column<byte[]>(type: "BLOB", nullable: false),
+                    SignatureSpki = table.Column<byte[]>(type: "BLOB", nullable: false),
+                    DateCreation = table.Column<DateTime>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Trousseaux", x => x.CompteId);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "MessageDestinataires",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "TEXT", nullable: false),
+                    MessageLocalId = table.Column<Guid>(type: "TEXT", nullable: false),
+                    UtilisateurId = table.Column<string>(type: "TEXT", maxLength: 128, nullable: false),
+                    Nom = table.Column<string>(type: "TEXT", maxLength: 256, nullable: false),
+                    PosteCode = table.Column<string>(type: "TEXT", maxLength: 64, nullable: false),
+                    EstCopie = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Etat = table.Column<string>(type: "TEXT", maxLength: 16, nullable: false),
+                    DateAccuse = table.Column<DateTime>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_MessageDestinataires", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_MessageDestinataires_Messages_MessageLocalId",
+                        column: x => x.MessageLocalId,
+                        principalTable: "Messages",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "MessagePiecesJointes",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "TEXT", nullable: false),
+                    MessageLocalId = table.Column<Guid>(type: "TEXT", nullable: false),
+                    Nom = table.Column<string>(type: "TEXT", maxLength: 256, nullable: false),
+                    NomFichierLocal = table.Column<string>(type: "TEXT", maxLength: 128, nullable: false),
+                    Taille = table.Column<long>(type: "INTEGER", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_MessagePiecesJointes", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_MessagePiecesJointes_Messages_MessageLocalId",
+                        column: x => x.MessageLocalId,
+                        principalTable: "Messages",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Annuaire_PosteId",
+                table: "Annuaire",
+                column: "PosteId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_MessageDestinataires_MessageLocalId",
+                table: "MessageDestinataires",
+                column: "MessageLocalId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_MessagePiecesJointes_MessageLocalId",
+                table: "MessagePiecesJointes",
+                column: "MessageLocalId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Messages_CompteId_ConversationId",
+                table: "Messages",
+                columns: new[] { "CompteId", "ConversationId" });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Messages_CompteId_Dossier_DateCreation",
+                table: "Messages",
+                columns: new[] { "CompteId", "Dossier", "DateCreation" });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Messages_CompteId_MessageId",
+                table: "Messages",
+                columns: new[] { "CompteId", "MessageId" },
+                unique: true);
+        }
+
+        /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
             // Drops run in an order where the two child tables, MessageDestinataires and
