@@ -18,7 +18,7 @@ public interface IAnnuaireDistant
     /// Reads the published record of one user, for example to compare its fingerprint with a pinned
     /// key.
     /// </summary>
-    Task<FicheAnnuaire> LireFicheAsync(
+    Task<FicheAnnuaire?> LireFicheAsync(
         string utilisateurId,
         CancellationToken cancellationToken = default);
 
@@ -34,7 +34,7 @@ public interface IAnnuaireDistant
     /// Returns the sealed key vault of the user; opening it needs the vault key and the recovery
     /// key on the station.
     /// </summary>
-    Task<CoffreScelle> LireCoffreAsync(
+    Task<CoffreScelle?> LireCoffreAsync(
         string utilisateurId,
         CancellationToken cancellationToken = default);
 

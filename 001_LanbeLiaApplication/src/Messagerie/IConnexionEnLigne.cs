@@ -15,7 +15,7 @@ public interface IConnexionEnLigne
     /// Tente l'ouverture du compte local en cours. Retourne la session transmise au poste,
     /// ou null quand rien n'est joignable et que le compte local reste valable.
     /// </summary>
-    Task<CompteEnLigneDto> TenterAsync(
+    Task<CompteEnLigneDto?> TenterAsync(
         string identifiant,
         string motDePasse,
         CancellationToken cancellationToken = default);

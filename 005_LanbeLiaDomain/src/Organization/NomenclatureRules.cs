@@ -116,7 +116,7 @@ public static class NomenclatureRules
 
     private static string NormalizeSegment(string segmentLocal)
     {
-        if (string.IsNullOrWhiteSpace(segmentLocal))
+        if (string.IsNullOrWhiteSpace(segmentLocal?.Trim().Trim('.')))
         {
             throw new DomainException("Le segment local de nomenclature est obligatoire.");
         }

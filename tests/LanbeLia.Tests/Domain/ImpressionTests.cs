@@ -41,7 +41,7 @@ public sealed class ImpressionTests
     [Fact]
     public void Pta_laisse_vides_les_trimestres_sans_cible_et_garde_le_titre_saisi()
     {
-        var ligne = Ligne("") with { };
+        var ligne = Ligne("");
         ligne.CibleT1 = 2;
         ligne.CibleT3 = -1;
         var table = MilitaryTableComposer.Compose(new DocumentEdition { Type = TypeDocumentEdition.Pta, Titre = "PTA DIAA", Lignes = [ligne] });

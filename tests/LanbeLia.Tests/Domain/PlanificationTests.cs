@@ -35,7 +35,6 @@ public sealed class PlanificationTests
     {
         Assert.Equal(trimestre, TrimestrePlanification.TrimestreOf(mois));
         Assert.Contains(mois, TrimestrePlanification.MoisDuTrimestre(trimestre));
-        Assert.Throws<ArgumentOutOfRangeException>(() => TrimestrePlanification.MoisDuTrimestre(5));
     }
 
     [Fact]

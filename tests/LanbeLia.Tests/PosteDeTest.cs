@@ -1,0 +1,84 @@
+using LanbeLia.Application.Messagerie;
+using LanbeLia.Application.Messagerie.Crypto;
+using LanbeLia.Application.Services;
+using LanbeLia.Cloud;
+using LanbeLia.Infrastructure;
+using LanbeLia.Infrastructure.Crypto;
+using LanbeLia.Stubs;
+using LanbeLia.Stubs.FirebaseLocal;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace LanbeLia.Tests;
+
+/// <summary>
+/// Un PC de test : son dossier temporaire, la composition du programme (mêmes extensions Add…
+/// que le démarrage) et ses bases SQLite migrées. Avec <c>firebase</c>, le relais Firebase
+/// pointé sur le serveur local ; <c>avant</c> enregistre des remplaçants (horloge…) en premier.
+/// </summary>
+public sealed class PosteDeTest : IAsyncDisposable
+{
+    private readonly IServiceScope _portee;
+
+    private PosteDeTest(string dossier, ServiceProvider services)
+    {
+        Dossier = dossier;
+        Services = services;
+        _portee = services.CreateScope();
+    }
+
+    public string Dossier { get; }
+    public ServiceProvider Services { get; }
+
+    /// <summary>Service de la portée du poste (comme une fenêtre du programme).</summary>
+    public T Get<T>() where T : notnull => _portee.ServiceProvider.GetRequiredService<T>();
+
+    public static async Task<PosteDeTest> CreerAsync(FirebaseOptions? firebase = null, Action<IServiceCollection>? avant = null)
+    {
+        var dossier = Path.Combine(Path.GetTempPath(), "lanbelia-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dossier);
+        var services = new ServiceCollection();
+        avant?.Invoke(services);
+        services.AddSingleton<IProtectionLocale>(new ProtectionLocaleFichier(Path.Combine(dossier, "cle-locale.bin")));
+        services.AddServicesApplication().AddPersistanceLocale(dossier).AddCryptoMessagerie().AddMessagerieApplication();
+        if (firebase is not null) services.AddRelaisFirebase(firebase, Path.Combine(dossier, "sessions"));
+        var fournisseur = services.BuildServiceProvider();
+        await fournisseur.MigrerBasesLocalesAsync();
+        return new PosteDeTest(dossier, fournisseur);
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        _portee.Dispose();
+        await Services.DisposeAsync();
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        try { Directory.Delete(Dossier, true); } catch (IOException) { }
+    }
+}
+
+/// <summary>Le remplaçant local de Firebase, démarré sur un port libre de la boucle locale.</summary>
+public sealed class FirebaseDeTest : IAsyncDisposable
+{
+    private FirebaseDeTest(ServeurFirebaseLocal serveur, string fichier)
+    {
+        Serveur = serveur;
+        Fichier = fichier;
+        Options = new FirebaseOptions("cle-de-test", "lanbelia-test") { UrlServeur = serveur.Adresse };
+    }
+
+    public ServeurFirebaseLocal Serveur { get; }
+    public string Fichier { get; }
+    public FirebaseOptions Options { get; }
+
+    public static async Task<FirebaseDeTest> DemarrerAsync(TimeProvider? horloge = null)
+    {
+        var fichier = Path.Combine(Path.GetTempPath(), "lanbelia-tests", Guid.NewGuid().ToString("N") + ".json");
+        Directory.CreateDirectory(Path.GetDirectoryName(fichier)!);
+        return new FirebaseDeTest(await ServeurFirebaseLocal.DemarrerAsync(fichier, horloge: horloge), fichier);
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        await Serveur.DisposeAsync();
+        File.Delete(Fichier);
+    }
+}
