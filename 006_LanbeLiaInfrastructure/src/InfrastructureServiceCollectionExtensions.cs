@@ -3,6 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using LanbeLia.Application.Abstractions;
 using LanbeLia.Application.Messagerie;
+using LanbeLia.Application.Services;
 using LanbeLia.Infrastructure.Data;
 using LanbeLia.Infrastructure.Messagerie;
 using LanbeLia.Infrastructure.Persistence;
@@ -38,6 +39,22 @@ public static class InfrastructureServiceCollectionExtensions
 
         services.TryAddSingleton<IOrganigrammeFichierStore>(new OrganigrammeFichierJsonStore(dossier));
         services.TryAddSingleton<IStockagePiecesJointes>(new StockagePiecesJointesFichiers(Path.Combine(dossier, "pieces-jointes")));
+        return services;
+    }
+
+    /// <summary>
+    /// Enregistre le relais par dossier partagé (<paramref name="racine"/>) pour les cinq services
+    /// distants ; appelé après l'enregistrement du relais Firebase, il en prend la place, l'identité
+    /// restant celle de la connexion Firebase.
+    /// </summary>
+    public static IServiceCollection AddRelaisDossierPartage(this IServiceCollection services, string racine)
+    {
+        services.AddSingleton(sp => new RelaisDossierPartage(racine, sp.GetRequiredService<TimeProvider>()));
+        services.AddSingleton<ITransportMessagerie>(sp => sp.GetRequiredService<RelaisDossierPartage>());
+        services.AddSingleton<IAnnuaireDistant>(sp => sp.GetRequiredService<RelaisDossierPartage>());
+        services.AddSingleton<IAdministrationAnnuaireDistant>(sp => sp.GetRequiredService<RelaisDossierPartage>());
+        services.AddSingleton<IReferentielDistant>(sp => sp.GetRequiredService<RelaisDossierPartage>());
+        services.AddSingleton<IPropositionsOrganigrammeDistant>(sp => sp.GetRequiredService<RelaisDossierPartage>());
         return services;
     }
 

@@ -13,7 +13,8 @@ namespace LanbeLia.Tests;
 /// <summary>
 /// Un PC de test : son dossier temporaire, la composition du programme (mêmes extensions Add…
 /// que le démarrage) et ses bases SQLite migrées. Avec <c>firebase</c>, le relais Firebase
-/// pointé sur le serveur local ; <c>avant</c> enregistre des remplaçants (horloge…) en premier.
+/// pointé sur le serveur local ; avec <c>dossierPartage</c>, le relais par dossier partagé à sa
+/// place ; <c>avant</c> enregistre des remplaçants (horloge…) en premier.
 /// </summary>
 public sealed class PosteDeTest : IAsyncDisposable
 {
@@ -32,15 +33,17 @@ public sealed class PosteDeTest : IAsyncDisposable
     /// <summary>Service de la portée du poste (comme une fenêtre du programme).</summary>
     public T Get<T>() where T : notnull => _portee.ServiceProvider.GetRequiredService<T>();
 
-    public static async Task<PosteDeTest> CreerAsync(FirebaseOptions? firebase = null, Action<IServiceCollection>? avant = null)
+    public static async Task<PosteDeTest> CreerAsync(FirebaseOptions? firebase = null, Action<IServiceCollection>? avant = null, string? dossierPartage = null, string? dossier = null)
     {
-        var dossier = Path.Combine(Path.GetTempPath(), "lanbelia-tests", Guid.NewGuid().ToString("N"));
+        // Un dossier donné rouvre un PC existant, comme un redémarrage du programme.
+        dossier ??= Path.Combine(Path.GetTempPath(), "lanbelia-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dossier);
         var services = new ServiceCollection();
         avant?.Invoke(services);
         services.AddSingleton<IProtectionLocale>(new ProtectionLocaleFichier(Path.Combine(dossier, "cle-locale.bin")));
         services.AddServicesApplication().AddPersistanceLocale(dossier).AddCryptoMessagerie().AddMessagerieApplication();
         if (firebase is not null) services.AddRelaisFirebase(firebase, Path.Combine(dossier, "sessions"));
+        if (dossierPartage is not null) services.AddRelaisDossierPartage(dossierPartage);
         var fournisseur = services.BuildServiceProvider();
         await fournisseur.MigrerBasesLocalesAsync();
         return new PosteDeTest(dossier, fournisseur);

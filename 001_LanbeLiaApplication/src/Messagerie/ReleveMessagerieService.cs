@@ -154,7 +154,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
         // When no minimum version is published, every version is accepted.
         return minimale is not null && _version.Courante < minimale
             ? $"Cette version ({_version.Courante.ToString(3)}) n'est plus acceptée "
-                + $"(minimum {minimale.ToString(3)}) : fermez puis relancez la suite "
+                + $"(minimum {minimale}) : fermez puis relancez la suite "
                 + "pour installer la mise à jour."
             : null;
     }

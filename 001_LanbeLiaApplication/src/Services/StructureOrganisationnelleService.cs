@@ -49,7 +49,10 @@ public sealed class StructureOrganisationnelleService : IStructureOrganisationne
     public async Task<StructureOrganisationnelleDto> UpdateAsync(Guid id, UpdateStructureRequest request, CancellationToken cancellationToken = default)
     {
         var structure = await ChargerAsync(id, cancellationToken);
-        if (request.ParentId == id) throw new DomainException("Une structure ne peut pas être son propre parent.");
+        // Un parent pris dans le sous-arbre de la structure fermerait une boucle.
+        if (request.ParentId is { } nouveauParent
+            && new ArbreOrganisation((await _structures.ListAsync(cancellationToken)).Select(s => (s.Id, s.ParentId))).EstDansSousArbre(id, nouveauParent))
+            throw new DomainException("Une structure ne peut pas être rattachée à elle-même ni à l'une de ses subordonnées.");
         var type = Lire<TypeStructure>(request.TypeStructure, "Type de structure");
         var parent = request.ParentId is { } parentId ? await ChargerAsync(parentId, cancellationToken) : null;
         structure.Sigle = ValiderTexte(request.Sigle, "sigle");

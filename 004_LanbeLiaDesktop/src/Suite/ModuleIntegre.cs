@@ -60,7 +60,7 @@ public sealed class ModulePlanificateur(IFenetreService fenetres) : ModuleIntegr
     public override int Ordre => 10;
 
     public override string? MotifIndisponible(ISessionUtilisateur session)
-        => Exiger(session, Accreditations.Planifier);
+        => Exiger(session, Accreditations.Planification);
 
     public override Task OuvrirAsync()
         => Fenetres.OuvrirNonModaleAsync<MainWindow, MainViewModel>(vm => vm.InitializeAsync());
@@ -76,7 +76,7 @@ public sealed class ModuleMesTaches(IFenetreService fenetres, IServiceScopeFacto
     public override int Ordre => 20;
 
     public override string? MotifIndisponible(ISessionUtilisateur s)
-        => Exiger(s, Accreditations.Planifier);
+        => Exiger(s, Accreditations.Planification);
 
     public override Task OuvrirAsync()
         => Fenetres.OuvrirNonModaleAsync<MesTachesWindow, MesTachesViewModel>(vm => vm.InitializeAsync());
@@ -85,7 +85,7 @@ public sealed class ModuleMesTaches(IFenetreService fenetres, IServiceScopeFacto
     {
         // The badge is computed outside any window, so it checks the session itself; a closed
         // session or missing Planifier right yields no badge and never touches the database.
-        if (!session.EstOuverte || !session.AAcces(Accreditations.Planifier))
+        if (!session.EstOuverte || !session.AAcces(Accreditations.Planification))
         {
             return null;
         }
@@ -132,7 +132,7 @@ public sealed class ModuleAnnuaire(IFenetreService fenetres) : ModuleIntegre(fen
     public override int Ordre => 40;
 
     public override string? MotifIndisponible(ISessionUtilisateur session)
-        => Exiger(session, Accreditations.Organigramme);
+        => Exiger(session, Accreditations.Annuaire);
 
     public override Task OuvrirAsync()
         => Fenetres.OuvrirNonModaleAsync<OrganigrammeWindow, OrganigrammeEditorViewModel>(vm => vm.InitializeAsync());
@@ -152,7 +152,7 @@ public sealed class ModuleAdministration(IFenetreService fenetres) : ModuleInteg
     /// is refused.
     /// </summary>
     public override string? MotifIndisponible(ISessionUtilisateur session)
-        => session.EstAdministrateur && session.AAcces(Accreditations.Administrer)
+        => session.EstAdministrateur && session.AAcces(Accreditations.Administration)
             ? null
             : "Réservé aux administrateurs.";
 

@@ -4,10 +4,14 @@ namespace LanbeLia.Domain.Enums;
 public enum FormatPapier
 {
     /// <summary>
-    /// Values follow declaration order, 0 to 3.
+    /// Values follow declaration order, 0 to 6.
     /// </summary>
     A4,
     A3,
     A1,
-    A0
+    A0,
+    A2,
+    A5,
+    /// <summary>Format US Legal (8,5 × 14 pouces).</summary>
+    Legal
 }

@@ -13,6 +13,9 @@ public static class PaperCatalog
         FormatPapier.A3 => new PaperSizeMm(297, 420),
         FormatPapier.A1 => new PaperSizeMm(594, 841),
         FormatPapier.A0 => new PaperSizeMm(841, 1189),
+        FormatPapier.A2 => new PaperSizeMm(420, 594),
+        FormatPapier.A5 => new PaperSizeMm(148, 210),
+        FormatPapier.Legal => new PaperSizeMm(215.9, 355.6),
         _ => new PaperSizeMm(210, 297),
     };
 

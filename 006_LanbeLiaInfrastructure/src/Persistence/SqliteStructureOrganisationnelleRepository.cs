@@ -38,7 +38,8 @@ public sealed class SqliteStructureOrganisationnelleRepository : IStructureOrgan
     public async Task AddAsync(StructureOrganisationnelle structure, CancellationToken cancellationToken = default)
     {
         _db.Structures.Add(structure);
-        await _db.SaveChangesAsync(cancellationToken);
+        try { await _db.SaveChangesAsync(cancellationToken); }
+        finally { _db.Entry(structure).State = EntityState.Detached; }
     }
 
     public Task UpdateAsync(StructureOrganisationnelle structure, CancellationToken cancellationToken = default)
@@ -78,6 +79,9 @@ public sealed class SqliteStructureOrganisationnelleRepository : IStructureOrgan
         existing.ParentId = structure.ParentId;
         existing.EstActive = structure.EstActive;
         existing.OrdreAffichage = structure.OrdreAffichage;
+        existing.Rattachement = structure.Rattachement;
+        existing.Cote = structure.Cote;
+        existing.EmpilementVerticalFeuilles = structure.EmpilementVerticalFeuilles;
         return existing;
     }
 

@@ -104,7 +104,7 @@ public partial class DemandeCompteViewModel(
         try
         {
             // The remote calls below need this connection and the local session opened just above.
-            await connexion.ConnecterAsync(compteId, identifiant, secrets.MotDePasseDistant, mettreEnCache: true);
+            await connexion.ConnecterAsync(compteId, identifiant, secrets.MotDePasseDistant, creerSiAbsent: true);
             var uid = identite.UtilisateurIdCourant
                       ?? throw new InvalidOperationException("Connexion en ligne incomplète.");
 

@@ -9,6 +9,7 @@ public partial class DemandeCompteWindow : Window
     public DemandeCompteWindow()
     {
         InitializeComponent();
+        LanbeLia.Desktop.Suite.Dialogues.Attacher(this);
     }
 
     /// <summary>
