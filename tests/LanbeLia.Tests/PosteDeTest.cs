@@ -85,3 +85,13 @@ public sealed class FirebaseDeTest : IAsyncDisposable
         File.Delete(Fichier);
     }
 }
+
+/// <summary>Horloge de test, partagée par les PC et le remplaçant de Firebase : n'avance que sur demande.</summary>
+public sealed class HorlogeDeTest : TimeProvider
+{
+    private DateTimeOffset _maintenant = DateTimeOffset.UtcNow;
+
+    public override DateTimeOffset GetUtcNow() => _maintenant;
+
+    public void Avancer(TimeSpan duree) => _maintenant += duree;
+}

@@ -40,8 +40,8 @@ public sealed class ConnexionFirebaseTests
     [Fact]
     public async Task Jeton_expire_est_rafraichi_avant_l_appel_ou_apres_un_401()
     {
-        var horlogePoste = new HorlogeManuelle();
-        var horlogeServeur = new HorlogeManuelle();
+        var horlogePoste = new HorlogeDeTest();
+        var horlogeServeur = new HorlogeDeTest();
         await using var fb = await FirebaseDeTest.DemarrerAsync(horlogeServeur);
         await using var pc = await PosteAsync(fb, horlogePoste);
         var uid = await EnLigneAsync(pc, "agent@plan.example");

@@ -12,16 +12,6 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace LanbeLia.Tests.Cloud;
 
-/// <summary>Horloge qui n'avance que sur demande.</summary>
-public sealed class HorlogeManuelle : TimeProvider
-{
-    private DateTimeOffset _maintenant = DateTimeOffset.UtcNow;
-
-    public override DateTimeOffset GetUtcNow() => _maintenant;
-
-    public void Avancer(TimeSpan duree) => _maintenant += duree;
-}
-
 /// <summary>
 /// Mise en place commune des tests du relais Firebase : des PC reliés au remplaçant local, des
 /// comptes sur le poste amorcé par les migrations, et les retouches d'un opérateur dans le fichier

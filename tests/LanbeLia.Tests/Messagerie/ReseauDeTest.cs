@@ -15,16 +15,6 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace LanbeLia.Tests.Messagerie;
 
-/// <summary>Horloge de test, partagée par les PC et le remplaçant de Firebase : n'avance que sur demande.</summary>
-public sealed class HorlogeDeTest : TimeProvider
-{
-    private DateTimeOffset _maintenant = DateTimeOffset.UtcNow;
-
-    public override DateTimeOffset GetUtcNow() => _maintenant;
-
-    public void Avancer(TimeSpan duree) => _maintenant += duree;
-}
-
 /// <summary>
 /// Des PC reliés par un relais : le remplaçant de Firebase porte toujours l'identité ; avec
 /// <see cref="DossierPartage"/>, le relais par dossier partagé prend la place du relais Firebase.
