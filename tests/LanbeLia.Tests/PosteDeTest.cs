@@ -1,7 +1,11 @@
+using LanbeLia.Application.Abstractions;
 using LanbeLia.Application.Messagerie;
 using LanbeLia.Application.Messagerie.Crypto;
 using LanbeLia.Application.Services;
 using LanbeLia.Cloud;
+using LanbeLia.Domain.Enums;
+using LanbeLia.Domain.Models;
+using LanbeLia.Domain.Securite;
 using LanbeLia.Infrastructure;
 using LanbeLia.Infrastructure.Crypto;
 using LanbeLia.Stubs;
@@ -18,6 +22,9 @@ namespace LanbeLia.Tests;
 /// </summary>
 public sealed class PosteDeTest : IAsyncDisposable
 {
+    /// <summary>Itérations PBKDF2 des tests.</summary>
+    public const int Iterations = 1_000;
+
     private readonly IServiceScope _portee;
 
     private PosteDeTest(string dossier, ServiceProvider services)
@@ -40,6 +47,8 @@ public sealed class PosteDeTest : IAsyncDisposable
         Directory.CreateDirectory(dossier);
         var services = new ServiceCollection();
         avant?.Invoke(services);
+        services.AddSingleton(new OptionsSecurite(Iterations));
+        services.AddSingleton<ICoffreCles>(new CoffreCles(Iterations));
         services.AddSingleton<IProtectionLocale>(new ProtectionLocaleFichier(Path.Combine(dossier, "cle-locale.bin")));
         services.AddServicesApplication().AddPersistanceLocale(dossier).AddCryptoMessagerie().AddMessagerieApplication();
         if (firebase is not null) services.AddRelaisFirebase(firebase, Path.Combine(dossier, "sessions"));
@@ -47,6 +56,29 @@ public sealed class PosteDeTest : IAsyncDisposable
         var fournisseur = services.BuildServiceProvider();
         await fournisseur.MigrerBasesLocalesAsync();
         return new PosteDeTest(dossier, fournisseur);
+    }
+
+    /// <summary>
+    /// Ajoute un compte local sur <paramref name="posteId"/> et le connecte comme l'écran de
+    /// connexion ; la connexion doit réussir.
+    /// </summary>
+    public async Task<CompteUtilisateur> ConnecterCompteAsync(string identifiant, string motDePasse, Guid posteId,
+        NiveauAdministration niveau = NiveauAdministration.Aucun, Guid? compteId = null)
+    {
+        var compte = new CompteUtilisateur
+        {
+            Id = compteId ?? Guid.NewGuid(),
+            Identifiant = identifiant,
+            NomAffiche = identifiant.ToUpperInvariant(),
+            Grade = "Capitaine",
+            HashMotDePasse = MotDePasseHasher.Hacher(motDePasse, Iterations),
+            PosteEmploiId = posteId,
+            NiveauAdministration = niveau,
+        };
+        await Get<ICompteUtilisateurRepository>().AddAsync(compte);
+        var resultat = await Get<IAuthentificationService>().ConnecterAsync(identifiant, motDePasse);
+        Assert.True(resultat.Succes, resultat.Message);
+        return compte;
     }
 
     public async ValueTask DisposeAsync()

@@ -1,12 +1,7 @@
 using System.Text.Json.Nodes;
-using LanbeLia.Application.Abstractions;
 using LanbeLia.Application.Messagerie;
-using LanbeLia.Application.Messagerie.Crypto;
-using LanbeLia.Application.Services;
 using LanbeLia.Domain.Enums;
 using LanbeLia.Domain.Models;
-using LanbeLia.Domain.Securite;
-using LanbeLia.Infrastructure.Crypto;
 using LanbeLia.Infrastructure.Data;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -21,33 +16,17 @@ internal static class RelaisDeTest
 {
     public const string MotDePasse = "Ancien-Mot-2024";
 
-    /// <summary>PC relié au remplaçant ; hachages allégés (mêmes règles, tests plus rapides).</summary>
+    /// <summary>PC relié au remplaçant.</summary>
     public static Task<PosteDeTest> PosteAsync(FirebaseDeTest fb, TimeProvider? horloge = null, string? dossier = null)
         => PosteDeTest.CreerAsync(fb.Options, s =>
         {
-            s.AddSingleton(new OptionsSecurite(1_000));
-            s.AddSingleton<ICoffreCles>(new CoffreCles(1_000));
             if (horloge is not null) s.AddSingleton(horloge);
         }, dossier: dossier);
 
     /// <summary>Compte local sur le poste amorcé, connecté comme depuis l'écran de connexion.</summary>
-    public static async Task<CompteUtilisateur> ConnecterAsync(PosteDeTest pc, string identifiant,
+    public static Task<CompteUtilisateur> ConnecterAsync(PosteDeTest pc, string identifiant,
         NiveauAdministration niveau = NiveauAdministration.Aucun)
-    {
-        var compte = new CompteUtilisateur
-        {
-            Identifiant = identifiant,
-            NomAffiche = "Agent " + identifiant,
-            Grade = "Capitaine",
-            HashMotDePasse = MotDePasseHasher.Hacher(MotDePasse, 1_000),
-            PosteEmploiId = PlanificationSeedIds.PosteChefDivisionOperations,
-            NiveauAdministration = niveau,
-        };
-        await pc.Get<ICompteUtilisateurRepository>().AddAsync(compte);
-        var resultat = await pc.Get<IAuthentificationService>().ConnecterAsync(identifiant, MotDePasse);
-        Assert.True(resultat.Succes, resultat.Message);
-        return compte;
-    }
+        => pc.ConnecterCompteAsync(identifiant, MotDePasse, PlanificationSeedIds.PosteChefDivisionOperations, niveau);
 
     /// <summary>Compte local connecté puis session en ligne ouverte (compte distant créé) ; rend l'uid.</summary>
     public static async Task<string> EnLigneAsync(PosteDeTest pc, string identifiant,

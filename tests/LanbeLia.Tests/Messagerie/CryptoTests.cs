@@ -1,6 +1,4 @@
 using LanbeLia.Application.Messagerie.Crypto;
-using LanbeLia.Infrastructure.Crypto;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace LanbeLia.Tests.Messagerie;
 
@@ -50,7 +48,7 @@ public sealed class CryptoTests
     [Fact]
     public async Task Le_coffre_ne_s_ouvre_qu_avec_le_mot_de_passe_la_cle_de_secours_et_le_proprietaire()
     {
-        await using var pc = await PosteDeTest.CreerAsync(avant: s => s.AddSingleton<ICoffreCles>(new CoffreCles(1_000)));
+        await using var pc = await PosteDeTest.CreerAsync();
         var coffre = pc.Get<ICoffreCles>();
         var trousseau = pc.Get<ICryptoMessagerie>().GenererTrousseau().Prive;
         var secrets = coffre.Deriver("Mot-de-passe-été", "Alpha", "projet");

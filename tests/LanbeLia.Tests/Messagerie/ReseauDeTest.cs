@@ -1,14 +1,9 @@
 using System.Text.Json.Nodes;
-using LanbeLia.Application.Abstractions;
 using LanbeLia.Application.Messagerie;
-using LanbeLia.Application.Messagerie.Crypto;
 using LanbeLia.Application.Services;
 using LanbeLia.Contracts.Messagerie;
 using LanbeLia.Contracts.Organigramme;
 using LanbeLia.Domain.Enums;
-using LanbeLia.Domain.Models;
-using LanbeLia.Domain.Securite;
-using LanbeLia.Infrastructure.Crypto;
 using LanbeLia.Infrastructure.Data;
 using LanbeLia.Stubs.FirebaseLocal;
 using Microsoft.Extensions.DependencyInjection;
@@ -60,12 +55,8 @@ public sealed class ReseauDeTest : IAsyncDisposable
     public async Task<PosteDeTest> PosteAsync(string identifiant, Guid posteId,
         NiveauAdministration niveau = NiveauAdministration.Aucun, Guid? compteId = null, string motDePasse = MotDePasse)
     {
-        var pc = await PosteDeTest.CreerAsync(Serveur.Options, services =>
-        {
-            services.AddSingleton<TimeProvider>(Horloge);
-            services.AddSingleton(new OptionsSecurite(1_000));
-            services.AddSingleton<ICoffreCles>(new CoffreCles(1_000));
-        }, DossierPartage);
+        var pc = await PosteDeTest.CreerAsync(Serveur.Options,
+            services => services.AddSingleton<TimeProvider>(Horloge), DossierPartage);
         _postes.Add(pc);
 
         var document = await pc.Get<IOrganigrammeService>().ExporterDepuisBaseAsync();
@@ -80,17 +71,7 @@ public sealed class ReseauDeTest : IAsyncDisposable
         };
         Assert.True((await pc.Get<IOrganigrammeImportService>().ImporterAsync(document)).EstApplique);
 
-        await pc.Get<ICompteUtilisateurRepository>().AddAsync(new CompteUtilisateur
-        {
-            Id = compteId ?? Guid.NewGuid(),
-            Identifiant = identifiant,
-            NomAffiche = identifiant.ToUpperInvariant(),
-            Grade = "Capitaine",
-            HashMotDePasse = MotDePasseHasher.Hacher(motDePasse, 1_000),
-            PosteEmploiId = posteId,
-            NiveauAdministration = niveau,
-        });
-        Assert.True((await pc.Get<IAuthentificationService>().ConnecterAsync(identifiant, motDePasse)).Succes);
+        await pc.ConnecterCompteAsync(identifiant, motDePasse, posteId, niveau, compteId);
         return pc;
     }
 

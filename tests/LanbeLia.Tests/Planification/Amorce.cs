@@ -6,25 +6,17 @@ using LanbeLia.Domain.Models;
 using LanbeLia.Domain.Securite;
 using LanbeLia.Infrastructure.Data;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace LanbeLia.Tests.Planification;
 
 /// <summary>
-/// Mise en place commune : un PC de test au hachage allégé, la session du super-administrateur
+/// Mise en place commune : la session du super-administrateur
 /// (aucun compte n'existe sur une base neuve), des postes et des comptes sur l'organigramme
 /// amorcé par les migrations.
 /// </summary>
 internal static class Amorce
 {
     public const string MotDePasse = "Xq7!Plan-Annuel-26";
-
-    /// <summary>
-    /// Sans <paramref name="firebase"/>, le relais en ligne manque : la connexion (qui le consulte
-    /// pour un compte inconnu et lui propage un changement de mot de passe) en a besoin.
-    /// </summary>
-    public static Task<PosteDeTest> CreerAsync(LanbeLia.Cloud.FirebaseOptions? firebase = null)
-        => PosteDeTest.CreerAsync(firebase, s => s.AddSingleton(new OptionsSecurite(1000)));
 
     public static void OuvrirSuperAdmin(PosteDeTest pc)
         => pc.Get<ISessionUtilisateur>().Ouvrir(PlanificationSeedIds.PosteChefDivisionOperations, Guid.NewGuid(),

@@ -31,7 +31,7 @@ public sealed class ComptesTests
 
     private static async Task<Bureau> BureauAsync()
     {
-        var pc = await Amorce.CreerAsync();
+        var pc = await PosteDeTest.CreerAsync();
         var chefEm = await Amorce.AjouterPosteAsync(pc, "EMAA-EM-CHEF", PlanificationSeedIds.EmaaEtatMajor, chef: true);
         var offDops = await Amorce.AjouterPosteAsync(pc, "DOPS-OFF", PlanificationSeedIds.EmaaDivisionOperations);
         var offDiaa = await Amorce.AjouterPosteAsync(pc, "DIAA-OFF", PlanificationSeedIds.Diaa);
@@ -66,7 +66,7 @@ public sealed class ComptesTests
     [Fact]
     public async Task Creation_d_un_compte_sur_un_poste_de_chef()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         Amorce.OuvrirSuperAdmin(pc);
 
         var cree = await pc.Get<ICompteUtilisateurService>().CreerAsync(new CreerCompteRequest

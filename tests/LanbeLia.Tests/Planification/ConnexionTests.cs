@@ -13,7 +13,7 @@ public sealed class ConnexionTests
     /// <summary>Base neuve, un compte sans niveau attribué sur le poste (chef) amorcé ; session fermée.</summary>
     private static async Task<PosteDeTest> AvecUnCompteAsync(FirebaseDeTest firebase)
     {
-        var pc = await Amorce.CreerAsync(firebase.Options);
+        var pc = await PosteDeTest.CreerAsync(firebase.Options);
         Assert.False(await pc.Get<IAuthentificationService>().ExisteCompteAsync());
         Amorce.OuvrirSuperAdmin(pc);
         await Amorce.CreerCompteAsync(pc, Chef, PlanificationSeedIds.PosteChefDivisionOperations);

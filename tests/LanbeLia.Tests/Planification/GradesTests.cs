@@ -10,7 +10,7 @@ public sealed class GradesTests
     [Fact]
     public async Task Liste_des_grades_officiels_classes_par_categorie()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
 
         var grades = await pc.Get<IGradeService>().ListerAsync();
 
@@ -23,7 +23,7 @@ public sealed class GradesTests
     [Fact]
     public async Task Un_grade_personnalise_ajoute_est_liste_et_reconnu()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         Amorce.OuvrirSuperAdmin(pc);
         var grades = pc.Get<IGradeService>();
 
@@ -40,14 +40,14 @@ public sealed class GradesTests
     [InlineData("général d'armée aérienne", "GAA")]
     public async Task Un_grade_saisi_est_ramene_a_son_code(string saisi, string code)
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         Assert.Equal(code, await pc.Get<IGradeService>().NormaliserOuRejeterAsync(saisi));
     }
 
     [Fact]
     public async Task Grades_refuses_absents_inconnus_officiels_en_double_ou_hors_administration()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var grades = pc.Get<IGradeService>();
 
         Assert.Equal("Le grade est obligatoire.", (await Assert.ThrowsAsync<DomainException>(() => grades.NormaliserOuRejeterAsync(" "))).Message);

@@ -40,7 +40,7 @@ public sealed class LignesActiviteTests
     [Fact]
     public async Task Liste_et_lecture_des_lignes_amorcees()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var lignes = pc.Get<ILigneActiviteService>();
 
         var liste = await lignes.ListAsync();
@@ -55,7 +55,7 @@ public sealed class LignesActiviteTests
     [Fact]
     public async Task Creation_depuis_la_nomenclature_avec_ses_responsables_et_ses_trimestres()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var lignes = pc.Get<ILigneActiviteService>();
 
         var creee = await lignes.CreateAsync(Nouvelle(Dpmaa, Guid.Empty, Ba, Dpmaa) with
@@ -80,7 +80,7 @@ public sealed class LignesActiviteTests
     [Fact]
     public async Task Une_ligne_sans_mois_planifies_couvre_les_douze_mois()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var lignes = pc.Get<ILigneActiviteService>();
 
         var creee = await lignes.CreateAsync(Nouvelle() with { StructureResponsable = " Cellule libre " });
@@ -95,7 +95,7 @@ public sealed class LignesActiviteTests
     [Fact]
     public async Task Mise_a_jour_d_une_ligne_remplace_mois_cibles_suivi_et_responsables()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var lignes = pc.Get<ILigneActiviteService>();
 
         // La DIAA reste responsable, la BA cède sa place à la DPMAA.
@@ -115,7 +115,7 @@ public sealed class LignesActiviteTests
     [Fact]
     public async Task Suppression_d_une_ligne_et_de_ses_responsables()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var lignes = pc.Get<ILigneActiviteService>();
 
         await lignes.DeleteAsync(Ligne211);
@@ -127,7 +127,7 @@ public sealed class LignesActiviteTests
     [Fact]
     public async Task Lignes_refusees_sans_acteur_ni_champs_ou_sur_structure_inactive_ou_inconnue()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var lignes = pc.Get<ILigneActiviteService>();
         await pc.Get<IStructureOrganisationnelleService>().DeactivateAsync(Ba);
 

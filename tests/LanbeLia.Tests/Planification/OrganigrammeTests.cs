@@ -17,7 +17,7 @@ public sealed class OrganigrammeTests
     [Fact]
     public async Task Export_de_l_organigramme_depuis_la_base()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
 
         var document = await pc.Get<IOrganigrammeService>().ExporterDepuisBaseAsync();
 
@@ -35,7 +35,7 @@ public sealed class OrganigrammeTests
     [Fact]
     public async Task Enregistrement_puis_rechargement_du_fichier()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var organigramme = pc.Get<IOrganigrammeService>();
         var document = await organigramme.ExporterDepuisBaseAsync();
         // Le niveau d'un nœud est recalculé à l'enregistrement.
@@ -58,7 +58,7 @@ public sealed class OrganigrammeTests
     [Fact]
     public async Task Validation_du_fichier()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var organigramme = pc.Get<IOrganigrammeService>();
         var document = await organigramme.ExporterDepuisBaseAsync();
         Assert.Empty(organigramme.Valider(document));
@@ -76,7 +76,7 @@ public sealed class OrganigrammeTests
     [Fact]
     public async Task Disposition_calculee_sans_changer_les_identifiants()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var organigramme = pc.Get<IOrganigrammeService>();
         var document = await organigramme.ExporterDepuisBaseAsync();
         var aplati = document with { Noeuds = document.Noeuds.Select(n => n with { X = 0, Y = 0 }).ToList() };
@@ -92,7 +92,7 @@ public sealed class OrganigrammeTests
     [Fact]
     public async Task Import_simule_puis_applique_et_la_base_reflete_le_fichier()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var import = pc.Get<IOrganigrammeImportService>();
         var structures = pc.Get<IStructureOrganisationnelleService>();
         var document = await pc.Get<IOrganigrammeService>().ExporterDepuisBaseAsync();
@@ -126,7 +126,7 @@ public sealed class OrganigrammeTests
     [Fact]
     public async Task Import_refuse_un_fichier_invalide_en_collision_ou_qui_ecarterait_le_poste_actif()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var import = pc.Get<IOrganigrammeImportService>();
         var document = await pc.Get<IOrganigrammeService>().ExporterDepuisBaseAsync();
         Amorce.OuvrirSuperAdmin(pc);

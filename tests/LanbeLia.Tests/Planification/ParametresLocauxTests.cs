@@ -12,7 +12,7 @@ public sealed class ParametresLocauxTests
     [Fact]
     public async Task Lecture_des_parametres_locaux_amorces()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
 
         var p = await pc.Get<IParametresLocauxService>().GetAsync();
 
@@ -23,7 +23,7 @@ public sealed class ParametresLocauxTests
     [Fact]
     public async Task Mise_a_jour_des_parametres_ouvre_une_session_minimale_sur_le_poste_choisi()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var parametres = pc.Get<IParametresLocauxService>();
         var posteDiaa = await Amorce.AjouterPosteAsync(pc, "DIAA-OFF", Diaa);
 
@@ -48,7 +48,7 @@ public sealed class ParametresLocauxTests
     [Fact]
     public async Task Ouverture_de_la_session_du_poste_actif_puis_fermeture_si_le_poste_est_desactive()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var parametres = pc.Get<IParametresLocauxService>();
         var session = pc.Get<ISessionUtilisateur>();
 
@@ -67,7 +67,7 @@ public sealed class ParametresLocauxTests
     [Fact]
     public async Task Parametres_refuses_sur_structure_ou_poste_inconnu_ou_inactif()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var parametres = pc.Get<IParametresLocauxService>();
         await pc.Get<IStructureOrganisationnelleService>().DeactivateAsync(Ba);
         var inactif = await Amorce.AjouterPosteAsync(pc, "DIAA-OFF", Diaa);

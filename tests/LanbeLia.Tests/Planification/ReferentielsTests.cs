@@ -11,7 +11,7 @@ public sealed class ReferentielsTests
     [Fact]
     public async Task Parcours_de_la_nomenclature_par_parent_et_par_niveau()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var nomenclature = pc.Get<INomenclatureService>();
 
         var racines = await nomenclature.ListAsync(null);
@@ -26,7 +26,7 @@ public sealed class ReferentielsTests
     [Fact]
     public async Task Creation_d_un_element_enfant_par_la_structure_active()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var nomenclature = pc.Get<INomenclatureService>();
 
         var cree = await nomenclature.CreateEnfantAsync(new CreateElementNomenclatureRequest
@@ -42,7 +42,7 @@ public sealed class ReferentielsTests
     [Fact]
     public async Task Nomenclature_refusee_en_double_ou_par_un_auteur_du_mauvais_niveau()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var nomenclature = pc.Get<INomenclatureService>();
 
         async Task<string> Refus(Guid? parent, string segment, Guid? auteur = null)
@@ -63,7 +63,7 @@ public sealed class ReferentielsTests
     [Fact]
     public async Task Liste_et_lecture_des_postes_avec_le_sigle_de_leur_structure()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var postes = pc.Get<IPosteEmploiService>();
 
         var poste = Assert.Single(await postes.ListAsync());

@@ -15,7 +15,7 @@ public sealed class StructuresTests
     [Fact]
     public async Task Liste_et_lecture_des_structures_amorcees()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var structures = pc.Get<IStructureOrganisationnelleService>();
 
         var liste = await structures.ListAsync();
@@ -30,7 +30,7 @@ public sealed class StructuresTests
     [Fact]
     public async Task Creation_d_une_structure_sous_son_parent_apres_ses_soeurs()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var structures = pc.Get<IStructureOrganisationnelleService>();
 
         await structures.CreateAsync(new CreateStructureRequest { Sigle = "DOPS-B1", Libelle = "Bureau 1", TypeStructure = "Bureau", ParentId = EmaaDivisionOperations });
@@ -48,7 +48,7 @@ public sealed class StructuresTests
     [Fact]
     public async Task Mise_a_jour_d_une_structure_et_de_sa_disposition()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var structures = pc.Get<IStructureOrganisationnelleService>();
 
         await structures.UpdateAsync(EmaaEtatMajor, new UpdateStructureRequest
@@ -65,7 +65,7 @@ public sealed class StructuresTests
     [Fact]
     public async Task Desactivation_d_une_structure_qui_reste_listee()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var structures = pc.Get<IStructureOrganisationnelleService>();
 
         await structures.DeactivateAsync(Ba);
@@ -77,7 +77,7 @@ public sealed class StructuresTests
     [Fact]
     public async Task Deplacement_d_une_structure_parmi_ses_soeurs()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var structures = pc.Get<IStructureOrganisationnelleService>();
         async Task<IEnumerable<string>> SoeursAsync() => (await structures.ListAsync())
             .Where(s => s.ParentId == Emaa).OrderBy(s => s.OrdreAffichage).Select(s => s.Sigle);
@@ -95,7 +95,7 @@ public sealed class StructuresTests
     [Fact]
     public async Task Structures_refusees_par_les_regles_de_la_hierarchie()
     {
-        await using var pc = await Amorce.CreerAsync();
+        await using var pc = await PosteDeTest.CreerAsync();
         var structures = pc.Get<IStructureOrganisationnelleService>();
         async Task<string> Refus(Func<Task> action) => (await Assert.ThrowsAsync<DomainException>(action)).Message;
         CreateStructureRequest Nouvelle(string type, Guid? parent, string rattachement = "Subordonne", string cote = "Gauche", string sigle = "NOUV")

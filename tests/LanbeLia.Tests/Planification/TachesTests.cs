@@ -24,7 +24,7 @@ public sealed class TachesTests
 
     private static async Task<Division> DivisionAsync()
     {
-        var pc = await Amorce.CreerAsync();
+        var pc = await PosteDeTest.CreerAsync();
         var division = new Division(pc,
             await Amorce.AjouterPosteAsync(pc, "DOPS-OFF", EmaaDivisionOperations),
             await Amorce.AjouterPosteAsync(pc, "DIAA-OFF", Diaa));
