@@ -66,26 +66,20 @@ public partial class MainViewModel(
     private bool ALigne() => LigneSelectionnee is not null;
 
     [RelayCommand]
-    private Task AjouterAsync() => RunBusyAsync(async () =>
-    {
-        var editeur = ActivatorUtilities.CreateInstance<ActiviteEditorViewModel>(services);
-        await editeur.InitializeAsync(null);
-        if (Afficher<ActiviteEditorWindow>(editeur))
-        {
-            await ChargerLignesAsync();
-            Message = "Activité ajoutée.";
-        }
-    });
+    private Task AjouterAsync() => EditerAsync(null, "Activité ajoutée.");
 
     [RelayCommand(CanExecute = nameof(ALigne))]
-    private Task ModifierAsync() => RunBusyAsync(async () =>
+    private Task ModifierAsync() => EditerAsync(LigneSelectionnee, "Activité modifiée.");
+
+    /// <summary>Ouvre l'éditeur sur une nouvelle ligne (null) ou sur <paramref name="ligne"/>.</summary>
+    private Task EditerAsync(LigneActivitePlanifieeDto? ligne, string message) => RunBusyAsync(async () =>
     {
         var editeur = ActivatorUtilities.CreateInstance<ActiviteEditorViewModel>(services);
-        await editeur.InitializeAsync(LigneSelectionnee);
+        await editeur.InitializeAsync(ligne);
         if (Afficher<ActiviteEditorWindow>(editeur))
         {
             await ChargerLignesAsync();
-            Message = "Activité modifiée.";
+            Message = message;
         }
     });
 
