@@ -34,7 +34,7 @@ public sealed class AuthentificationService : IAuthentificationService
         MessageEchec + " Si vous vous connectez pour la première fois sur ce PC, "
         + "vérifiez la connexion Internet : votre compte est vérifié en ligne.";
 
-    private const string ComptePromu = "administrateur@plan.example";
+    private const string ComptePromu = PolitiqueComptes.IdentifiantSuperAdministrateur;
 
     private readonly ICompteUtilisateurRepository _comptes;
     private readonly IPosteEmploiRepository _postes;

@@ -54,7 +54,7 @@ public sealed class GradeService : IGradeService
         if (!_session.EstAdministrateur)
             throw new DomainException("Réservé aux administrateurs.");
 
-        var grade = CatalogueGrades.CreerPersonnalise(code, libelle);
+        var grade = CatalogueGrades.CreerPersonnalise(code, libelle, Domain.Enums.CategorieGrade.Personnalise);
         // The lookup uses the code returned by CreerPersonnalise, not the raw input, so the
         // duplicate check and the stored row see the same code.
         if (await _depot.GetByCodeAsync(grade.Code, cancellationToken) is not null)

@@ -30,7 +30,7 @@ public sealed class StructureOrganisationnelleService : IStructureOrganisationne
         var structure = new StructureOrganisationnelle
         {
             Id = Guid.NewGuid(),
-            Sigle = ValiderTexte(request.Sigle, "sigle"),
+            Sigle = ValiderTexte(request.Sigle, "sigle").ToUpperInvariant(),
             Libelle = ValiderTexte(request.Libelle, "libellé"),
             TypeStructure = type,
             Niveau = HierarchyRules.NiveauPour(type, parent),
@@ -55,7 +55,7 @@ public sealed class StructureOrganisationnelleService : IStructureOrganisationne
             throw new DomainException("Une structure ne peut pas être rattachée à elle-même ni à l'une de ses subordonnées.");
         var type = Lire<TypeStructure>(request.TypeStructure, "Type de structure");
         var parent = request.ParentId is { } parentId ? await ChargerAsync(parentId, cancellationToken) : null;
-        structure.Sigle = ValiderTexte(request.Sigle, "sigle");
+        structure.Sigle = ValiderTexte(request.Sigle, "sigle").ToUpperInvariant();
         structure.Libelle = ValiderTexte(request.Libelle, "libellé");
         structure.TypeStructure = type;
         structure.Niveau = HierarchyRules.NiveauPour(type, parent);

@@ -199,10 +199,11 @@ public static class OrganigrammeLayout
         if (!enfantsAppui.TryGetValue(parentId, out var kids)) return 0;
         var cote = kids.Where(a => a.CoteGauche == gauche).ToList();
         if (cote.Count == 0) return 0;
-        double max = 0;
+        // Placer lays a side's structures next to each other, half a horizontal gap apart.
+        double somme = 0;
         foreach (var a in cote)
-            max = Math.Max(max, CalculerLargeur(a.Id, enfantsSubordonnes, enfantsAppui, largeurs, hauteursSousArbre, o, chemin, parId));
-        return max + o.EcartAppui;
+            somme += CalculerLargeur(a.Id, enfantsSubordonnes, enfantsAppui, largeurs, hauteursSousArbre, o, chemin, parId);
+        return somme + (o.EcartHorizontal * 0.5) * (cote.Count - 1) + o.EcartAppui;
     }
 
     private static double HauteurBandeAppui(
@@ -235,8 +236,8 @@ public static class OrganigrammeLayout
         // Support nodes start half a card-plus-gap below the parent's top, so they sit level with
         // the middle of the parent card.
         var yEnfant = y + (hauteurCarte + o.EcartVertical) / 2;
-        double larGauche = appuiGauche.Count == 0 ? 0 : appuiGauche.Max(a => largeurs[a.Id]) + o.EcartAppui;
-        double larDroite = appuiDroite.Count == 0 ? 0 : appuiDroite.Max(a => largeurs[a.Id]) + o.EcartAppui;
+        double larGauche = appuiGauche.Count == 0 ? 0 : appuiGauche.Sum(a => largeurs[a.Id]) + (o.EcartHorizontal * 0.5) * (appuiGauche.Count - 1) + o.EcartAppui;
+        double larDroite = appuiDroite.Count == 0 ? 0 : appuiDroite.Sum(a => largeurs[a.Id]) + (o.EcartHorizontal * 0.5) * (appuiDroite.Count - 1) + o.EcartAppui;
 
         double curseurGauche = debut;
         foreach (var a in appuiGauche)

@@ -28,8 +28,8 @@ public static class MoisPlanifiesCodec
             return TousLesMois;
 
         // Index + 1 maps position to the enum, which assumes the months are numbered 1 to 12 in
-        // calendar order.
-        return string.Join(',', AnnualLabels.Where((_, index) => set.Contains((PeriodiciteMois)(index + 1))));
+        // calendar order. The initials repeat, so every slot is written ("-" for a month left out).
+        return string.Join(',', AnnualLabels.Select((label, index) => set.Contains((PeriodiciteMois)(index + 1)) ? label : "-"));
     }
 
     public static HashSet<PeriodiciteMois> Deserialize(string? moisPlanifies)
@@ -46,14 +46,14 @@ public static class MoisPlanifiesCodec
             return result;
         }
 
-        // With exactly twelve tokens the string is treated as positional, one slot per month, and
-        // any non-blank token marks that month regardless of its text.
+        // With exactly twelve tokens the string is positional, one slot per month, and any token
+        // other than "-" marks that month regardless of its text.
         var tokens = moisPlanifies.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
         if (tokens.Length == AnnualLabels.Length)
         {
             for (var i = 0; i < AnnualLabels.Length; i++)
             {
-                if (!string.IsNullOrWhiteSpace(tokens[i]))
+                if (tokens[i] != "-")
                     result.Add((PeriodiciteMois)(i + 1));
             }
             return result;

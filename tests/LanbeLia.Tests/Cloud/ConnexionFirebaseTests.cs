@@ -109,6 +109,16 @@ public sealed class ConnexionFirebaseTests
         Assert.Equal(compteId, recopie!.Id);
         Assert.True(MotDePasseHasher.Verifier(MotDePasse, recopie.HashMotDePasse));
         Assert.Equal(uid, pc.Get<IIdentiteMessagerie>().UtilisateurIdCourant);
+
+        // L'identité réservée, SuperAdmin dans l'annuaire en ligne, le reste une fois recopiée.
+        await using var autre = await PosteAsync(fb);
+        var reserve = await ActiverAsync(autre, PolitiqueComptes.IdentifiantSuperAdministrateur);
+        ModifierDocument(fb, "annuaire/" + reserve, f =>
+        {
+            f["actif"] = new JsonObject { ["booleanValue"] = true };
+            f["niveauAdministration"] = new JsonObject { ["stringValue"] = "SuperAdmin" };
+        });
+        Assert.Equal("SuperAdmin", (await auth.ConnecterAsync(PolitiqueComptes.IdentifiantSuperAdministrateur, MotDePasse)).NiveauAdministration);
     }
 
     [Fact]

@@ -10,11 +10,18 @@ public sealed class PlanificationTests
     public void Serialize_ecrit_les_initiales_dans_l_ordre_du_calendrier_et_se_relit()
     {
         var texte = MoisPlanifiesCodec.Serialize([Oct, Fev, Avr, Fev]);
-        Assert.Equal("F,A,O", texte);
+        Assert.Equal("-,F,-,A,-,-,-,-,-,O,-,-", texte);
         Assert.Equal([Fev, Avr, Oct], MoisPlanifiesCodec.Deserialize(texte).Order());
         Assert.Equal(MoisPlanifiesCodec.TousLesMois, MoisPlanifiesCodec.Serialize(Enum.GetValues<PeriodiciteMois>().Reverse()));
         Assert.Equal(string.Empty, MoisPlanifiesCodec.Serialize([]));
     }
+
+    [Theory]
+    [InlineData(Juil)]
+    [InlineData(Jan, Avr, Juil, Oct)]
+    [InlineData(Mai, Juin)]
+    public void Serialize_se_relit_quand_les_initiales_se_repetent(params PeriodiciteMois[] mois)
+        => Assert.Equal(mois, MoisPlanifiesCodec.Deserialize(MoisPlanifiesCodec.Serialize(mois)).Order());
 
     [Theory]
     [InlineData(" j , f ,m ", Jan, Fev, Mar)]

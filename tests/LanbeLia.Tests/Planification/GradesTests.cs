@@ -30,7 +30,8 @@ public sealed class GradesTests
         var ajoute = await grades.AjouterPersonnaliseAsync(" xpl ", "Expert pilote");
 
         Assert.Equal(("XPL", true), (ajoute.Code, ajoute.EstPersonnalise));
-        Assert.Contains(await grades.ListerAsync(), g => g is { Code: "XPL", Libelle: "Expert pilote", EstPersonnalise: true });
+        // Listé après tous les grades officiels, sous sa propre catégorie.
+        Assert.True(await grades.ListerAsync() is [.., { Code: "XPL", Libelle: "Expert pilote", CategorieLibelle: "Grades personnalisés", EstPersonnalise: true }]);
         Assert.Equal("XPL", await grades.NormaliserOuRejeterAsync("xpl"));
     }
 

@@ -125,6 +125,8 @@ public sealed class StructuresTests
         // Un sigle déjà pris est refusé par la base, sans gêner la création suivante.
         await Assert.ThrowsAnyAsync<Exception>(() => structures.CreateAsync(Nouvelle("Bureau", EmaaDivisionOperations, sigle: "BA")));
         await structures.CreateAsync(Nouvelle("Bureau", EmaaDivisionOperations, sigle: "B3"));
+        // Le sigle est gardé en majuscules, comme dans l'organigramme : « b3 » est le même.
+        await Assert.ThrowsAnyAsync<Exception>(() => structures.CreateAsync(Nouvelle("Bureau", EmaaDivisionOperations, sigle: "b3")));
         Assert.Equal(13, (await structures.ListAsync()).Count);
         Assert.Equal((Guid?)b1.Id, (await structures.GetByIdAsync(b2.Id)).ParentId);
     }

@@ -90,10 +90,9 @@ public partial class DemandeCompteViewModel(
         if (identifiant == "compte.defaut@exemple.example")
         { Message = "Ce compte existe déjà : connectez-vous directement."; return; }
 
-        // Accepts either a label or a code; an unresolved grade throws and RunBusyAsync shows the
-        // message.
-        var grade = CatalogueGrades.ResoudreCodeDepuisLibelleOuCode(Grade)
-                    ?? throw new InvalidOperationException("Grade inconnu.");
+        // Accepts either a label or a code, custom grades included; an unresolved grade throws and
+        // RunBusyAsync shows the message.
+        var grade = await grades.NormaliserOuRejeterAsync(Grade);
         var compteId = Guid.NewGuid();
         // Secrets are derived from the password and the normalised identifier, so the same typed
         // identifier in another case yields the same keys.
