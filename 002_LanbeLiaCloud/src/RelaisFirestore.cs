@@ -67,7 +67,20 @@ public sealed class RelaisFirestore : ITransportMessagerie, IAnnuaireDistant, IA
             }
         }
 
-        await _client.ValiderAsync(ecritures, cancellationToken);
+        try
+        {
+            await _client.ValiderAsync(ecritures, cancellationToken);
+        }
+        catch (InvalidOperationException)
+        {
+            // Refused because this message of ours is already there: an earlier deposit went
+            // through and its answer was lost. The commit is all or nothing, so its blocks went
+            // with it, and the message counts as deposited.
+            if (ValeursFirestore.LireTexte(await _client.LireAsync(racine, cancellationToken), "expediteurId") != message.ExpediteurId)
+            {
+                throw;
+            }
+        }
     }
 
     public async Task<IReadOnlyList<MessageDistant>> ReleverAsync(

@@ -18,7 +18,7 @@ namespace LanbeLia.Tests;
 /// Un PC de test : son dossier temporaire, la composition du programme (mêmes extensions Add…
 /// que le démarrage) et ses bases SQLite migrées. Avec <c>firebase</c>, le relais Firebase
 /// pointé sur le serveur local ; avec <c>dossierPartage</c>, le relais par dossier partagé à sa
-/// place ; <c>avant</c> enregistre des remplaçants (horloge…) en premier.
+/// place ; <c>avant</c> enregistre des remplaçants (horloge…) en premier, <c>apres</c> en dernier.
 /// </summary>
 public sealed class PosteDeTest : IAsyncDisposable
 {
@@ -40,7 +40,7 @@ public sealed class PosteDeTest : IAsyncDisposable
     /// <summary>Service de la portée du poste (comme une fenêtre du programme).</summary>
     public T Get<T>() where T : notnull => _portee.ServiceProvider.GetRequiredService<T>();
 
-    public static async Task<PosteDeTest> CreerAsync(FirebaseOptions? firebase = null, Action<IServiceCollection>? avant = null, string? dossierPartage = null, string? dossier = null)
+    public static async Task<PosteDeTest> CreerAsync(FirebaseOptions? firebase = null, Action<IServiceCollection>? avant = null, string? dossierPartage = null, string? dossier = null, Action<IServiceCollection>? apres = null)
     {
         // Un dossier donné rouvre un PC existant, comme un redémarrage du programme.
         dossier ??= Path.Combine(Path.GetTempPath(), "lanbelia-tests", Guid.NewGuid().ToString("N"));
@@ -53,6 +53,7 @@ public sealed class PosteDeTest : IAsyncDisposable
         services.AddServicesApplication().AddPersistanceLocale(dossier).AddCryptoMessagerie().AddMessagerieApplication();
         if (firebase is not null) services.AddRelaisFirebase(firebase, Path.Combine(dossier, "sessions"));
         if (dossierPartage is not null) services.AddRelaisDossierPartage(dossierPartage);
+        apres?.Invoke(services);
         var fournisseur = services.BuildServiceProvider();
         await fournisseur.MigrerBasesLocalesAsync();
         return new PosteDeTest(dossier, fournisseur);

@@ -414,13 +414,15 @@ public sealed class MessagerieService : IMessagerieService
     }
 
     /// <summary>
-    /// A cancellation only counts as a network failure when the caller's token was not cancelled,
-    /// so an HttpClient timeout keeps the message queued while a real user cancellation still
-    /// propagates. Any other exception type is a refusal and is never swallowed here.
+    /// A cancellation counts as a network failure when its own token was not cancelled, or when it
+    /// carries a TimeoutException, which is how HttpClient reports its timeout; so a timeout keeps
+    /// the message queued while a cancellation asked by the caller still propagates. Any other
+    /// exception type is a refusal and is never swallowed here.
     /// </summary>
     internal static bool EstPanneReseau(Exception ex) => ex is HttpRequestException
         or IOException or TimeoutException
-        or TaskCanceledException { CancellationToken.IsCancellationRequested: false };
+        or TaskCanceledException { CancellationToken.IsCancellationRequested: false }
+        or TaskCanceledException { InnerException: TimeoutException };
 
     private async Task<MessageLocal> ChargerAsync(Guid id, CancellationToken cancellationToken) =>
         await _depot.GetAsync(_contexte.CompteId, id, cancellationToken)

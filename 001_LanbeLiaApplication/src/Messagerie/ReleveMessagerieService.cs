@@ -288,14 +288,20 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
         }
     }
 
-    /// <summary>Traite un message relevé : ignoré s'il est déjà en base, sinon reçu, rangé, compté,
-    /// et accusé à l'expéditeur sauf quarantaine ou auto-copie.</summary>
+    /// <summary>Traite un message relevé : ignoré s'il est déjà en base hors quarantaine, sinon reçu,
+    /// rangé, compté, et accusé à l'expéditeur sauf quarantaine ou auto-copie.</summary>
     private async Task TraiterMessageAsync(LanbeLia.Application.Messagerie.Crypto.MessageChiffre message,
         Contexte contexte, Avancement avancement, CancellationToken cancellationToken)
     {
-        if (await _depot.ExisteAsync(_contexte.CompteId, message.MessageId, cancellationToken))
+        if (await _depot.GetParMessageIdAsync(_contexte.CompteId, message.MessageId, cancellationToken) is { } deja)
         {
-            return;
+            // A copy held in quarantine is received again (a new key may have been accepted since).
+            if (deja.Dossier != LanbeLia.Domain.Messagerie.DossierMessage.Quarantaine)
+            {
+                return;
+            }
+
+            await _depot.SupprimerAsync(_contexte.CompteId, deja.Id, cancellationToken);
         }
 
         LanbeLia.Domain.Messagerie.MessageLocal local = await RecevoirAsync(message, contexte, cancellationToken);

@@ -122,7 +122,9 @@ public sealed class SqliteMessagerieRepository : IMessagerieRepository
 
     /// <summary>
     /// Messages envoyés créés dans <c>[envoyesApres; envoyesAvant[</c> dont au
-    /// moins un destinataire est encore à l'état envoyé (aucun accusé reçu).
+    /// moins un destinataire est encore à l'état envoyé (aucun accusé reçu). Les copies
+    /// relevées du relais (après une restauration) portent une date de réception : leurs
+    /// accusés sont allés au PC d'origine, elles n'attendent rien.
     /// </summary>
     public async Task<IReadOnlyList<MessageLocal>> ListerEnSouffranceAsync(
         Guid compteId, DateTime envoyesApres, DateTime envoyesAvant,
@@ -130,6 +132,7 @@ public sealed class SqliteMessagerieRepository : IMessagerieRepository
         => await Messages(compteId)
             .Where(
                 m => m.Dossier == DossierMessage.Envoyes
+                    && m.DateReception == null
                     && m.DateCreation >= envoyesApres
                     && m.DateCreation < envoyesAvant
                     && m.Destinataires.Any(d => d.Etat == EtatDistribution.Envoye))

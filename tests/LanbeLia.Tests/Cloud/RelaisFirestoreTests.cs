@@ -130,8 +130,10 @@ public sealed class RelaisFirestoreTests
         Assert.Empty(await transport.ReleverAsync("destinataire", releve.DeposeLe.AddSeconds(1)));
         Assert.Single(await transport.ReleverAsync("destinataire", releve.DeposeLe));
 
-        // Un second dépôt du même message est refusé (409) ; la purge des expirés efface message et blocs.
-        await Assert.ThrowsAsync<InvalidOperationException>(() => transport.DeposerAsync(message, []));
+        // Un second dépôt du même message (réponse du premier perdue) vaut dépôt ; sous un autre
+        // expéditeur, il reste refusé (409). La purge des expirés efface message et blocs.
+        await transport.DeposerAsync(message, []);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => transport.DeposerAsync(message with { ExpediteurId = "autre" }, []));
         Assert.Equal(0, await transport.PurgerExpiresAsync(uid, releve.DeposeLe));
         Assert.Equal(1, await transport.PurgerExpiresAsync(uid, releve.DeposeLe.AddSeconds(1)));
         Assert.Empty(await transport.ReleverAsync("destinataire", null));

@@ -1,5 +1,6 @@
+using System.Text.Json.Nodes;
+using LanbeLia.Application.Abstractions;
 using LanbeLia.Application.Messagerie;
-using LanbeLia.Application.Messagerie.Crypto;
 using LanbeLia.Domain.Exceptions;
 using static LanbeLia.Tests.Messagerie.ReseauDeTest;
 
@@ -29,20 +30,31 @@ public sealed class AnnuaireTests
     {
         await using var reseau = await DemarrerAsync();
         var (a, b) = await reseau.DeuxPostesActivesAsync();
-        var nouvelles = b.Get<ICryptoMessagerie>().GenererTrousseau().Publiques;
-        var distant = b.Get<IAnnuaireDistant>();
-        await distant.PublierFicheAsync((await distant.LireFicheAsync(Id(b)))! with { Cles = nouvelles });
+        // B change de clés : l'opérateur efface son coffre (et active A), B réactive sa messagerie sur un nouveau PC et écrit à A.
+        var fichier = JsonNode.Parse(File.ReadAllText(reseau.Serveur.Fichier))!;
+        fichier["documents"]!.AsObject().Remove("coffres/" + Id(b));
+        fichier["documents"]!["annuaire/" + Id(a)]!["fields"]!["actif"] = new JsonObject { ["booleanValue"] = true };
+        File.WriteAllText(reseau.Serveur.Fichier, fichier.ToJsonString());
+        var b2 = await reseau.PosteAsync("bravo", PosteAdjoint, compteId: b.Get<ISessionUtilisateur>().CompteId);
+        var empreinte = (await b2.Get<IActivationMessagerieService>().ActiverAsync(MotDePasse)).Empreinte;
+        await b2.Get<IAnnuaireMessagerieService>().SynchroniserAsync();
+        await b2.Get<IMessagerieService>().EnvoyerAsync(Message(a, "Compte rendu"));
         var annuaire = a.Get<IAnnuaireMessagerieService>();
 
-        await annuaire.SynchroniserAsync();
+        Assert.Equal(1, (await a.Get<IReleveMessagerieService>().ReleverAsync(false)).Quarantaine);
 
         Assert.True(Assert.Single(await annuaire.RechercherAsync("bravo")).CleEnConflit);
         var refus = await Assert.ThrowsAsync<DomainException>(() => a.Get<IMessagerieService>().EnvoyerAsync(Message(b)));
         Assert.Contains("a changé", refus.Message);
-        var empreinte = a.Get<ICryptoMessagerie>().Empreinte(nouvelles);
         Assert.Equal(empreinte, await annuaire.EmpreinteAsync(Id(b), nouvelle: true));
         await annuaire.AccepterNouvelleCleAsync(Id(b));
         Assert.Equal(empreinte, await annuaire.EmpreinteAsync(Id(b)));
         Assert.False(Assert.Single(await annuaire.RechercherAsync("bravo")).CleEnConflit);
+
+        // La relève suivante reprend le message gardé en quarantaine, et son accusé repart vers B.
+        Assert.Equal(1, (await a.Get<IReleveMessagerieService>().ReleverAsync(false)).Recus);
+        Assert.Equal("Compte rendu", Assert.Single(await a.Get<IMessagerieService>().ListerAsync("Reception")).Objet);
+        Assert.Empty(await a.Get<IMessagerieService>().ListerAsync("Quarantaine"));
+        Assert.Equal(1, (await b2.Get<IReleveMessagerieService>().ReleverAsync(false)).Accuses);
     }
 }

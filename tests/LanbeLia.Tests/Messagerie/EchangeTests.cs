@@ -1,6 +1,8 @@
+using LanbeLia.Application.Abstractions;
 using LanbeLia.Application.Messagerie;
 using LanbeLia.Contracts.Messagerie;
 using LanbeLia.Domain.Exceptions;
+using LanbeLia.Domain.Messagerie;
 using static LanbeLia.Tests.Messagerie.ReseauDeTest;
 
 namespace LanbeLia.Tests.Messagerie;
@@ -50,10 +52,20 @@ public sealed class EchangeTests
         Assert.Contains("Relais injoignable", (await a.Get<IReleveMessagerieService>().ReleverAsync(false)).Erreur);
         Assert.Equal(1, (await messagerie.EtatAsync()).EnAttenteEnvoi);
         await reseau.RetablirRelaisAsync();
+        var depot = a.Get<IMessagerieRepository>();
+        var enAttente = Assert.Single(await depot.ListerAsync(a.Get<ISessionUtilisateur>().CompteId!.Value, DossierMessage.BoiteEnvoi, null, 0, 10));
+        var charge = enAttente.EnvoiEnAttenteProtege;
 
         Assert.Equal(1, (await a.Get<IReleveMessagerieService>().ReleverAsync(false)).Envoyes);
         Assert.Single(await messagerie.ListerAsync("Envoyes"));
         Assert.Equal(0, (await messagerie.EtatAsync()).EnAttenteEnvoi);
+
+        // Déposé, mais la réponse du relais s'est perdue : le message est resté en boîte d'envoi.
+        (enAttente.Dossier, enAttente.EnvoiEnAttenteProtege) = (DossierMessage.BoiteEnvoi, charge);
+        await depot.MettreAJourAsync(enAttente);
+        var releve = await a.Get<IReleveMessagerieService>().ReleverAsync(false);
+        Assert.Equal((1, null), (releve.Envoyes, releve.Erreur));
+        Assert.Single(await messagerie.ListerAsync("Envoyes"));
         Assert.Equal(1, (await b.Get<IReleveMessagerieService>().ReleverAsync(false)).Recus);
     }
 

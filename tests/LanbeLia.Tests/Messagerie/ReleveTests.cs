@@ -1,8 +1,11 @@
+using LanbeLia.Application.Abstractions;
 using LanbeLia.Application.Messagerie;
 using LanbeLia.Application.Messagerie.Crypto;
 using LanbeLia.Application.Services;
+using LanbeLia.Domain.Enums;
 using LanbeLia.Domain.Exceptions;
 using LanbeLia.Infrastructure.Data;
+using Microsoft.Extensions.DependencyInjection;
 using static LanbeLia.Tests.Messagerie.ReseauDeTest;
 
 namespace LanbeLia.Tests.Messagerie;
@@ -49,6 +52,45 @@ public sealed class ReleveTests
         await b.Get<IReleveMessagerieService>().ReleverAsync(false);
         await a.Get<IReleveMessagerieService>().ReleverAsync(false);
         Assert.Equal("Recu", await EtatDestinataireAsync(a, envoye.Id));
+        // Un envoi suivant fait avancer le curseur des accusés : le premier accusé, consommé, quitte le relais.
+        reseau.Horloge.Avancer(TimeSpan.FromHours(3));
+        await a.Get<IMessagerieService>().EnvoyerAsync(Message(b, "Suite"));
+        await b.Get<IReleveMessagerieService>().ReleverAsync(false);
+        await a.Get<IReleveMessagerieService>().ReleverAsync(false);
+        await a.Get<IReleveMessagerieService>().ReleverAsync(false);
+
+        // A restaure sa messagerie sur un nouveau PC : ses copies relevées du relais, accusées sur le premier, n'attendent rien.
+        var a2 = await reseau.PosteAsync("alpha", PlanificationSeedIds.PosteChefDivisionOperations, NiveauAdministration.SuperAdmin,
+            a.Get<ISessionUtilisateur>().CompteId);
+        await a2.Get<IActivationMessagerieService>().RestaurerAsync(MotDePasse, reseau.CleSecoursA!);
+        await a2.Get<IReleveMessagerieService>().ReleverAsync(false);
+        Assert.Equal(2, (await a2.Get<IMessagerieService>().ListerAsync("Envoyes")).Count);
+        Assert.Empty(await a2.Get<IMessagerieService>().ListerAsync("Reception"));
+    }
+
+    /// <summary>Relais qui accepte la connexion sans jamais répondre : chaque appel finit comme le délai dépassé d'un HttpClient.</summary>
+    private sealed class RelaisMuet : ITransportMessagerie
+    {
+        private static Task<T> Delai<T>() => Task.FromException<T>(new TaskCanceledException("Délai dépassé.", new TimeoutException(), new CancellationToken(true)));
+        public Task DeposerAsync(MessageChiffre m, IReadOnlyList<BlocsPieceJointe> p, CancellationToken c = default) => Delai<bool>();
+        public Task<IReadOnlyList<MessageDistant>> ReleverAsync(string d, DateTimeOffset? depuis, CancellationToken c = default) => Delai<IReadOnlyList<MessageDistant>>();
+        public Task<IReadOnlyList<byte[]>> TelechargerBlocsAsync(string m, Guid p, CancellationToken c = default) => Delai<IReadOnlyList<byte[]>>();
+        public Task DeposerAccusesAsync(IReadOnlyList<AccuseDistant> a, CancellationToken c = default) => Delai<bool>();
+        public Task<IReadOnlyList<(AccuseDistant Accuse, DateTimeOffset DeposeLe)>> ReleverAccusesAsync(string e, DateTimeOffset? depuis, CancellationToken c = default)
+            => Delai<IReadOnlyList<(AccuseDistant, DateTimeOffset)>>();
+        public Task PurgerAsync(string m, CancellationToken c = default) => Delai<bool>();
+        public Task PurgerPiecesJointesAsync(string m, CancellationToken c = default) => Delai<bool>();
+        public Task<int> PurgerExpiresAsync(string e, DateTimeOffset avant, CancellationToken c = default) => Delai<int>();
+    }
+
+    [Fact]
+    public async Task Un_relais_qui_ne_repond_plus_est_une_panne_reseau()
+    {
+        await using var fb = await FirebaseDeTest.DemarrerAsync();
+        await using var pc = await PosteDeTest.CreerAsync(fb.Options, apres: s => s.AddSingleton<ITransportMessagerie>(new RelaisMuet()));
+        await Cloud.RelaisDeTest.ActiverAsync(pc, "agent@plan.example");
+
+        Assert.StartsWith("Relais injoignable", (await pc.Get<IReleveMessagerieService>().ReleverAsync(false)).Erreur);
     }
 
     [Fact]

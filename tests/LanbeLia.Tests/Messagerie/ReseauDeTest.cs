@@ -43,6 +43,9 @@ public sealed class ReseauDeTest : IAsyncDisposable
     public FirebaseDeTest Serveur { get; }
     public string? DossierPartage { get; }
 
+    /// <summary>Clé de secours de A, rendue par son activation dans <see cref="DeuxPostesActivesAsync"/>.</summary>
+    public string? CleSecoursA { get; private set; }
+
     public static async Task<ReseauDeTest> DemarrerAsync(string relais = Firebase)
     {
         var horloge = new HorlogeDeTest();
@@ -84,7 +87,7 @@ public sealed class ReseauDeTest : IAsyncDisposable
     {
         var a = await PosteAsync("alpha", PlanificationSeedIds.PosteChefDivisionOperations, NiveauAdministration.SuperAdmin);
         var b = await PosteAsync("bravo", PosteAdjoint);
-        await a.Get<IActivationMessagerieService>().ActiverAsync(MotDePasse);
+        CleSecoursA = (await a.Get<IActivationMessagerieService>().ActiverAsync(MotDePasse)).CleSecoursAImprimer;
         await b.Get<IActivationMessagerieService>().ActiverAsync(MotDePasse);
         if (!valider) return (a, b);
         await a.Get<IValidationInscriptionsService>().ValiderAsync(Id(b));
