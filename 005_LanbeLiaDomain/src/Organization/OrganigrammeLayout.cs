@@ -199,12 +199,18 @@ public static class OrganigrammeLayout
         if (!enfantsAppui.TryGetValue(parentId, out var kids)) return 0;
         var cote = kids.Where(a => a.CoteGauche == gauche).ToList();
         if (cote.Count == 0) return 0;
-        // Placer lays a side's structures next to each other, half a horizontal gap apart.
-        double somme = 0;
         foreach (var a in cote)
-            somme += CalculerLargeur(a.Id, enfantsSubordonnes, enfantsAppui, largeurs, hauteursSousArbre, o, chemin, parId);
-        return somme + (o.EcartHorizontal * 0.5) * (cote.Count - 1) + o.EcartAppui;
+            CalculerLargeur(a.Id, enfantsSubordonnes, enfantsAppui, largeurs, hauteursSousArbre, o, chemin, parId);
+        return LargeurBande(cote, largeurs, o);
     }
+
+    /// <summary>
+    /// Width of one side's support band: its subtrees side by side, half a horizontal gap apart as
+    /// Placer lays them, plus the support gap. An empty side takes no room.
+    /// </summary>
+    private static double LargeurBande(
+        IReadOnlyCollection<NoeudDisposition> cote, IReadOnlyDictionary<Guid, double> largeurs, OptionsDisposition o)
+        => cote.Count == 0 ? 0 : cote.Sum(a => largeurs[a.Id]) + (o.EcartHorizontal * 0.5) * (cote.Count - 1) + o.EcartAppui;
 
     private static double HauteurBandeAppui(
         Guid parentId, IReadOnlyDictionary<Guid, List<NoeudDisposition>> enfantsAppui,
@@ -236,8 +242,8 @@ public static class OrganigrammeLayout
         // Support nodes start half a card-plus-gap below the parent's top, so they sit level with
         // the middle of the parent card.
         var yEnfant = y + (hauteurCarte + o.EcartVertical) / 2;
-        double larGauche = appuiGauche.Count == 0 ? 0 : appuiGauche.Sum(a => largeurs[a.Id]) + (o.EcartHorizontal * 0.5) * (appuiGauche.Count - 1) + o.EcartAppui;
-        double larDroite = appuiDroite.Count == 0 ? 0 : appuiDroite.Sum(a => largeurs[a.Id]) + (o.EcartHorizontal * 0.5) * (appuiDroite.Count - 1) + o.EcartAppui;
+        double larGauche = LargeurBande(appuiGauche, largeurs, o);
+        double larDroite = LargeurBande(appuiDroite, largeurs, o);
 
         double curseurGauche = debut;
         foreach (var a in appuiGauche)
