@@ -230,20 +230,21 @@ public static class OrganigrammeLayout
         var noeud = parId[id];
         var largeur = largeurs[id];
         var hauteurCarte = noeud.HauteurCarte > 0 ? noeud.HauteurCarte : o.HauteurCarte;
-        // The card is centred in its subtree width. Example: width 624 with a 200-wide card gives
-        // x = debut + 212.
-        var x = debut + (largeur - o.LargeurCarte) / 2;
-        positions[id] = new PositionNoeud(x, y);
-
         // Bandes d'appui latérales (CDC §5.2) : la Direction Générale s'élargit à gauche et à droite de
         // l'arbre subordonné ; les nœuds d'appui sont centrés verticalement sur la Direction Générale.
         var appuiGauche = enfantsAppui.TryGetValue(id, out var ag) ? ag.Where(a => a.CoteGauche).ToList() : [];
         var appuiDroite = enfantsAppui.TryGetValue(id, out var ad) ? ad.Where(a => !a.CoteGauche).ToList() : [];
+        double larGauche = LargeurBande(appuiGauche, largeurs, o);
+        double larDroite = LargeurBande(appuiDroite, largeurs, o);
+        // The card is centred in the space left between the two support bands, where its
+        // subordinates are centred too. Example: width 624 with a 200-wide card and a 224-wide left
+        // band only gives x = debut + 224 + 100.
+        var x = debut + larGauche + (largeur - larGauche - larDroite - o.LargeurCarte) / 2;
+        positions[id] = new PositionNoeud(x, y);
+
         // Support nodes start half a card-plus-gap below the parent's top, so they sit level with
         // the middle of the parent card.
         var yEnfant = y + (hauteurCarte + o.EcartVertical) / 2;
-        double larGauche = LargeurBande(appuiGauche, largeurs, o);
-        double larDroite = LargeurBande(appuiDroite, largeurs, o);
 
         double curseurGauche = debut;
         foreach (var a in appuiGauche)

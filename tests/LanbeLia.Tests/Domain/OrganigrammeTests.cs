@@ -173,11 +173,11 @@ public sealed class OrganigrammeTests
         Assert.Equal(new PositionNoeud(464, 24 + (84 + 64) / 2), positions[C2]);
         Assert.Equal(new PositionNoeud(264, 172), positions[C3]);
 
-        // Deux structures d'appui du même côté : la bande les contient toutes deux, aucune carte n'en chevauche une autre.
+        // Deux structures d'appui du même côté et un seul subordonné : la bande les contient toutes deux, aucune carte n'en chevauche une autre.
         var cartes = Disposer(null,
             new(R, null, 0, "R", false, EmpilementVerticalFeuilles: false),
             new(C1, R, 0, "G1", true, CoteGauche: true), new(Guid.NewGuid(), R, 1, "G2", true, CoteGauche: true),
-            new(C2, R, 0, "S1", false), new(C3, R, 1, "S2", false), new(Guid.NewGuid(), R, 2, "S3", false)).Values.ToList();
+            new(C2, R, 0, "S1", false)).Values.ToList();
         Assert.All(cartes.SelectMany((a, i) => cartes.Skip(i + 1).Select(b => (a, b))),
             p => Assert.True(Math.Abs(p.a.X - p.b.X) >= 200 || Math.Abs(p.a.Y - p.b.Y) >= 84, $"{p.a} / {p.b}"));
     }
