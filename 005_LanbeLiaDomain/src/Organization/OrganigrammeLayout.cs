@@ -236,10 +236,12 @@ public static class OrganigrammeLayout
         var appuiDroite = enfantsAppui.TryGetValue(id, out var ad) ? ad.Where(a => !a.CoteGauche).ToList() : [];
         double larGauche = LargeurBande(appuiGauche, largeurs, o);
         double larDroite = LargeurBande(appuiDroite, largeurs, o);
-        // The card is centred in the space left between the two support bands, where its
-        // subordinates are centred too. Example: width 624 with a 200-wide card and a 224-wide left
-        // band only gives x = debut + 224 + 100.
-        var x = debut + larGauche + (largeur - larGauche - larDroite - o.LargeurCarte) / 2;
+        // Subordinate children use only the space left between the two support bands.
+        var debutEnfants = debut + larGauche;
+        var largEnfants = largeur - larGauche - larDroite;
+        // The card is centred in that same space, as its subordinates are. Example: width 624 with
+        // a 200-wide card and a 224-wide left band only gives x = debut + 224 + 100.
+        var x = debutEnfants + (largEnfants - o.LargeurCarte) / 2;
         positions[id] = new PositionNoeud(x, y);
 
         // Support nodes start half a card-plus-gap below the parent's top, so they sit level with
@@ -262,9 +264,6 @@ public static class OrganigrammeLayout
         }
 
         if (!enfantsSubordonnes.TryGetValue(id, out var kids) || kids.Count == 0) return;
-        // Subordinate children use only the space left between the two support bands.
-        var debutEnfants = debut + larGauche;
-        var largEnfants = largeur - larGauche - larDroite;
         var yS = y + hauteurCarte + o.EcartVertical;
 
         if (noeud.EmpilementVerticalFeuilles && kids.All(e =>
