@@ -34,10 +34,10 @@ public static class OrganigrammeMapper
             }
 
             // Valeurs inconnues → valeur neutre côté domaine.
-            var rattachement = Enum.TryParse<Rattachement>(n.Rattachement, ignoreCase: true, out var r) ? r : Rattachement.Subordonne;
-            // An unreadable attachment or side falls back to the same neutral values Normaliser
-            // uses for empty text, so the two paths agree.
-            var cote = Enum.TryParse<CoteAppui>(n.Cote, ignoreCase: true, out var c) ? c : CoteAppui.Gauche;
+            var rattachement = Enum.TryParse<Rattachement>(n.Rattachement, ignoreCase: true, out var r) && Enum.IsDefined(r) ? r : Rattachement.Subordonne;
+            // An unreadable attachment or side, or a number that names no member, falls back to the
+            // same neutral values Normaliser uses for empty text, so the two paths agree.
+            var cote = Enum.TryParse<CoteAppui>(n.Cote, ignoreCase: true, out var c) && Enum.IsDefined(c) ? c : CoteAppui.Gauche;
 
             // Postes are mapped with the private overload, which tolerates null code, title and
             // attributions.

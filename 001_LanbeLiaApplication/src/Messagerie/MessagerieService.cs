@@ -204,7 +204,7 @@ public sealed class MessagerieService : IMessagerieService
                 Nom = d.Nom,
                 PosteCode = d.PosteCode,
                 EstCopie = d.EstCopie,
-                Etat = EtatDistribution.Envoye,
+                Etat = EtatDistribution.EnAttenteEnvoi,
             }).ToList(),
         };
         foreach (var p in piecesJointes)
@@ -224,12 +224,13 @@ public sealed class MessagerieService : IMessagerieService
 
         // The local copy is stored and the quota is charged before the deposit is tried, so a
         // message that fails only for network reasons is already counted and waits in Envoi with
-        // its protected payload. Only a successful deposit moves it out of Envoi and clears that
-        // payload.
+        // its protected payload. Only a successful deposit moves it out of Envoi, marks its
+        // recipients as sent and clears that payload.
         if (await TenterDepotAsync(messageChiffre, blocs, cancellationToken))
         {
             local.Dossier = DossierMessage.Envoyes;
             local.EtatDistribution = EtatDistribution.Envoye;
+            foreach (var d in local.Destinataires) d.Etat = EtatDistribution.Envoye;
             // Once deposited, the queued encrypted payload is dropped so that no retry can send
             // the same message twice.
             local.EnvoiEnAttenteProtege = null;

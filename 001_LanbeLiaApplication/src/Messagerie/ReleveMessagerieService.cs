@@ -255,6 +255,12 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
 
             message.Dossier = LanbeLia.Domain.Messagerie.DossierMessage.Envoyes;
             message.EtatDistribution = LanbeLia.Domain.Messagerie.EtatDistribution.Envoye;
+            // A recipient whose accusé already came back (a deposit whose answer was lost) keeps it.
+            foreach (LanbeLia.Domain.Messagerie.DestinataireMessageLocal d in message.Destinataires
+                .Where(d => d.Etat == LanbeLia.Domain.Messagerie.EtatDistribution.EnAttenteEnvoi))
+            {
+                d.Etat = LanbeLia.Domain.Messagerie.EtatDistribution.Envoye;
+            }
             message.EnvoiEnAttenteProtege = null;
             await _depot.MettreAJourAsync(message, cancellationToken);
             avancement.Envoyes++;

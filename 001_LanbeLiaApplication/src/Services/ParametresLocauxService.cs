@@ -46,8 +46,8 @@ public sealed class ParametresLocauxService : IParametresLocauxService
         // The post is reloaded from the saved id, which may be the previous post when none was
         // sent.
         PosteEmploi? poste = await ChargerPosteAsync(p.PosteActifId, cancellationToken);
-        // Lors d'un premier choix du poste local, ouvre une session minimale. Une session déjà ouverte n'est jamais écrasée.
-        if (poste is not null && !_session.EstOuverte) _session.Ouvrir(poste.Id, null, null, NiveauAdministration.Aucun, Accreditations.Annuaire);
+        // Lors d'un premier choix du poste local, ouvre une session minimale sur un poste actif. Une session déjà ouverte n'est jamais écrasée.
+        if (poste is { EstActif: true } && !_session.EstOuverte) _session.Ouvrir(poste.Id, null, null, NiveauAdministration.Aucun, Accreditations.Annuaire);
         return OrganizationMapper.ToDto(p, structure, poste);
     }
     public async Task OuvrirSessionPosteActifAsync(CancellationToken cancellationToken = default)
