@@ -271,6 +271,10 @@ public static class OrganigrammeLayout
                 && !enfantsAppui.ContainsKey(e.Id)))
         {
             var yEnfant2 = yS;
+            // The card and its indented column share the width reserved for them: the card goes to
+            // the left edge of that space instead of its centre, so the leaves end at its right edge.
+            x = debutEnfants;
+            positions[id] = new PositionNoeud(x, y);
             foreach (var enfant in kids)
             {
                 // Stacked leaves have no descendants, so they are positioned directly, indented

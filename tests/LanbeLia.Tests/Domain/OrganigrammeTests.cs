@@ -151,10 +151,10 @@ public sealed class OrganigrammeTests
             (R, null, 0, "R"), (C1, R, 0, "A"), (C2, R, 1, "B"), (r2, null, 1, "S"),
         });
 
-        // Colonne de feuilles : une carte + retrait 28, soit 228 de large ; parent centré à 24 + 14.
-        Assert.Equal(new PositionNoeud(38, 24), positions[R]);
-        Assert.Equal(new PositionNoeud(66, 172), positions[C1]);
-        Assert.Equal(new PositionNoeud(66, 172 + (84 + 64 * 0.35)), positions[C2]);
+        // Colonne de feuilles : une carte + retrait 28, soit 228 de large ; parent au bord gauche, feuilles de 52 à 252.
+        Assert.Equal(new PositionNoeud(24, 24), positions[R]);
+        Assert.Equal(new PositionNoeud(52, 172), positions[C1]);
+        Assert.Equal(new PositionNoeud(52, 172 + (84 + 64 * 0.35)), positions[C2]);
         Assert.Equal(new PositionNoeud(24 + 228 + 24, 24), positions[r2]);
     }
 
