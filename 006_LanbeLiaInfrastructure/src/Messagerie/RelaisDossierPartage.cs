@@ -28,8 +28,10 @@ namespace LanbeLia.Infrastructure.Messagerie;
 /// - Aucune initialisation n'est requise : le répertoire et ses sous-dossiers sont
 ///   créés à la première écriture.
 /// - Chaque écriture dépose un fichier unique, remplacé de façon atomique.
-/// - Le prélèvement repose sur l'heure de dépôt horodatée par ce relais, jamais sur
-///   celle de l'hôte expéditeur, qui peut différer d'une structure à l'autre.
+/// - Chaque hôte horodate ses dépôts avec sa propre horloge, qui peut différer d'une
+///   structure à l'autre, et la synchronisation du dossier peut livrer un dépôt en retard :
+///   le prélèvement ne filtre donc pas sur l'heure de dépôt, et l'appelant écarte ce qu'il
+///   détient déjà.
 /// - Les répertoires sont listés explicitement et triés en mémoire.
 /// </summary>
 public sealed class RelaisDossierPartage
@@ -91,8 +93,7 @@ public sealed class RelaisDossierPartage
     {
         var depots = await LireTousAsync<DepotMessage>("messages", cancellationToken);
         return depots
-            .Where(d => d.Destinataires.Contains(destinataireId, StringComparer.Ordinal)
-                        && (!depuis.HasValue || d.DeposeLe >= depuis.Value))
+            .Where(d => d.Destinataires.Contains(destinataireId, StringComparer.Ordinal))
             .OrderBy(d => d.DeposeLe)
             .Select(d => new MessageDistant(d.Message, d.DeposeLe))
             .ToList();
@@ -150,8 +151,7 @@ public sealed class RelaisDossierPartage
     {
         var depots = await LireTousAsync<DepotAccuse>("accuses", cancellationToken);
         return depots
-            .Where(d => d.Accuse.ExpediteurId == expediteurId
-                        && (!depuis.HasValue || d.DeposeLe >= depuis.Value))
+            .Where(d => d.Accuse.ExpediteurId == expediteurId)
             .OrderBy(d => d.DeposeLe)
             .Select(d => (d.Accuse, d.DeposeLe))
             .ToList();
@@ -223,8 +223,8 @@ public sealed class RelaisDossierPartage
     {
         // Lecture intégrale à chaque interrogation.
         var fiches = await LireTousAsync<FicheAnnuaire>("annuaire", cancellationToken);
-        // The lower bound is inclusive, as for messages.
-        return fiches.Where(f => !depuis.HasValue || f.MajLe >= depuis.Value).ToList();
+        // Every entry is returned, as for messages: MajLe comes from the publishing host's clock.
+        return fiches;
     }
 
     public async Task<FicheAnnuaire?> LireFicheAsync(

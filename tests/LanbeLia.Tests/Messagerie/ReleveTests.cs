@@ -94,6 +94,25 @@ public sealed class ReleveTests
     }
 
     [Fact]
+    public async Task Un_depot_que_le_dossier_partage_livre_en_retard_est_tout_de_meme_releve()
+    {
+        await using var reseau = await DemarrerAsync(Dossier);
+        var (a, b) = await reseau.DeuxPostesActivesAsync();
+        await a.Get<IMessagerieService>().EnvoyerAsync(Message(b, "En retard"));
+        // La synchronisation du dossier tarde : ce dépôt n'arrive chez B qu'après un dépôt plus récent.
+        var depot = Assert.Single(Directory.GetFiles(Path.Combine(reseau.DossierPartage!, "messages")));
+        File.Move(depot, depot + ".retard");
+        reseau.Horloge.Avancer(TimeSpan.FromHours(3));
+        await a.Get<IMessagerieService>().EnvoyerAsync(Message(b, "À l'heure"));
+        Assert.Equal(1, (await b.Get<IReleveMessagerieService>().ReleverAsync(false)).Recus);
+
+        File.Move(depot + ".retard", depot);
+
+        Assert.Equal(1, (await b.Get<IReleveMessagerieService>().ReleverAsync(false)).Recus);
+        Assert.Equal(2, (await b.Get<IMessagerieService>().ListerAsync("Reception")).Count);
+    }
+
+    [Fact]
     public async Task La_releve_purge_du_relais_les_messages_deposes_il_y_a_plus_de_30_jours()
     {
         await using var reseau = await DemarrerAsync();
