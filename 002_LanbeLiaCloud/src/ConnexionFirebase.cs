@@ -264,20 +264,21 @@ public sealed partial class ConnexionFirebase : IConnexionDistante, IIdentiteMes
         lock (_verrou)
         {
             // Memory is updated before disk, so a failed file write still leaves the session
-            // usable in this process.
+            // usable in this process. The write stays under the lock, so two saves never share the
+            // temporary file.
             _sessions[compteId] = etat;
+            Directory.CreateDirectory(_dossier);
+            // Only the uid and the refresh token reach disk; the access token and its expiry stay in
+            // memory.
+            var donnee = JsonSerializer.SerializeToUtf8Bytes(new SessionEnregistree(etat.Uid, etat.JetonRafraichissement));
+            var chemin = Chemin(compteId);
+            var temporaire = chemin + ".tmp";
+            // The data is written to a temporary file, then moved with overwrite, so an interrupted
+            // write leaves the previous session file in place. Each account's file is protected under
+            // its own usage string.
+            File.WriteAllBytes(temporaire, _protection.Proteger(donnee, Usage(compteId)));
+            File.Move(temporaire, chemin, true);
         }
-        Directory.CreateDirectory(_dossier);
-        // Only the uid and the refresh token reach disk; the access token and its expiry stay in
-        // memory.
-        var donnee = JsonSerializer.SerializeToUtf8Bytes(new SessionEnregistree(etat.Uid, etat.JetonRafraichissement));
-        var chemin = Chemin(compteId);
-        var temporaire = chemin + ".tmp";
-        // The data is written to a temporary file, then moved with overwrite, so an interrupted
-        // write leaves the previous session file in place. Each account's file is protected under
-        // its own usage string.
-        File.WriteAllBytes(temporaire, _protection.Proteger(donnee, Usage(compteId)));
-        File.Move(temporaire, chemin, true);
     }
 
     private string Chemin(Guid compteId) => Path.Combine(_dossier, $"{compteId:N}.bin");
