@@ -63,17 +63,17 @@ public sealed class ArbreOrganisation
         if (!Contient(racine))
             return result;
 
-        var pile = new Queue<Guid>();
-        pile.Enqueue(racine);
-        while (pile.Count > 0)
+        var file = new Queue<Guid>();
+        file.Enqueue(racine);
+        while (file.Count > 0)
         {
-            var courant = pile.Dequeue();
+            var courant = file.Dequeue();
             // The set doubles as a visited guard, though with cycles rejected at construction each
             // node is reached once.
             if (!result.Add(courant))
                 continue;
             foreach (var enfant in _enfants[courant])
-                pile.Enqueue(enfant);
+                file.Enqueue(enfant);
         }
 
         return result;
