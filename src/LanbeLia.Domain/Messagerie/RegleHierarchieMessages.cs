@@ -113,18 +113,18 @@ public static class RegleHierarchieMessages
     {
         // The list is materialised once because it is read both for the check and for the refusal
         // message.
-        var sensDistincts = sens.ToList();
+        var listeSens = sens.ToList();
         // Duplicates are harmless because TypesAutorises removes them.
-        if (TypesAutorises(sensDistincts).Contains(type))
+        if (TypesAutorises(listeSens).Contains(type))
         {
             return;
         }
 
         // The reasons are tried in order: an order type sent upward first, then a report sent
         // downward, otherwise a generic reason (for example Ordre to a transverse recipient).
-        var raison = sensDistincts.Contains(SensHierarchique.Montant) && VersLeBas.Contains(type)
+        var raison = listeSens.Contains(SensHierarchique.Montant) && VersLeBas.Contains(type)
             ? "on ne donne pas d'ordre ni d'orientation à un supérieur"
-            : sensDistincts.Contains(SensHierarchique.Descendant) && VersLeHaut.Contains(type)
+            : listeSens.Contains(SensHierarchique.Descendant) && VersLeHaut.Contains(type)
                 ? "on ne rend pas compte à un subordonné"
                 : "ce type n'est pas admis pour ces destinataires";
         // The message names the type by its business label, so Libelle must cover every type.
