@@ -270,7 +270,7 @@ public static class OrganigrammeLayout
                 !enfantsSubordonnes.ContainsKey(e.Id)
                 && !enfantsAppui.ContainsKey(e.Id)))
         {
-            var yEnfant2 = yS;
+            var yFeuille = yS;
             // The card and its indented column share the width reserved for them: the card goes to
             // the left edge of that space instead of its centre, so the leaves end at its right edge.
             x = debutEnfants;
@@ -279,8 +279,8 @@ public static class OrganigrammeLayout
             {
                 // Stacked leaves have no descendants, so they are positioned directly, indented
                 // from the parent card's left edge, without recursing.
-                positions[enfant.Id] = new PositionNoeud(x + o.RetraitEmpilement, yEnfant2);
-                yEnfant2 += (enfant.HauteurCarte > 0 ? enfant.HauteurCarte : o.HauteurCarte)
+                positions[enfant.Id] = new PositionNoeud(x + o.RetraitEmpilement, yFeuille);
+                yFeuille += (enfant.HauteurCarte > 0 ? enfant.HauteurCarte : o.HauteurCarte)
                           + (o.EcartVertical * 0.35);
             }
             return;
