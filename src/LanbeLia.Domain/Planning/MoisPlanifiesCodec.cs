@@ -12,7 +12,7 @@ public static class MoisPlanifiesCodec
     /// The labels repeat (J, M, A), so a label alone does not identify a month; position in this
     /// array does.
     /// </summary>
-    private static readonly string[] AnnualLabels = "J,F,M,A,M,J,J,A,S,O,N,D".Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+    private static readonly string[] AnnualLabels = TousLesMois.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
     public const string TousLesMois = "J,F,M,A,M,J,J,A,S,O,N,D";
 
