@@ -264,7 +264,7 @@ public static class MilitaryTableComposer
     {
         if (!string.IsNullOrWhiteSpace(ligne.IndicateurPerformance))
         {
-            return ligne.IndicateurPerformance!;
+            return ligne.IndicateurPerformance;
         }
 
         // Without an explicit indicator, the unit and reference target are joined, for example
