@@ -3,7 +3,7 @@ using LanbeLia.Domain.Models;
 namespace LanbeLia.Domain.Organization;
 
 /// <summary>
-/// Règles pures sur les acteurs d'une activité (MASTERPLAN §3.6) : propriété exclusive,
+/// Règles pures sur les acteurs d'une activité : propriété exclusive,
 /// responsabilité conjointe optionnelle. Sans IO.
 /// </summary>
 public static class AffectationActeurs

@@ -3,7 +3,7 @@ using LanbeLia.Domain.Exceptions;
 namespace LanbeLia.Domain.Organization;
 
 /// <summary>
-/// Vue en mémoire d'un organigramme (MASTERPLAN §3.6) : résolution des ancêtres/descendants
+/// Vue en mémoire d'un organigramme : résolution des ancêtres/descendants
 /// et détection de cycle, sans accès base de données. Racine = parent nul.
 /// </summary>
 public sealed class ArbreOrganisation

@@ -3,7 +3,7 @@ using LanbeLia.Domain.Enums;
 namespace LanbeLia.Domain.Printing;
 
 /// <summary>
-/// Formats papier standards du produit (MASTERPLAN §3.5). Ratios A-series : √2. Marges via <see cref="MarginMm"/>.
+/// Formats papier standards du produit. Ratios A-series : √2. Marges via <see cref="MarginMm"/>.
 /// </summary>
 public static class PaperCatalog
 {
