@@ -205,6 +205,8 @@ public static class OrganigrammeValidation
             .SelectMany(n => n.Postes.Select(p => (Noeud: n, Poste: p)))
             .ToList();
 
+        // Duplicate post codes are compared trimmed and case-insensitively, so "ab1" and " AB1 "
+        // collide.
         foreach (var doublon in tousLesPostes
             .Where(x => !string.IsNullOrWhiteSpace(x.Poste.Code))
             .GroupBy(x => x.Poste.Code.Trim(), StringComparer.OrdinalIgnoreCase)
@@ -215,8 +217,6 @@ public static class OrganigrammeValidation
                 $"Code de poste en double : « {doublon.Key} »."));
         }
 
-        // Duplicate post codes are compared trimmed and case-insensitively, so "ab1" and " AB1 "
-        // collide.
         foreach (var doublon in tousLesPostes.GroupBy(x => x.Poste.Id).Where(g => g.Count() > 1))
         {
             erreurs.Add(new ErreurOrganigramme(doublon.First().Noeud.Id, $"Identifiant de poste en double : {doublon.Key}."));

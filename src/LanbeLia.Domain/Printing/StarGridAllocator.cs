@@ -6,7 +6,7 @@ namespace LanbeLia.Domain.Printing;
 public static class StarGridAllocator
 {
     /// <summary>
-    /// Every column after the first is sized proportionally, and the last takes the remainder, so
+    /// Every column but the last is sized proportionally, and the last takes the remainder, so
     /// the widths always sum exactly to availableWidth despite rounding. Example: stars 1,1,1 over
     /// 100 gives 33.33, 33.33, 33.33 with the last absorbing the drift.
     /// </summary>
