@@ -95,14 +95,14 @@ public sealed class CryptoMessagerie : ICryptoMessagerie
 
         // La clé de contenu ne quittera jamais le message sous forme claire : chaque
         // destinataire la reçoit chiffrée dans son enveloppe.
-        byte[] cleContenu = RandomNumberGenerator.GetBytes(32);
+        byte[] cleContenu = RandomNumberGenerator.GetBytes(AesGcmOutils.TailleCle);
         // The AES key is derived rather than using the content key itself, so the same 32 random
         // bytes also yield an independent commitment.
         byte[] cleCle = Deriver(cleContenu, InfoChiffrement);
 
         try
         {
-            byte[] nonce = RandomNumberGenerator.GetBytes(12);
+            byte[] nonce = RandomNumberGenerator.GetBytes(AesGcmOutils.TailleNonce);
             byte[] chiffre = AesGcmOutils.Chiffrer(
                 cleCle, nonce, message.Charge,
                 DonneesAssociees(message.MessageId, message.ExpediteurId, message.CreeLe));
@@ -298,10 +298,10 @@ public sealed class CryptoMessagerie : ICryptoMessagerie
         // signature is checked.
         if (m.ClePubliqueEphemere is not { Length: > 0 and <= TailleSpkiMax })
             return false;
-        if (m.Nonce is not { Length: 12 })
+        if (m.Nonce is not { Length: AesGcmOutils.TailleNonce })
             return false;
         // 16 bytes is the GCM tag alone, so an empty payload is still accepted as valid.
-        if (m.Chiffre is not { Length: >= 16 })
+        if (m.Chiffre is not { Length: >= AesGcmOutils.TailleTag })
             return false;
         if (m.Engagement is not { Length: 32 })
             return false;
@@ -314,7 +314,7 @@ public sealed class CryptoMessagerie : ICryptoMessagerie
         return m.Enveloppes.All(e =>
             e is not null
             && ClesEc.IdentifiantValide(e.DestinataireId)
-            && e.Nonce is { Length: 12 }
+            && e.Nonce is { Length: AesGcmOutils.TailleNonce }
             && e.CleChiffree is { Length: 48 });
     }
 
@@ -323,7 +323,7 @@ public sealed class CryptoMessagerie : ICryptoMessagerie
     // -----------------------------------------------------------------
 
     private static byte[] Deriver(byte[] cleContenu, byte[] info)
-        => HKDF.Expand(HashAlgorithmName.SHA256, cleContenu, 32, info);
+        => HKDF.Expand(HashAlgorithmName.SHA256, cleContenu, AesGcmOutils.TailleCle, info);
 
     /// <summary>
     /// Each recipient's KEK comes from the ephemeral key and that recipient's public exchange key,
@@ -343,7 +343,7 @@ public sealed class CryptoMessagerie : ICryptoMessagerie
 
         try
         {
-            byte[] nonce = RandomNumberGenerator.GetBytes(12);
+            byte[] nonce = RandomNumberGenerator.GetBytes(AesGcmOutils.TailleNonce);
             byte[] chiffree = AesGcmOutils.Chiffrer(
                 kek, nonce, cleContenu, DonneesEnveloppe(messageId, destinataire.UtilisateurId));
 
@@ -393,7 +393,7 @@ public sealed class CryptoMessagerie : ICryptoMessagerie
             // The salt is a hash of the ephemeral key, which binds the KEK to this message's
             // ephemeral key as well as to the ids in info.
             return HKDF.DeriveKey(
-                HashAlgorithmName.SHA256, secretPartage, 32,
+                HashAlgorithmName.SHA256, secretPartage, AesGcmOutils.TailleCle,
                 SHA256.HashData(ephemerePublique), info);
         }
         finally
