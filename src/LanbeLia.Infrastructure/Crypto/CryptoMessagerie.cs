@@ -98,13 +98,13 @@ public sealed class CryptoMessagerie : ICryptoMessagerie
         byte[] cleContenu = RandomNumberGenerator.GetBytes(AesGcmOutils.TailleCle);
         // The AES key is derived rather than using the content key itself, so the same 32 random
         // bytes also yield an independent commitment.
-        byte[] cleCle = Deriver(cleContenu, InfoChiffrement);
+        byte[] cleChiffrement = Deriver(cleContenu, InfoChiffrement);
 
         try
         {
             byte[] nonce = RandomNumberGenerator.GetBytes(AesGcmOutils.TailleNonce);
             byte[] chiffre = AesGcmOutils.Chiffrer(
-                cleCle, nonce, message.Charge,
+                cleChiffrement, nonce, message.Charge,
                 DonneesAssociees(message.MessageId, message.ExpediteurId, message.CreeLe));
 
             // One ephemeral key serves every recipient; messageId and the recipient id in the HKDF
@@ -141,7 +141,7 @@ public sealed class CryptoMessagerie : ICryptoMessagerie
             // Both keys are wiped even when wrapping or signing throws, for example on a malformed
             // recipient key.
             CryptographicOperations.ZeroMemory(cleContenu);
-            CryptographicOperations.ZeroMemory(cleCle);
+            CryptographicOperations.ZeroMemory(cleChiffrement);
         }
     }
 
@@ -194,7 +194,7 @@ public sealed class CryptoMessagerie : ICryptoMessagerie
         // Deriving the commitment with the same label as in Chiffrer means a wrapped key from
         // another message gives a different value.
         byte[] engagement = Deriver(cleContenu, InfoEngagement);
-        byte[] cleCle = Deriver(cleContenu, InfoChiffrement);
+        byte[] cleChiffrement = Deriver(cleContenu, InfoChiffrement);
 
         try
         {
@@ -206,13 +206,13 @@ public sealed class CryptoMessagerie : ICryptoMessagerie
             // The associated data repeats the id, sender and timestamp, so changing any of them
             // makes the GCM tag check fail.
             return AesGcmOutils.Dechiffrer(
-                cleCle, message.Nonce, message.Chiffre,
+                cleChiffrement, message.Nonce, message.Chiffre,
                 DonneesAssociees(message.MessageId, message.ExpediteurId, message.CreeLe));
         }
         finally
         {
             CryptographicOperations.ZeroMemory(cleContenu);
-            CryptographicOperations.ZeroMemory(cleCle);
+            CryptographicOperations.ZeroMemory(cleChiffrement);
         }
     }
 
