@@ -258,8 +258,8 @@ public sealed class CryptoMessagerie : ICryptoMessagerie
         {
             // Each group uses 4 of the hash bytes; eight groups use the first 32 bytes, which is
             // the whole SHA-256 digest.
-            uint sur = System.Buffers.Binary.BinaryPrimitives.ReadUInt32BigEndian(hash.AsSpan(i * 4, 4)) % 100_000;
-            groupes[i] = sur.ToString("D5", System.Globalization.CultureInfo.InvariantCulture);
+            uint valeur = System.Buffers.Binary.BinaryPrimitives.ReadUInt32BigEndian(hash.AsSpan(i * 4, 4)) % 100_000;
+            groupes[i] = valeur.ToString("D5", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         return string.Join(' ', groupes);
