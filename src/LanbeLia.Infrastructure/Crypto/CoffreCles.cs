@@ -140,7 +140,7 @@ public sealed class CoffreCles : ICoffreCles
     }
 
     /// <summary>Tag d’authentification invalide ou clair corrompu, réponse indiscernable.</summary>
-    private static TrousseauPrive Ouvrir(CoffreScelle coffre, byte[] cleCoffre, string proprietaireId)
+    private static TrousseauPrive Ouvrir(CoffreScelle coffre, byte[] cle, string proprietaireId)
     {
         ClesEc.VerifierIdentifiant(proprietaireId, nameof(proprietaireId));
         // The version is checked before decryption because it is part of the associated data.
@@ -159,7 +159,7 @@ public sealed class CoffreCles : ICoffreCles
         byte[] clair;
         try
         {
-            clair = AesGcmOutils.Dechiffrer(cleCoffre, coffre.Nonce, coffre.Chiffre,
+            clair = AesGcmOutils.Dechiffrer(cle, coffre.Nonce, coffre.Chiffre,
                 DonneesAssociees(proprietaireId));
         }
         catch (CryptographicException e)
