@@ -57,14 +57,14 @@ public sealed class CoffreCles : ICoffreCles
         var uid = RegleCompte.NormaliserIdentifiant(identifiant);
         // The context is trimmed before hashing, so values that differ only by surrounding
         // whitespace share a salt.
-        var seed = SHA256.HashData(Encoding.UTF8.GetBytes($"PAC-SEL-v1|{contexte.Trim()}|{uid}"));
+        var sel = SHA256.HashData(Encoding.UTF8.GetBytes($"PAC-SEL-v1|{contexte.Trim()}|{uid}"));
         // NFC normalisation makes composed and decomposed forms of an accented password derive the
         // same key.
         var motDePasseNormalise = motDePasse.Normalize(NormalizationForm.FormC);
         var motDePasseNfc = Encoding.UTF8.GetBytes(motDePasseNormalise);
         var maitre = Rfc2898DeriveBytes.Pbkdf2(
             password: motDePasseNfc,
-            salt: seed,
+            salt: sel,
             iterations: n,
             hashAlgorithm: HashAlgorithmName.SHA256,
             outputLength: AesGcmOutils.TailleCle);
