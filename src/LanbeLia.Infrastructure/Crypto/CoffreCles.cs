@@ -60,8 +60,7 @@ public sealed class CoffreCles : ICoffreCles
         var sel = SHA256.HashData(Encoding.UTF8.GetBytes($"PAC-SEL-v1|{contexte.Trim()}|{uid}"));
         // NFC normalisation makes composed and decomposed forms of an accented password derive the
         // same key.
-        var motDePasseNormalise = motDePasse.Normalize(NormalizationForm.FormC);
-        var motDePasseNfc = Encoding.UTF8.GetBytes(motDePasseNormalise);
+        var motDePasseNfc = Encoding.UTF8.GetBytes(motDePasse.Normalize(NormalizationForm.FormC));
         var maitre = Rfc2898DeriveBytes.Pbkdf2(
             password: motDePasseNfc,
             salt: sel,

@@ -222,9 +222,8 @@ public sealed class RelaisDossierPartage
         CancellationToken cancellationToken = default)
     {
         // Lecture intégrale à chaque interrogation.
-        var fiches = await LireTousAsync<FicheAnnuaire>("annuaire", cancellationToken);
         // Every entry is returned, as for messages: MajLe comes from the publishing host's clock.
-        return fiches;
+        return await LireTousAsync<FicheAnnuaire>("annuaire", cancellationToken);
     }
 
     public async Task<FicheAnnuaire?> LireFicheAsync(
