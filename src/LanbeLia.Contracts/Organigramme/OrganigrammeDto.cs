@@ -50,36 +50,36 @@ public sealed record NoeudFichierDto
     /// </summary>
     public double Y { get; init; }
 
-    /// <summary>Désactivée = non supprimée : visible mais inactive (redmine 164).</summary>
+    /// <summary>Désactivée = non supprimée : visible mais inactive.</summary>
     public bool EstActif { get; init; } = true;
 
     /// <summary>
     /// Niveau hiérarchique saisi par les responsables (0 = le plus haut plan, plus il augmente plus on descend).
-    /// Pas un rang calculé : chaque poste peut être positionné manuellement. Redmine 149.
+    /// Pas un rang calculé : chaque poste peut être positionné manuellement.
     /// </summary>
     public int Niveau { get; init; }
 
     /// <summary>
-    /// Mode de rattachement hiérarchique (Redmine 240/280) : "Subordonne" (sous l'arête, donc AVANT
+    /// Mode de rattachement hiérarchique : "Subordonne" (sous l'arête, donc AVANT
     /// ses enfants si on en ajoute) ou "Rattache" (en délégué : sur le supérieur, donc APRÈS).
     /// Valeurs : "Subordonne" | "Rattache". Par défaut : Subordonné.
     /// </summary>
     public string Rattachement { get; init; } = "Subordonne";
 
     /// <summary>
-    /// Position de la case SUR le haut de l'arête de son parent (Redmine 245/257) :
+    /// Position de la case SUR le haut de l'arête de son parent :
     /// "Gauche" | "Centre" | "Droite". Sans but sur la racine (racine toujours centrée).
     /// </summary>
     public string Cote { get; init; } = "Gauche";
 
     /// <summary>
-    /// Empilement vertical des feuilles (redmine 293) : en POSTE, case aplatie et empilement bord
+    /// Empilement vertical des feuilles : en POSTE, case aplatie et empilement bord
     /// à bord ; en CBT, empilement de cases pleine hauteur. Propriété du SEUL parent. Par défaut activé.
     /// </summary>
     public bool EmpilementVerticalFeuilles { get; init; } = true;
 
     /// <summary>
-    /// Réduction visuelle d'une sous-structure (feuilles non rattachées, redmine 280) : un point
+    /// Réduction visuelle d'une sous-structure (feuilles non rattachées) : un point
     /// vert indique que des feuilles sont cachées.
     /// </summary>
     public bool EstReplie { get; init; }
@@ -88,10 +88,10 @@ public sealed record NoeudFichierDto
     public IReadOnlyList<PosteFichierDto> Postes { get; init; } = [];
 }
 
-/// <summary>Poste de travail (nominatif, redmine 107).</summary>
+/// <summary>Poste de travail (nominatif).</summary>
 public sealed record PosteFichierDto
 {
-    /// <summary>Identifiant technique, sert à tracer les modifications d'affectation (redmine 110/163).</summary>
+    /// <summary>Identifiant technique, sert à tracer les modifications d'affectation.</summary>
     public required Guid Id { get; init; }
     public required string Code { get; init; }
     public required string Intitule { get; init; }
@@ -101,11 +101,11 @@ public sealed record PosteFichierDto
     /// </summary>
     public bool EstActif { get; init; } = true;
 
-    /// <summary>Fonctions rattachées pour le filtrage par Attribution (redmine 217).</summary>
+    /// <summary>Fonctions rattachées pour le filtrage par Attribution.</summary>
     public IReadOnlyList<string> Attributions { get; init; } = [];
 
     /// <summary>
-    /// Portée de lecture (redmine 294) : Guid vers un nœud de la structure qui définit le périmètre
+    /// Portée de lecture : Guid vers un nœud de la structure qui définit le périmètre
     /// de lecture du responsable.
     /// </summary>
     public Guid? PerimetreLectureNoeudId { get; init; }
