@@ -38,7 +38,7 @@ public sealed class CorrespondantDto
     public required bool CleEnConflit { get; init; }
 
     /// <summary>
-    /// Indique si l'utilisateur occupe le poste maintenant ou l'a occupé par le passé.
+    /// Relation hiérarchique de ce poste vue du mien : « Subordonné », « Supérieur » ou « Transverse ».
     /// </summary>
     public required string Sens { get; init; }
 
