@@ -196,11 +196,11 @@ public sealed partial class ConnexionFirebase : IConnexionDistante, IIdentiteMes
             {
                 throw new HttpRequestException("Service en ligne indisponible.");
             }
-            if (!lecture.IsSuccessStatusCode || (await lecture.Content.ReadFromJsonAsync<JsonObject>(cancellationToken))?["fields"]?.AsObject() is not { } message)
+            if (!lecture.IsSuccessStatusCode || (await lecture.Content.ReadFromJsonAsync<JsonObject>(cancellationToken))?["fields"]?.AsObject() is not { } lus)
             {
                 return null;
             }
-            champs = message;
+            champs = lus;
         }
         var fiche = RelaisFirestore.VersFiche(uid, champs);
         // Only an active record carrying a CompteId opens a session, stored under that record's
