@@ -128,7 +128,7 @@ public sealed partial class ConnexionFirebase : IConnexionDistante, IIdentiteMes
             etat.JetonRafraichissement = corps["refresh_token"]!.GetValue<string>();
             etat.Expiration = _horloge.GetUtcNow().AddSeconds(double.Parse(corps["expires_in"]!.GetValue<string>(), CultureInfo.InvariantCulture));
         }
-        Enregistrer(compte!, etat);
+        Enregistrer(compte, etat);
         return etat.JetonAcces;
     }
 
