@@ -419,10 +419,9 @@ public sealed class RelaisFirestore : ITransportMessagerie, IAnnuaireDistant, IA
     {
         // The structure list is stored as one JSON blob. `nombre` is a convenience count that is
         // never read back by this class.
-        var structuresBytes = JsonSerializer.SerializeToUtf8Bytes(structures, Options);
         return _client.ValiderAsync([_client.Remplacer("referentiel/structures", new JsonObject
         {
-            ["contenu"] = ValeursFirestore.Octets(structuresBytes),
+            ["contenu"] = ValeursFirestore.Octets(JsonSerializer.SerializeToUtf8Bytes(structures, Options)),
             ["nombre"] = ValeursFirestore.Entier(structures.Count),
         }, ["publieLe"])], cancellationToken);
     }
