@@ -8,7 +8,7 @@ using LanbeLia.Contracts.Organigramme;
 namespace LanbeLia.Cloud;
 
 /// <summary>
-/// Messagerie, annuaire et référentiel sur Firestore (Decision.md §11) : la boîte aux lettres est la
+/// Messagerie, annuaire et référentiel sur Firestore : la boîte aux lettres est la
 /// collection <c>messages</c>, un document par message filtré sur ses <c>destinataires</c>, avec ses blocs
 /// de pièces jointes en sous-collection ; l'annuaire public est la collection <c>annuaire</c> ; le référentiel
 /// tient dans les documents <c>referentiel/organigramme</c> et <c>referentiel/structures</c>.
@@ -442,7 +442,7 @@ public sealed class RelaisFirestore : ITransportMessagerie, IAnnuaireDistant, IA
     }
 
     // ------------------------------------------------------------------
-    // Propositions d'organigramme (V7 — Decision.md §18)
+    // Propositions d'organigramme
     // ------------------------------------------------------------------
 
     public Task SoumettrePropositionAsync(PropositionOrganigrammeDto proposition, CancellationToken cancellationToken = default)
@@ -518,7 +518,7 @@ public sealed class RelaisFirestore : ITransportMessagerie, IAnnuaireDistant, IA
         DateTraitement = ValeursFirestore.LireEntier(champs, "dateTraitement") is { } dt ? DateTimeOffset.FromUnixTimeMilliseconds(dt) : null,
     };
 
-    // ----- Coordination des mises à jour (Decision.md §26.2) -----
+    // ----- Coordination des mises à jour -----
 
     public async Task<string?> LireVersionMinimaleAsync(CancellationToken cancellationToken = default)
     {
