@@ -102,7 +102,7 @@ internal sealed class ClientFirestore
         return lignes
             .Select(l => l?["document"]?.AsObject())
             .OfType<JsonObject>()
-            .Select(d => ((d["name"]!.GetValue<string>().Split('/')[^1]), d["fields"]?.AsObject() ?? []))
+            .Select(d => (d["name"]!.GetValue<string>().Split('/')[^1], d["fields"]?.AsObject() ?? []))
             .ToList();
     }
 
