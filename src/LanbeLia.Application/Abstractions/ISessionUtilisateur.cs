@@ -4,7 +4,7 @@ namespace LanbeLia.Application.Abstractions;
 
 /// <summary>
 /// Session locale en mémoire vive, ouverte par la sélection du compte
-/// utilisateur (T3.8). Pas de session distante : la base est locale.
+/// utilisateur. Pas de session distante : la base est locale.
 /// </summary>
 public interface ISessionUtilisateur
 {

@@ -5,7 +5,7 @@ namespace LanbeLia.Application.Abstractions;
 public interface ITachePersonnelleRepository
 {
     /// <summary>
-    /// Tâches des postes donnés (T4.4.2) : le poste actif et, pour la
+    /// Tâches des postes donnés : le poste actif et, pour la
     /// consultation, les postes de ses structures subordonnées.
     /// </summary>
     Task<IReadOnlyList<TachePersonnelle>> ListByPostesAsync(

@@ -3,7 +3,7 @@ using LanbeLia.Contracts.Messagerie;
 namespace LanbeLia.Application.Messagerie;
 
 /// <summary>
-/// Activation de la messagerie confidentielle (T10.7) : le coffre est
+/// Activation de la messagerie confidentielle : le coffre est
 /// chiffré au mot de passe ; l'activation se fait côté administration et
 /// fournit la clé de secours.
 /// </summary>

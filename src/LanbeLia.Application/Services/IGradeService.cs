@@ -12,7 +12,7 @@ public interface IGradeService
     /// </summary>
     Task<IReadOnlyList<GradeDto>> ListerAsync(CancellationToken cancellationToken = default);
 
-    /// <summary>Ajoute un grade qui n'appartient pas à la nomenclature (D-OR-022).</summary>
+    /// <summary>Ajoute un grade qui n'appartient pas à la nomenclature.</summary>
     Task<GradeDto> AjouterPersonnaliseAsync(
         string code,
         string? libelle,

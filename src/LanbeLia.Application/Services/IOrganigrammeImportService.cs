@@ -5,7 +5,7 @@ namespace LanbeLia.Application.Services;
 /// <summary>
 /// Rapproche un document validé de la hiérarchie et des postes existants. La mise à jour de
 /// l'intitulé ne touche jamais l'identifiant, un poste supprimé passe inactif plutôt que
-/// d'être effacé (D-JO-122 & D-OR-121).
+/// d'être effacé.
 /// </summary>
 public interface IOrganigrammeImportService
 {

@@ -5,8 +5,7 @@ namespace LanbeLia.Application.Services;
 /// <summary>
 /// Échanges de propositions via le service de messageries. Les postes ordinaires déposent
 /// les structures qu'ils ont créées hors hiérarchie et récupèrent les propositions validées,
-/// sans qu'aucun endpoint n'offre de supprimer ou de remplacer une information vérifiée
-/// (D-JO-127 à D-OR-131).
+/// sans qu'aucun endpoint n'offre de supprimer ou de remplacer une information vérifiée.
 /// </summary>
 public interface IPropositionsOrganigrammeService
 {
@@ -56,7 +55,7 @@ public interface IPropositionsOrganigrammeService
 
     /// <summary>
     /// Superpose les propositions validées au document sans jamais toucher aux sources
-    /// d'autorité (D-JO-127 à D-OR-131).
+    /// d'autorité.
     /// </summary>
     OrganigrammeFichierDto Superposer(
         OrganigrammeFichierDto document,
