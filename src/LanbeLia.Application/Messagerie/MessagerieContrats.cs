@@ -36,10 +36,9 @@ public sealed record AccuseDistant(
     public byte[] DonneesASigner()
     {
         // Signer and verifier must both encode with UTF-8.
-        var enc = Encoding.UTF8;
         // The enum is written by its name, so renaming a TypeAccuse member changes the signed
         // bytes. The time is in Unix milliseconds, dropping the offset and sub-millisecond ticks
         // (1.5 s after the epoch gives 1500).
-        return enc.GetBytes($"PAC-ACK-v1|{MessageId}|{ExpediteurId}|{DestinataireId}|{Type}|{Le.ToUnixTimeMilliseconds()}");
+        return Encoding.UTF8.GetBytes($"PAC-ACK-v1|{MessageId}|{ExpediteurId}|{DestinataireId}|{Type}|{Le.ToUnixTimeMilliseconds()}");
     }
 }

@@ -183,18 +183,18 @@ public sealed class ValidationInscriptionsService : IValidationInscriptionsServi
         {
             throw new DomainException("Vous ne pouvez pas modifier votre propre accès.");
         }
-        FicheAnnuaire? fiche = await _annuaireDistant.LireFicheAsync(utilisateurId, cancellationToken).ConfigureAwait(false);
-        FicheAnnuaire fiche_nn = fiche ?? throw new DomainException("Compte introuvable dans l'annuaire en ligne.");
+        FicheAnnuaire fiche = await _annuaireDistant.LireFicheAsync(utilisateurId, cancellationToken).ConfigureAwait(false)
+            ?? throw new DomainException("Compte introuvable dans l'annuaire en ligne.");
         OrganisationMessagerie organisation = await _contexte.OrganisationAsync(cancellationToken).ConfigureAwait(false);
         // All proposals are loaded whatever their state, unlike the pending list, so validated or
         // rejected ones can still decide the scope.
         var propositions = await _propositions.ListerPropositionsAsync(null, cancellationToken).ConfigureAwait(false);
-        Contracts.Organigramme.PropositionOrganigrammeDto? proposition = TrouverProposition(fiche_nn, propositions);
-        if (!DansPerimetre(fiche_nn, organisation, proposition))
+        Contracts.Organigramme.PropositionOrganigrammeDto? proposition = TrouverProposition(fiche, propositions);
+        if (!DansPerimetre(fiche, organisation, proposition))
         {
             throw new DomainException("Ce compte est hors de votre périmètre (structure non subordonnée).");
         }
-        return (fiche_nn, organisation, proposition);
+        return (fiche, organisation, proposition);
     }
 
     /// <summary>

@@ -36,8 +36,7 @@ public sealed class OrganigrammeService : IOrganigrammeService
         // Conversion errors are dropped on purpose here. Saving is not blocked by them; only the
         // computed levels are kept.
         var (noeuds, _) = OrganigrammeMapper.VersDomaine(document);
-        var validation = OrganigrammeValidation.Valider(noeuds);
-        var niveaux = validation.Niveaux;
+        var niveaux = OrganigrammeValidation.Valider(noeuds).Niveaux;
         var document2 = document with
         {
             Version = 1,
