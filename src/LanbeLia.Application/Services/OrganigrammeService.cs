@@ -37,13 +37,13 @@ public sealed class OrganigrammeService : IOrganigrammeService
         // computed levels are kept.
         var (noeuds, _) = OrganigrammeMapper.VersDomaine(document);
         var niveaux = OrganigrammeValidation.Valider(noeuds).Niveaux;
-        var document2 = document with
+        var aEnregistrer = document with
         {
             Version = 1,
             MisAJourLe = _horloge.GetUtcNow(),
             Noeuds = document.Noeuds.Select(n => n with { Niveau = niveaux.GetValueOrDefault(n.Id, n.Niveau) }).ToList()
         };
-        return _fichier.EnregistrerAsync(chemin, document2, cancellationToken);
+        return _fichier.EnregistrerAsync(chemin, aEnregistrer, cancellationToken);
     }
     public IReadOnlyList<ErreurOrganigrammeDto> Valider(OrganigrammeFichierDto document)
     {
