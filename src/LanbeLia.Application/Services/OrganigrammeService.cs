@@ -48,9 +48,9 @@ public sealed class OrganigrammeService : IOrganigrammeService
     public IReadOnlyList<ErreurOrganigrammeDto> Valider(OrganigrammeFichierDto document)
     {
         var (noeuds, erreurs) = OrganigrammeMapper.VersDomaine(document);
-        var r = OrganigrammeValidation.Valider(noeuds);
+        var validation = OrganigrammeValidation.Valider(noeuds);
         // Conversion errors come first, then structural errors, all mapped to DTOs.
-        return erreurs.Concat(r.Erreurs).Select(OrganigrammeMapper.ToDto).ToList();
+        return erreurs.Concat(validation.Erreurs).Select(OrganigrammeMapper.ToDto).ToList();
     }
     public OrganigrammeFichierDto CalculerDisposition(OrganigrammeFichierDto document)
     {
