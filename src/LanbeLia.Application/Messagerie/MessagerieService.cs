@@ -281,7 +281,7 @@ public sealed class MessagerieService : IMessagerieService
         var cle = await _depot.GetTrousseauAsync(compte, cancellationToken);
         var etat = await _depot.GetEtatReleveAsync(compte, cancellationToken);
         // Only the first page of 200 is read, so the pending count tops out at 200.
-        var atteintes = await _depot.ListerAsync(compte, DossierMessage.BoiteEnvoi, null, 0, TaillePage, cancellationToken);
+        var enAttente = await _depot.ListerAsync(compte, DossierMessage.BoiteEnvoi, null, 0, TaillePage, cancellationToken);
         var maintenant = _horloge.GetLocalNow();
         // The stored date is treated as UTC whatever Kind it was loaded with, then converted to
         // local time for display and for the manual-fetch delay.
@@ -294,7 +294,7 @@ public sealed class MessagerieService : IMessagerieService
             ModeConnecte = cle is not null,
             NonLus = await _depot.CompterNonLusAsync(compte, cancellationToken),
             ATraiter = await _depot.CompterATraiterAsync(compte, cancellationToken),
-            EnAttenteEnvoi = atteintes.Count,
+            EnAttenteEnvoi = enAttente.Count,
             DerniereReleve = derniereReleve,
             ProchaineReleve = _fenetre.ProchaineReleve(maintenant.DateTime),
             DelaiReleveManuelle = _fenetre.DelaiAvantReleveManuelle(derniereReleve, maintenant.DateTime),
