@@ -278,7 +278,7 @@ public sealed class MessagerieService : IMessagerieService
     public async Task<EtatMessagerieDto> EtatAsync(CancellationToken cancellationToken = default)
     {
         var compte = _contexte.CompteId;
-        var cle = await _depot.GetTrousseauAsync(compte, cancellationToken);
+        var trousseau = await _depot.GetTrousseauAsync(compte, cancellationToken);
         var etat = await _depot.GetEtatReleveAsync(compte, cancellationToken);
         // Only the first page of 200 is read, so the pending count tops out at 200.
         var enAttente = await _depot.ListerAsync(compte, DossierMessage.BoiteEnvoi, null, 0, TaillePage, cancellationToken);
@@ -290,15 +290,15 @@ public sealed class MessagerieService : IMessagerieService
             : (DateTime?)null;
         return new EtatMessagerieDto
         {
-            EstActivee = cle is not null,
-            ModeConnecte = cle is not null,
+            EstActivee = trousseau is not null,
+            ModeConnecte = trousseau is not null,
             NonLus = await _depot.CompterNonLusAsync(compte, cancellationToken),
             ATraiter = await _depot.CompterATraiterAsync(compte, cancellationToken),
             EnAttenteEnvoi = enAttente.Count,
             DerniereReleve = derniereReleve,
             ProchaineReleve = _fenetre.ProchaineReleve(maintenant.DateTime),
             DelaiReleveManuelle = _fenetre.DelaiAvantReleveManuelle(derniereReleve, maintenant.DateTime),
-            EmpreinteCompte = cle is null ? null : _crypto.Empreinte(new ClesPubliques(cle.ChiffrementSpki, cle.SignatureSpki)),
+            EmpreinteCompte = trousseau is null ? null : _crypto.Empreinte(new ClesPubliques(trousseau.ChiffrementSpki, trousseau.SignatureSpki)),
         };
     }
 
