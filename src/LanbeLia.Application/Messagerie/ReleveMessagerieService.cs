@@ -428,10 +428,10 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
     {
         if (deMoi)
         {
-            LanbeLia.Domain.Messagerie.TrousseauLocal? moi = await _depot.GetTrousseauAsync(
+            LanbeLia.Domain.Messagerie.TrousseauLocal? trousseau = await _depot.GetTrousseauAsync(
                 _contexte.CompteId, cancellationToken);
-            return (moi is null ? null : new LanbeLia.Application.Messagerie.Crypto.ClesPubliques(
-                moi.ChiffrementSpki, moi.SignatureSpki), null);
+            return (trousseau is null ? null : new LanbeLia.Application.Messagerie.Crypto.ClesPubliques(
+                trousseau.ChiffrementSpki, trousseau.SignatureSpki), null);
         }
 
         // A sender without a pinned key cannot be verified and is quarantined.
