@@ -251,7 +251,7 @@ public sealed class ValidationInscriptionsService : IValidationInscriptionsServi
             string sigle = poste is not null
                 ? organisation.SigleDe(poste.Id)
                 : proposition?.StructureParentSigle
-                  ?? (structureId is not null && organisation.Structures.TryGetValue(structureId.Value, out var f) ? f.Sigle : "?");
+                  ?? (structureId is not null && organisation.Structures.TryGetValue(structureId.Value, out var structure) ? structure.Sigle : "?");
             resultat.Add(new InscriptionDto
             {
                 UtilisateurId = fiche.UtilisateurId,
