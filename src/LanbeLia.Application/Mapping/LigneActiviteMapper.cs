@@ -1,6 +1,7 @@
 using LanbeLia.Contracts.Planning;
 using LanbeLia.Domain.Enums;
 using LanbeLia.Domain.Models;
+using LanbeLia.Domain.Planning;
 
 namespace LanbeLia.Application.Mapping;
 
@@ -78,7 +79,7 @@ public static class LigneActiviteMapper
     {
         // No months given means all twelve, in the same letter list that ApplyUpdate uses.
         var mois = string.IsNullOrWhiteSpace(request.MoisPlanifies)
-            ? "J,F,M,A,M,J,J,A,S,O,N,D"
+            ? MoisPlanifiesCodec.TousLesMois
             : request.MoisPlanifies.Trim();
 
         return new LigneActivitePlanifiee
@@ -116,7 +117,7 @@ public static class LigneActiviteMapper
     public static void ApplyUpdate(LigneActivitePlanifiee entity, UpdateLigneActiviteRequest request)
     {
         var mois = string.IsNullOrWhiteSpace(request.MoisPlanifies)
-            ? "J,F,M,A,M,J,J,A,S,O,N,D"
+            ? MoisPlanifiesCodec.TousLesMois
             : request.MoisPlanifies.Trim();
 
         entity.NomenclatureId = request.NomenclatureId;

@@ -366,7 +366,7 @@ public sealed class AuthentificationService : IAuthentificationService
     /// is set whenever the account is locked.
     /// </summary>
     private static string MessageVerrouillage(CompteUtilisateur compte)
-        => $"Compte verrouillé après 5 échecs "
+        => $"Compte verrouillé après {RegleCompte.SeuilEchecs} échecs "
            + $"jusqu'à {compte.VerrouilleJusqua!.Value.ToLocalTime():HH:mm}.";
 
     private static ResultatConnexionDto Echec(string message) => new()

@@ -39,7 +39,7 @@ public sealed class OrganigrammeService : IOrganigrammeService
         var niveaux = OrganigrammeValidation.Valider(noeuds).Niveaux;
         var aEnregistrer = document with
         {
-            Version = 1,
+            Version = OrganigrammeFichierDto.VersionCourante,
             MisAJourLe = _horloge.GetUtcNow(),
             Noeuds = document.Noeuds.Select(n => n with { Niveau = niveaux.GetValueOrDefault(n.Id, n.Niveau) }).ToList()
         };
