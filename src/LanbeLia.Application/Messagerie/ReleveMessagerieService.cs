@@ -1,3 +1,11 @@
+using System.Text;
+using System.Text.Json;
+using LanbeLia.Application.Messagerie.Crypto;
+using LanbeLia.Contracts.Messagerie;
+using LanbeLia.Contracts.Organigramme;
+using LanbeLia.Domain.Exceptions;
+using LanbeLia.Domain.Messagerie;
+
 namespace LanbeLia.Application.Messagerie;
 
 /// <summary>
@@ -24,19 +32,19 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
     private readonly IAnnuaireMessagerieService _annuaire;
     private readonly IReferentielOrganigrammeService _referentiel;
     private readonly IVersionApplication _version;
-    private readonly LanbeLia.Application.Messagerie.Crypto.ICryptoMessagerie _crypto;
-    private readonly LanbeLia.Application.Messagerie.Crypto.IChiffrementPiecesJointes _piecesJointes;
+    private readonly ICryptoMessagerie _crypto;
+    private readonly IChiffrementPiecesJointes _piecesJointes;
     private readonly IStockagePiecesJointes _stockage;
     private readonly TimeProvider _horloge;
-    private readonly LanbeLia.Domain.Messagerie.FenetreSynchronisation _fenetre =
-        LanbeLia.Domain.Messagerie.FenetreSynchronisation.ParDefaut;
+    private readonly FenetreSynchronisation _fenetre =
+        FenetreSynchronisation.ParDefaut;
 
     /// <summary>Crée le service au-dessus du contexte, du dépôt local et des ports techniques.</summary>
     public ReleveMessagerieService(ContexteMessagerie contexte, IMessagerieRepository depot,
         ITransportMessagerie transport, IAnnuaireMessagerieService annuaire,
         IReferentielOrganigrammeService referentiel, IVersionApplication version,
-        LanbeLia.Application.Messagerie.Crypto.ICryptoMessagerie crypto,
-        LanbeLia.Application.Messagerie.Crypto.IChiffrementPiecesJointes piecesJointes,
+        ICryptoMessagerie crypto,
+        IChiffrementPiecesJointes piecesJointes,
         IStockagePiecesJointes stockage, TimeProvider horloge)
     {
         _contexte = contexte;
@@ -52,10 +60,10 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
     }
 
     /// <inheritdoc />
-    public async Task<LanbeLia.Contracts.Messagerie.ResultatReleveDto> ReleverAsync(bool manuelle,
+    public async Task<ResultatReleveDto> ReleverAsync(bool manuelle,
         CancellationToken cancellationToken = default)
     {
-        LanbeLia.Domain.Messagerie.EtatReleve etat = await _depot.GetEtatReleveAsync(
+        EtatReleve etat = await _depot.GetEtatReleveAsync(
             _contexte.CompteId, cancellationToken);
 
         // The delay check applies only to manual pickups and throws before any network call is
@@ -81,7 +89,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
             // An obsolete version stops here without sending, receiving or saving any state.
             if (refus is not null)
             {
-                return new LanbeLia.Contracts.Messagerie.ResultatReleveDto { Erreur = refus };
+                return new ResultatReleveDto { Erreur = refus };
             }
 
             // The directory and pinned keys are synchronised before being loaded, so this pickup
@@ -89,11 +97,11 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
             avertissement = await SynchroniserOrganigrammeAsync(cancellationToken);
             await _annuaire.SynchroniserAsync(cancellationToken);
 
-            System.Collections.Generic.IReadOnlyDictionary<string,
-                    LanbeLia.Domain.Messagerie.FicheAnnuaireLocale> annuaire =
+            IReadOnlyDictionary<string,
+                    FicheAnnuaireLocale> annuaire =
                 await _contexte.AnnuaireAsync(cancellationToken);
-            System.Collections.Generic.IReadOnlyDictionary<string,
-                    LanbeLia.Domain.Messagerie.CleEpinglee> cles =
+            IReadOnlyDictionary<string,
+                    CleEpinglee> cles =
                 await _contexte.ClesEpingleesAsync(cancellationToken);
             OrganisationMessagerie organisation = await _contexte.OrganisationAsync(cancellationToken);
             Contexte contexte = new(annuaire, cles, organisation);
@@ -132,7 +140,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
         // manual-pickup delay. Exceptions other than the two caught above skip this save entirely.
         await EnregistrerAvancementAsync(avancement, erreur is null, cancellationToken);
 
-        return new LanbeLia.Contracts.Messagerie.ResultatReleveDto
+        return new ResultatReleveDto
         {
             Recus = avancement.Recus,
             Envoyes = avancement.Envoyes,
@@ -167,7 +175,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
     {
         try
         {
-            LanbeLia.Contracts.Organigramme.RapportImportDto? rapport =
+            RapportImportDto? rapport =
                 await _referentiel.SynchroniserAsync(cancellationToken);
 
             // At most three import errors are joined into the warning text.
@@ -176,7 +184,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
                 : "Organigramme commun non importé : "
                     + string.Join(" ; ", rapport.Erreurs.Take(3).Select(e => e.Message));
         }
-        catch (LanbeLia.Domain.Exceptions.DomainException ex)
+        catch (DomainException ex)
         {
             // A synchronisation failure becomes a warning and does not stop the pickup.
             return ex.Message;
@@ -184,7 +192,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
     }
 
     /// <summary>Refuse une relève manuelle trop rapprochée de la précédente (§4.3).</summary>
-    private void VerifierDelaiManuel(LanbeLia.Domain.Messagerie.EtatReleve etat)
+    private void VerifierDelaiManuel(EtatReleve etat)
     {
         // DerniereReleve is stored as UTC and converted to local time, because the window is
         // computed against local time.
@@ -195,7 +203,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
 
         if (attente > TimeSpan.Zero)
         {
-            throw new LanbeLia.Domain.Exceptions.DomainException(
+            throw new DomainException(
                 $"Relève récente : nouvelle relève possible dans {Math.Ceiling(attente.TotalMinutes)} min "
                 + "(quota partagé).");
         }
@@ -207,7 +215,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
     {
         // The state is read again rather than reusing the one read at the start. Only the cursors
         // and, on success, the timestamp are overwritten.
-        LanbeLia.Domain.Messagerie.EtatReleve etat = await _depot.GetEtatReleveAsync(
+        EtatReleve etat = await _depot.GetEtatReleveAsync(
             _contexte.CompteId, cancellationToken);
         etat.CurseurMessages = avancement.CurseurMessages;
         etat.CurseurAccuses = avancement.CurseurAccuses;
@@ -225,14 +233,14 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
     /// <summary>Dépose les messages en attente d'envoi (boîte d'envoi persistée, §4.1).</summary>
     private async Task ViderBoiteEnvoiAsync(Avancement avancement, CancellationToken cancellationToken)
     {
-        System.Collections.Generic.IReadOnlyList<LanbeLia.Domain.Messagerie.MessageLocal> enAttente =
+        IReadOnlyList<MessageLocal> enAttente =
             await _depot.ListerAsync(_contexte.CompteId,
-                LanbeLia.Domain.Messagerie.DossierMessage.BoiteEnvoi, null, 0, TaillePage,
+                DossierMessage.BoiteEnvoi, null, 0, TaillePage,
                 cancellationToken);
 
         // Only the first page of at most TaillePage outbox entries is read. Entries without a
         // protected payload are skipped, and the rest are sent oldest first.
-        foreach (LanbeLia.Domain.Messagerie.MessageLocal message in enAttente
+        foreach (MessageLocal message in enAttente
             .Where(m => m.EnvoiEnAttenteProtege is not null)
             .OrderBy(m => m.DateCreation))
         {
@@ -242,8 +250,8 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
             {
                 envoi = EnvoiEnAttente.Lire(_contexte.OuvrirArchive(message.EnvoiEnAttenteProtege!));
             }
-            catch (Exception ex) when (ex is System.Text.Json.JsonException
-                || ex is LanbeLia.Application.Messagerie.Crypto.EchecCryptographiqueException)
+            catch (Exception ex) when (ex is JsonException
+                || ex is EchecCryptographiqueException)
             {
                 // The entry stays in the outbox unchanged, so it is tried again at every pickup.
                 continue; // archive illisible : on la retentera à la prochaine relève.
@@ -253,13 +261,13 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
             // throws leaves the message in the outbox.
             await _transport.DeposerAsync(envoi.Message, envoi.PiecesJointes, cancellationToken);
 
-            message.Dossier = LanbeLia.Domain.Messagerie.DossierMessage.Envoyes;
-            message.EtatDistribution = LanbeLia.Domain.Messagerie.EtatDistribution.Envoye;
+            message.Dossier = DossierMessage.Envoyes;
+            message.EtatDistribution = EtatDistribution.Envoye;
             // A recipient whose accusé already came back (a deposit whose answer was lost) keeps it.
-            foreach (LanbeLia.Domain.Messagerie.DestinataireMessageLocal d in message.Destinataires
-                .Where(d => d.Etat == LanbeLia.Domain.Messagerie.EtatDistribution.EnAttenteEnvoi))
+            foreach (DestinataireMessageLocal d in message.Destinataires
+                .Where(d => d.Etat == EtatDistribution.EnAttenteEnvoi))
             {
-                d.Etat = LanbeLia.Domain.Messagerie.EtatDistribution.Envoye;
+                d.Etat = EtatDistribution.Envoye;
             }
             message.EnvoiEnAttenteProtege = null;
             await _depot.MettreAJourAsync(message, cancellationToken);
@@ -274,7 +282,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
         CancellationToken cancellationToken)
     {
         string moi = _contexte.UtilisateurId;
-        System.Collections.Generic.IReadOnlyList<MessageDistant>
+        IReadOnlyList<MessageDistant>
             distants = await _transport.ReleverAsync(moi,
                 avancement.CurseurMessages is { } curseur ? curseur - MargeCurseur : null, cancellationToken);
 
@@ -296,13 +304,13 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
 
     /// <summary>Traite un message relevé : ignoré s'il est déjà en base hors quarantaine, sinon reçu,
     /// rangé, compté, et accusé à l'expéditeur sauf quarantaine ou auto-copie.</summary>
-    private async Task TraiterMessageAsync(LanbeLia.Application.Messagerie.Crypto.MessageChiffre message,
+    private async Task TraiterMessageAsync(MessageChiffre message,
         Contexte contexte, Avancement avancement, CancellationToken cancellationToken)
     {
         if (await _depot.GetParMessageIdAsync(_contexte.CompteId, message.MessageId, cancellationToken) is { } deja)
         {
             // A copy held in quarantine is received again (a new key may have been accepted since).
-            if (deja.Dossier != LanbeLia.Domain.Messagerie.DossierMessage.Quarantaine)
+            if (deja.Dossier != DossierMessage.Quarantaine)
             {
                 return;
             }
@@ -310,10 +318,10 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
             await _depot.SupprimerAsync(_contexte.CompteId, deja.Id, cancellationToken);
         }
 
-        LanbeLia.Domain.Messagerie.MessageLocal local = await RecevoirAsync(message, contexte, cancellationToken);
+        MessageLocal local = await RecevoirAsync(message, contexte, cancellationToken);
         await _depot.AjouterAsync(local, cancellationToken);
 
-        if (local.Dossier == LanbeLia.Domain.Messagerie.DossierMessage.Quarantaine)
+        if (local.Dossier == DossierMessage.Quarantaine)
         {
             avancement.Quarantaine++;
             return;
@@ -328,7 +336,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
     }
 
     /// <summary>Dépose un accusé de réception signé à l'attention de l'expéditeur.</summary>
-    private async Task AccuserReceptionAsync(LanbeLia.Application.Messagerie.Crypto.MessageChiffre message,
+    private async Task AccuserReceptionAsync(MessageChiffre message,
         CancellationToken cancellationToken)
     {
         AccuseDistant accuse = await AccusesSignes.CreerAsync(_contexte, _crypto, message.MessageId,
@@ -339,18 +347,18 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
 
     /// <summary>Vérifie, déchiffre, valide hiérarchiquement un message reçu et récupère ses pièces
     /// jointes ; tout échec produit un message en quarantaine.</summary>
-    private async Task<LanbeLia.Domain.Messagerie.MessageLocal> RecevoirAsync(
-        LanbeLia.Application.Messagerie.Crypto.MessageChiffre message, Contexte contexte,
+    private async Task<MessageLocal> RecevoirAsync(
+        MessageChiffre message, Contexte contexte,
         CancellationToken cancellationToken)
     {
         string moi = _contexte.UtilisateurId;
-        LanbeLia.Domain.Messagerie.FicheAnnuaireLocale? fiche =
+        FicheAnnuaireLocale? fiche =
             contexte.Annuaire.GetValueOrDefault(message.ExpediteurId);
         bool deMoi = message.ExpediteurId == moi;
 
         // Les clés avec lesquelles le message doit vérifier : les miennes pour mon propre message
         // (dossier Envoyés), les épinglées pour un autre expéditeur.
-        (LanbeLia.Application.Messagerie.Crypto.ClesPubliques? Cles, string? Motif)
+        (ClesPubliques? Cles, string? Motif)
             clesExpediteur = await ClesExpediteurAsync(message.ExpediteurId, deMoi, contexte, cancellationToken);
 
         // A key problem (unknown sender or changed pinned key) sends the message to quarantine
@@ -368,31 +376,31 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
                 clesExpediteur.Cles!);
             charge = ChargeMessage.Lire(contenu);
         }
-        catch (LanbeLia.Application.Messagerie.Crypto.EchecCryptographiqueException ex)
+        catch (EchecCryptographiqueException ex)
         {
             return Quarantaine(message, fiche, ex.Message);
         }
-        catch (System.Text.Json.JsonException)
+        catch (JsonException)
         {
             return Quarantaine(message, fiche, "Contenu illisible (format inconnu).");
         }
 
         // §4.5 : sens hiérarchique déduit de l'organisation pour un expéditeur connu de l'annuaire.
-        LanbeLia.Domain.Messagerie.SensHierarchique sens = deMoi || fiche is null
-            ? LanbeLia.Domain.Messagerie.SensHierarchique.Transverse
+        SensHierarchique sens = deMoi || fiche is null
+            ? SensHierarchique.Transverse
             : contexte.Organisation.Sens(fiche.PosteId, _contexte.PosteId);
 
         // §4.5 : un message dont le type n'est pas admis depuis ce poste est mis en quarantaine
         // (jamais accepté silencieusement), avec son motif.
-        if (!deMoi && !LanbeLia.Domain.Messagerie.RegleHierarchieMessages.TypesAutorises(sens)
+        if (!deMoi && !RegleHierarchieMessages.TypesAutorises(sens)
             .Contains(charge.Type))
         {
             return Quarantaine(message, fiche,
-                $"Type « {LanbeLia.Domain.Messagerie.RegleHierarchieMessages.Libelle(charge.Type)} » " +
+                $"Type « {RegleHierarchieMessages.Libelle(charge.Type)} » " +
                 "non admis depuis ce poste.");
         }
 
-        LanbeLia.Domain.Messagerie.MessageLocal local = Construire(message, charge, fiche, sens, deMoi);
+        MessageLocal local = Construire(message, charge, fiche, sens, deMoi);
 
         // Pièces jointes : chiffrées par blocs (§5.5), vérifiées au déchiffrement avec leur empreinte.
         try
@@ -401,20 +409,20 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
             // attachment.
             foreach (ChargePieceJointe pj in charge.PiecesJointes)
             {
-                System.Collections.Generic.IReadOnlyList<byte[]> chiffrees =
+                IReadOnlyList<byte[]> chiffrees =
                     await _transport.TelechargerBlocsAsync(message.MessageId, pj.Id, cancellationToken);
                 byte[] contenu = _piecesJointes.Dechiffrer(pj.Id, pj.Cle, chiffrees, pj.Empreinte);
-                local.PiecesJointes.Add(new LanbeLia.Domain.Messagerie.PieceJointeLocale
+                local.PiecesJointes.Add(new PieceJointeLocale
                 {
                     Id = pj.Id,
-                    Nom = LanbeLia.Domain.Messagerie.NomsFichiers.Assainir(pj.Nom),
+                    Nom = NomsFichiers.Assainir(pj.Nom),
                     Taille = contenu.Length,
                     NomFichierLocal = await _stockage.EnregistrerAsync(_contexte.CompteId,
                         _contexte.ProtegerArchive(contenu), cancellationToken),
                 });
             }
         }
-        catch (LanbeLia.Application.Messagerie.Crypto.EchecCryptographiqueException ex)
+        catch (EchecCryptographiqueException ex)
         {
             return Quarantaine(message, fiche, ex.Message);
         }
@@ -423,19 +431,19 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
     }
 
     /// <summary>Clés avec lesquelles un message doit vérifier (les miennes pour l'auto-copie).</summary>
-    private async Task<(LanbeLia.Application.Messagerie.Crypto.ClesPubliques? Cles, string? Motif)> ClesExpediteurAsync(
+    private async Task<(ClesPubliques? Cles, string? Motif)> ClesExpediteurAsync(
         string expediteurId, bool deMoi, Contexte contexte, CancellationToken cancellationToken)
     {
         if (deMoi)
         {
-            LanbeLia.Domain.Messagerie.TrousseauLocal? trousseau = await _depot.GetTrousseauAsync(
+            TrousseauLocal? trousseau = await _depot.GetTrousseauAsync(
                 _contexte.CompteId, cancellationToken);
-            return (trousseau is null ? null : new LanbeLia.Application.Messagerie.Crypto.ClesPubliques(
+            return (trousseau is null ? null : new ClesPubliques(
                 trousseau.ChiffrementSpki, trousseau.SignatureSpki), null);
         }
 
         // A sender without a pinned key cannot be verified and is quarantined.
-        if (!contexte.Cles.TryGetValue(expediteurId, out LanbeLia.Domain.Messagerie.CleEpinglee? epinglee))
+        if (!contexte.Cles.TryGetValue(expediteurId, out CleEpinglee? epinglee))
         {
             return (null, "Expéditeur inconnu de l'annuaire : message non vérifiable.");
         }
@@ -444,79 +452,79 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
         // bytes are still present.
         return epinglee.EstEnConflit
             ? (null, "La clé de l'expéditeur a changé : vérifiez son code de sécurité.")
-            : (new LanbeLia.Application.Messagerie.Crypto.ClesPubliques(
+            : (new ClesPubliques(
                 epinglee.ChiffrementSpki, epinglee.SignatureSpki), null);
     }
 
     /// <summary>Construit l'enregistrement local d'un message authentifié.</summary>
-    private LanbeLia.Domain.Messagerie.MessageLocal Construire(
-        LanbeLia.Application.Messagerie.Crypto.MessageChiffre message, ChargeMessage charge,
-        LanbeLia.Domain.Messagerie.FicheAnnuaireLocale? fiche,
-        LanbeLia.Domain.Messagerie.SensHierarchique sens, bool deMoi)
+    private MessageLocal Construire(
+        MessageChiffre message, ChargeMessage charge,
+        FicheAnnuaireLocale? fiche,
+        SensHierarchique sens, bool deMoi)
     {
-        LanbeLia.Domain.Messagerie.ActionAttendue action =
-            LanbeLia.Domain.Messagerie.RegleHierarchieMessages.ActionPour(charge.Type);
+        ActionAttendue action =
+            RegleHierarchieMessages.ActionPour(charge.Type);
 
-        return new LanbeLia.Domain.Messagerie.MessageLocal
+        return new MessageLocal
         {
             Id = Guid.NewGuid(),
             CompteId = _contexte.CompteId,
             MessageId = message.MessageId,
             ConversationId = string.IsNullOrWhiteSpace(charge.ConversationId) ? message.MessageId
                 : charge.ConversationId,
-            Dossier = deMoi ? LanbeLia.Domain.Messagerie.DossierMessage.Envoyes
-                : LanbeLia.Domain.Messagerie.DossierMessage.Reception,
+            Dossier = deMoi ? DossierMessage.Envoyes
+                : DossierMessage.Reception,
             ExpediteurId = message.ExpediteurId,
             // Nom vérifié par l'annuaire, à défaut le nom déclaré dans la charge.
             ExpediteurNom = fiche?.NomAffiche ?? charge.ExpediteurNom,
             ExpediteurPosteCode = charge.ExpediteurPosteCode,
             Objet = charge.Objet,
-            CorpsProtege = _contexte.ProtegerArchive(System.Text.Encoding.UTF8.GetBytes(charge.Corps)),
+            CorpsProtege = _contexte.ProtegerArchive(Encoding.UTF8.GetBytes(charge.Corps)),
             Type = charge.Type,
             Precedence = charge.Precedence,
             Classification = charge.Classification,
             Sens = sens,
             ActionAttendue = action,
-            EtatAction = deMoi || action == LanbeLia.Domain.Messagerie.ActionAttendue.Aucune
-                ? null : LanbeLia.Domain.Messagerie.EtatAction.AFaire,
+            EtatAction = deMoi || action == ActionAttendue.Aucune
+                ? null : EtatAction.AFaire,
             EcheanceReponse = charge.EcheanceReponse,
             ReponseAMessageId = charge.ReponseAMessageId,
             DateCreation = message.CreeLe.UtcDateTime,
             DateReception = _horloge.GetUtcNow().UtcDateTime,
-            EtatDistribution = deMoi ? LanbeLia.Domain.Messagerie.EtatDistribution.Envoye
-                : LanbeLia.Domain.Messagerie.EtatDistribution.Recu,
+            EtatDistribution = deMoi ? EtatDistribution.Envoye
+                : EtatDistribution.Recu,
             EstLu = deMoi,
             TacheJointeJson = charge.Tache is null ? null : ChargeMessage.SerialiserTache(charge.Tache),
             Destinataires = charge.Destinataires.Select(d =>
-                new LanbeLia.Domain.Messagerie.DestinataireMessageLocal
+                new DestinataireMessageLocal
                 {
                     Id = Guid.NewGuid(),
                     UtilisateurId = d.UtilisateurId,
                     Nom = d.Nom,
                     PosteCode = d.PosteCode,
                     EstCopie = d.EstCopie,
-                    Etat = LanbeLia.Domain.Messagerie.EtatDistribution.Envoye,
+                    Etat = EtatDistribution.Envoye,
                 }).ToList(),
         };
     }
 
     /// <summary>Range le message en quarantaine avec le motif, sans entité métier (§4.5).</summary>
-    private LanbeLia.Domain.Messagerie.MessageLocal Quarantaine(
-        LanbeLia.Application.Messagerie.Crypto.MessageChiffre message,
-        LanbeLia.Domain.Messagerie.FicheAnnuaireLocale? fiche, string motif) =>
+    private MessageLocal Quarantaine(
+        MessageChiffre message,
+        FicheAnnuaireLocale? fiche, string motif) =>
         new()
         {
             Id = Guid.NewGuid(),
             CompteId = _contexte.CompteId,
             MessageId = message.MessageId,
             ConversationId = message.MessageId,
-            Dossier = LanbeLia.Domain.Messagerie.DossierMessage.Quarantaine,
+            Dossier = DossierMessage.Quarantaine,
             ExpediteurId = message.ExpediteurId,
             ExpediteurNom = fiche?.NomAffiche ?? "Expéditeur non vérifié",
             Objet = "(message non vérifié)",
             DateCreation = message.CreeLe.UtcDateTime,
             DateReception = _horloge.GetUtcNow().UtcDateTime,
-            EtatDistribution = LanbeLia.Domain.Messagerie.EtatDistribution.Recu,
+            EtatDistribution = EtatDistribution.Recu,
             MotifQuarantaine = motif,
         };
 
@@ -527,7 +535,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
         CancellationToken cancellationToken)
     {
         string moi = _contexte.UtilisateurId;
-        System.Collections.Generic.IReadOnlyList<(AccuseDistant Accuse, DateTimeOffset DeposeLe)> distants =
+        IReadOnlyList<(AccuseDistant Accuse, DateTimeOffset DeposeLe)> distants =
             await _transport.ReleverAccusesAsync(
                 moi, avancement.CurseurAccuses is { } curseur ? curseur - MargeCurseur : null, cancellationToken);
 
@@ -536,7 +544,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
         foreach (IGrouping<string, (AccuseDistant Accuse, DateTimeOffset DeposeLe)> parMessage in distants
             .OrderBy(d => d.DeposeLe).GroupBy(d => d.Accuse.MessageId))
         {
-            LanbeLia.Domain.Messagerie.MessageLocal? mon = await _depot.GetParMessageIdAsync(
+            MessageLocal? mon = await _depot.GetParMessageIdAsync(
                 _contexte.CompteId, parMessage.Key, cancellationToken);
 
             // Seulement mes propres messages (spoofing d'accusé, §5.5).
@@ -550,7 +558,7 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
             foreach ((AccuseDistant Accuse, DateTimeOffset DeposeLe) element in parMessage)
             {
                 AccuseDistant accuse = element.Accuse;
-                LanbeLia.Domain.Messagerie.DestinataireMessageLocal? destinataire =
+                DestinataireMessageLocal? destinataire =
                     mon.Destinataires.FirstOrDefault(d => d.UtilisateurId == accuse.DestinataireId);
 
                 // The recipient must appear on the original message. Its pinned key may be absent,
@@ -561,12 +569,12 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
                     continue; // signature absente ou invalide : on n'agit pas sur la base de l'accusé.
                 }
 
-                LanbeLia.Domain.Messagerie.EtatDistribution nouveau = accuse.Type == TypeAccuse.Lu
-                    ? LanbeLia.Domain.Messagerie.EtatDistribution.Lu
-                    : LanbeLia.Domain.Messagerie.EtatDistribution.Recu;
+                EtatDistribution nouveau = accuse.Type == TypeAccuse.Lu
+                    ? EtatDistribution.Lu
+                    : EtatDistribution.Recu;
 
                 // Un accusé tardif corrige un « non distribué » ; sinon l'état ne fait que monter.
-                if (destinataire.Etat != LanbeLia.Domain.Messagerie.EtatDistribution.NonDistribue
+                if (destinataire.Etat != EtatDistribution.NonDistribue
                     && destinataire.Etat >= nouveau)
                 {
                     continue;
@@ -589,8 +597,8 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
 
             // Une fois tous les destinataires servis, les pièces jointes n'ont plus besoin du relais.
             if (mon.Destinataires.All(d => d.Etat is
-                LanbeLia.Domain.Messagerie.EtatDistribution.Recu
-                or LanbeLia.Domain.Messagerie.EtatDistribution.Lu))
+                EtatDistribution.Recu
+                or EtatDistribution.Lu))
             {
                 await _transport.PurgerPiecesJointesAsync(mon.MessageId, cancellationToken);
             }
@@ -613,20 +621,20 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
     private async Task SignalerNonDistribuesAsync(CancellationToken cancellationToken)
     {
         DateTime maintenant = _horloge.GetUtcNow().UtcDateTime;
-        System.Collections.Generic.IReadOnlyList<LanbeLia.Domain.Messagerie.MessageLocal> candidats =
+        IReadOnlyList<MessageLocal> candidats =
             await _depot.ListerEnSouffranceAsync(_contexte.CompteId, maintenant - DureeRetention,
                 maintenant - DelaiNonDistribution, cancellationToken);
 
-        foreach (LanbeLia.Domain.Messagerie.MessageLocal message in candidats)
+        foreach (MessageLocal message in candidats)
         {
             // Only recipients still at Envoye are marked NonDistribue. Recipients already Recu
             // or Lu are left as they are.
-            List<LanbeLia.Domain.Messagerie.DestinataireMessageLocal> absents = message.Destinataires
-                .Where(d => d.Etat == LanbeLia.Domain.Messagerie.EtatDistribution.Envoye).ToList();
+            List<DestinataireMessageLocal> absents = message.Destinataires
+                .Where(d => d.Etat == EtatDistribution.Envoye).ToList();
 
-            foreach (LanbeLia.Domain.Messagerie.DestinataireMessageLocal destinataire in absents)
+            foreach (DestinataireMessageLocal destinataire in absents)
             {
-                destinataire.Etat = LanbeLia.Domain.Messagerie.EtatDistribution.NonDistribue;
+                destinataire.Etat = EtatDistribution.NonDistribue;
             }
 
             await _depot.MettreAJourAsync(message, cancellationToken);
@@ -637,9 +645,9 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
     }
 
     /// <summary>Avis local « Message non distribué » (§4.3) dans votre Boîte de réception.</summary>
-    private LanbeLia.Domain.Messagerie.MessageLocal AvisNonDistribution(
-        LanbeLia.Domain.Messagerie.MessageLocal origine,
-        System.Collections.Generic.IReadOnlyList<LanbeLia.Domain.Messagerie.DestinataireMessageLocal> absents,
+    private MessageLocal AvisNonDistribution(
+        MessageLocal origine,
+        IReadOnlyList<DestinataireMessageLocal> absents,
         DateTime maintenant)
     {
         string liste = string.Join(Environment.NewLine,
@@ -652,34 +660,34 @@ public sealed partial class ReleveMessagerieService : IReleveMessagerieService
             + $"sur le relais jusqu'à {DureeRetention.TotalDays:0} jours après l'envoi ; s'il est relevé d'ici là, "
             + "l'accusé de réception vous parviendra.";
 
-        return new LanbeLia.Domain.Messagerie.MessageLocal
+        return new MessageLocal
         {
             Id = Guid.NewGuid(),
             CompteId = _contexte.CompteId,
             MessageId = $"ndr-{origine.MessageId}-{maintenant.Ticks}",
             ConversationId = origine.ConversationId,
-            Dossier = LanbeLia.Domain.Messagerie.DossierMessage.Reception,
+            Dossier = DossierMessage.Reception,
             ExpediteurId = "mailer-daemon",
             ExpediteurNom = "Mailer-Daemon (système)",
             ExpediteurPosteCode = "SYSTEME",
             Objet = $"Non distribué : {origine.Objet}",
-            CorpsProtege = _contexte.ProtegerArchive(System.Text.Encoding.UTF8.GetBytes(corps)),
-            Type = LanbeLia.Domain.Messagerie.TypeMessage.Information,
-            Precedence = LanbeLia.Domain.Messagerie.Precedence.Flash,
-            Classification = LanbeLia.Domain.Messagerie.Classification.NonProtege,
-            Sens = LanbeLia.Domain.Messagerie.SensHierarchique.Transverse,
-            ActionAttendue = LanbeLia.Domain.Messagerie.ActionAttendue.Aucune,
+            CorpsProtege = _contexte.ProtegerArchive(Encoding.UTF8.GetBytes(corps)),
+            Type = TypeMessage.Information,
+            Precedence = Precedence.Flash,
+            Classification = Classification.NonProtege,
+            Sens = SensHierarchique.Transverse,
+            ActionAttendue = ActionAttendue.Aucune,
             ReponseAMessageId = origine.MessageId,
             DateCreation = maintenant,
             DateReception = maintenant,
-            EtatDistribution = LanbeLia.Domain.Messagerie.EtatDistribution.Recu,
+            EtatDistribution = EtatDistribution.Recu,
         };
     }
 
     /// <summary>Annuaire local, clés épinglées et organisation encadrant une relève.</summary>
     private sealed record Contexte(
-        System.Collections.Generic.IReadOnlyDictionary<string, LanbeLia.Domain.Messagerie.FicheAnnuaireLocale> Annuaire,
-        System.Collections.Generic.IReadOnlyDictionary<string, LanbeLia.Domain.Messagerie.CleEpinglee> Cles,
+        IReadOnlyDictionary<string, FicheAnnuaireLocale> Annuaire,
+        IReadOnlyDictionary<string, CleEpinglee> Cles,
         OrganisationMessagerie Organisation);
 
     /// <summary>Curseurs et compteurs d'une relève en cours.</summary>
