@@ -2,7 +2,9 @@ using LanbeLia.Application.Abstractions;
 using LanbeLia.Application.Messagerie.Crypto;
 using LanbeLia.Application.Services;
 using LanbeLia.Contracts.Messagerie;
+using LanbeLia.Contracts.Organigramme;
 using LanbeLia.Domain.Exceptions;
+using LanbeLia.Domain.Models;
 
 namespace LanbeLia.Application.Messagerie;
 
@@ -64,7 +66,7 @@ public sealed class ValidationInscriptionsService : IValidationInscriptionsServi
         IEnumerable<FicheAnnuaire> actifs = annuaire.Where(f => f.EstActif && f.UtilisateurId != _contexte.UtilisateurId);
         // Active accounts are listed with no proposals, so their post title and structure come
         // only from the local organisation chart.
-        return await VersDtoAsync(actifs, Array.Empty<Contracts.Organigramme.PropositionOrganigrammeDto>(), cancellationToken)
+        return await VersDtoAsync(actifs, Array.Empty<PropositionOrganigrammeDto>(), cancellationToken)
             .ConfigureAwait(false);
     }
 
@@ -91,7 +93,7 @@ public sealed class ValidationInscriptionsService : IValidationInscriptionsServi
 
         // 3. poste connu + chef de structure + sans rôle ⇒ AdminComptes (jamais SuperAdmin)
         if (fiche.NiveauAdministration == Aucun
-            && organisation.Postes.TryGetValue(fiche.PosteId, out LanbeLia.Domain.Models.PosteEmploi? poste)
+            && organisation.Postes.TryGetValue(fiche.PosteId, out PosteEmploi? poste)
             && poste.EstChefStructure)
         {
             // Only an account with no role whose post is known locally and is head of its
@@ -174,7 +176,7 @@ public sealed class ValidationInscriptionsService : IValidationInscriptionsServi
     // --- helpers ------------------------------------------------------------
 
     /// <summary>Charge le compte et l'organisation, vérifie l'autorité (admin) et le périmètre hiérarchique.</summary>
-    private async Task<(FicheAnnuaire Fiche, OrganisationMessagerie Organisation, LanbeLia.Contracts.Organigramme.PropositionOrganigrammeDto? Proposition)> ChargerDansPerimetreAsync(string utilisateurId, CancellationToken cancellationToken)
+    private async Task<(FicheAnnuaire Fiche, OrganisationMessagerie Organisation, PropositionOrganigrammeDto? Proposition)> ChargerDansPerimetreAsync(string utilisateurId, CancellationToken cancellationToken)
     {
         ExigerAdministrateur();
         // Self-service is refused before any remote read, for every action that goes through this
@@ -189,7 +191,7 @@ public sealed class ValidationInscriptionsService : IValidationInscriptionsServi
         // All proposals are loaded whatever their state, unlike the pending list, so validated or
         // rejected ones can still decide the scope.
         var propositions = await _propositions.ListerPropositionsAsync(null, cancellationToken).ConfigureAwait(false);
-        Contracts.Organigramme.PropositionOrganigrammeDto? proposition = TrouverProposition(fiche, propositions);
+        PropositionOrganigrammeDto? proposition = TrouverProposition(fiche, propositions);
         if (!DansPerimetre(fiche, organisation, proposition))
         {
             throw new DomainException("Ce compte est hors de votre périmètre (structure non subordonnée).");
@@ -201,17 +203,17 @@ public sealed class ValidationInscriptionsService : IValidationInscriptionsServi
     /// Rule: a super-administrator sees everything; otherwise the caller's own post must be in the
     /// local chart, or nothing is in scope.
     /// </summary>
-    private bool DansPerimetre(FicheAnnuaire fiche, OrganisationMessagerie organisation, LanbeLia.Contracts.Organigramme.PropositionOrganigrammeDto? proposition)
+    private bool DansPerimetre(FicheAnnuaire fiche, OrganisationMessagerie organisation, PropositionOrganigrammeDto? proposition)
     {
         if (_session.EstSuperAdmin)
         {
             return true;
         }
-        if (!organisation.Postes.TryGetValue(_contexte.PosteId, out LanbeLia.Domain.Models.PosteEmploi? monPoste))
+        if (!organisation.Postes.TryGetValue(_contexte.PosteId, out PosteEmploi? monPoste))
         {
             return false;
         }
-        if (organisation.Postes.TryGetValue(fiche.PosteId, out LanbeLia.Domain.Models.PosteEmploi? posteCompte))
+        if (organisation.Postes.TryGetValue(fiche.PosteId, out PosteEmploi? posteCompte))
         {
             // An account with no role may sit in the caller's own structure; an account with a
             // role must be strictly below it, so administrators of the same structure cannot act
@@ -227,7 +229,7 @@ public sealed class ValidationInscriptionsService : IValidationInscriptionsServi
 
     private async Task<IReadOnlyList<InscriptionDto>> VersDtoAsync(
         IEnumerable<FicheAnnuaire> fiches,
-        IReadOnlyList<LanbeLia.Contracts.Organigramme.PropositionOrganigrammeDto> propositions,
+        IReadOnlyList<PropositionOrganigrammeDto> propositions,
         CancellationToken cancellationToken)
     {
         OrganisationMessagerie organisation = await _contexte.OrganisationAsync(cancellationToken).ConfigureAwait(false);
@@ -235,14 +237,14 @@ public sealed class ValidationInscriptionsService : IValidationInscriptionsServi
         // Oldest changes first, by MajLe.
         foreach (FicheAnnuaire fiche in fiches.OrderBy(x => x.MajLe))
         {
-            LanbeLia.Contracts.Organigramme.PropositionOrganigrammeDto? proposition =
+            PropositionOrganigrammeDto? proposition =
                 TrouverProposition(fiche, propositions);
             if (!DansPerimetre(fiche, organisation, proposition))
             {
                 // Out-of-scope accounts are skipped silently here, whereas acting on them throws.
                 continue; // hors de mon périmètre : invisible
             }
-            organisation.Postes.TryGetValue(fiche.PosteId, out LanbeLia.Domain.Models.PosteEmploi? poste);
+            organisation.Postes.TryGetValue(fiche.PosteId, out PosteEmploi? poste);
             // The structure comes from the local post, otherwise from the proposal's parent
             // structure; it is null when both are missing.
             Guid? structureId = poste?.StructureId ?? proposition?.StructureParentId;
@@ -278,9 +280,9 @@ public sealed class ValidationInscriptionsService : IValidationInscriptionsServi
     /// The first pass matches on the post or on the exact author; only when it finds nothing does a
     /// case-insensitive author match apply. Several matches return the first in list order.
     /// </summary>
-    private static LanbeLia.Contracts.Organigramme.PropositionOrganigrammeDto? TrouverProposition(
+    private static PropositionOrganigrammeDto? TrouverProposition(
         FicheAnnuaire fiche,
-        IReadOnlyList<LanbeLia.Contracts.Organigramme.PropositionOrganigrammeDto> propositions)
+        IReadOnlyList<PropositionOrganigrammeDto> propositions)
         => propositions.FirstOrDefault(p => p.PosteId == fiche.PosteId
                                             || string.Equals(p.AuteurId, fiche.UtilisateurId, StringComparison.Ordinal))
            ?? propositions.FirstOrDefault(p => string.Equals(p.AuteurId, fiche.UtilisateurId, StringComparison.OrdinalIgnoreCase));

@@ -54,7 +54,7 @@ public sealed class GradeService : IGradeService
         if (!_session.EstAdministrateur)
             throw new DomainException("Réservé aux administrateurs.");
 
-        var grade = CatalogueGrades.CreerPersonnalise(code, libelle, Domain.Enums.CategorieGrade.Personnalise);
+        var grade = CatalogueGrades.CreerPersonnalise(code, libelle, CategorieGrade.Personnalise);
         // The lookup uses the code returned by CreerPersonnalise, not the raw input, so the
         // duplicate check and the stored row see the same code.
         if (await _depot.GetByCodeAsync(grade.Code, cancellationToken) is not null)
@@ -120,11 +120,11 @@ public sealed class GradeService : IGradeService
     /// </summary>
     private static int CategorieOrdre(string categorie) => categorie switch
     {
-        nameof(Domain.Enums.CategorieGrade.OfficiersGeneraux) => 0,
-        nameof(Domain.Enums.CategorieGrade.OfficiersSuperieurs) => 1,
-        nameof(Domain.Enums.CategorieGrade.OfficiersSubalternes) => 2,
-        nameof(Domain.Enums.CategorieGrade.SousOfficiers) => 3,
-        nameof(Domain.Enums.CategorieGrade.MilitairesDuRang) => 4,
+        nameof(CategorieGrade.OfficiersGeneraux) => 0,
+        nameof(CategorieGrade.OfficiersSuperieurs) => 1,
+        nameof(CategorieGrade.OfficiersSubalternes) => 2,
+        nameof(CategorieGrade.SousOfficiers) => 3,
+        nameof(CategorieGrade.MilitairesDuRang) => 4,
         _ => 5
     };
 
@@ -133,12 +133,12 @@ public sealed class GradeService : IGradeService
     /// </summary>
     internal static string LibelleCategorie(string categorie) => categorie switch
     {
-        nameof(Domain.Enums.CategorieGrade.OfficiersGeneraux) => "Officiers généraux",
-        nameof(Domain.Enums.CategorieGrade.OfficiersSuperieurs) => "Officiers supérieurs",
-        nameof(Domain.Enums.CategorieGrade.OfficiersSubalternes) => "Officiers subalternes",
-        nameof(Domain.Enums.CategorieGrade.SousOfficiers) => "Sous-officiers",
-        nameof(Domain.Enums.CategorieGrade.MilitairesDuRang) => "Militaires du rang",
-        nameof(Domain.Enums.CategorieGrade.Personnalise) => "Grades personnalisés",
+        nameof(CategorieGrade.OfficiersGeneraux) => "Officiers généraux",
+        nameof(CategorieGrade.OfficiersSuperieurs) => "Officiers supérieurs",
+        nameof(CategorieGrade.OfficiersSubalternes) => "Officiers subalternes",
+        nameof(CategorieGrade.SousOfficiers) => "Sous-officiers",
+        nameof(CategorieGrade.MilitairesDuRang) => "Militaires du rang",
+        nameof(CategorieGrade.Personnalise) => "Grades personnalisés",
         _ => "Autres"
     };
 }

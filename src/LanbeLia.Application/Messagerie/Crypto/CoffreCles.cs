@@ -1,5 +1,3 @@
-using LanbeLia.Application.Messagerie.Crypto;
-
 namespace LanbeLia.Application.Messagerie.Crypto;
 
 /// <summary>
