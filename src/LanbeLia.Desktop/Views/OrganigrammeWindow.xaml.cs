@@ -101,7 +101,7 @@ public partial class OrganigrammeWindow : Window
         });
 
         // Built in code and anchored to the clicked button so it opens beside that card.
-        menu.PlacementTarget = (UIElement)sender;
+        menu.PlacementTarget = element;
         menu.IsOpen = true;
     }
 
