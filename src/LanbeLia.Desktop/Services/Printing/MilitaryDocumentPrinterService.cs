@@ -138,7 +138,7 @@ public static class MilitaryFixedDocumentFactory
         double contentWidth = pageWidth - margin * 2;
 
         // Colonnes toujours reportées intégralement ; allocation proportionnelle.
-        var weights = LanbeLia.Domain.Printing.StarGridAllocator.Allocate(
+        var widths = LanbeLia.Domain.Printing.StarGridAllocator.Allocate(
             table.Columns.Select(c => c.Star).ToList(), contentWidth);
 
         // Larger sheets get larger text; A3, A4 and any other format fall back to 7.5 points.
@@ -167,11 +167,10 @@ public static class MilitaryFixedDocumentFactory
         });
 
         var grid = new Grid();
-        for (int i = 0; i < weights.Count; i++)
+        for (int i = 0; i < widths.Count; i++)
         {
-            // Weights are used as absolute DIP widths, already scaled to contentWidth by the
-            // allocator.
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(weights[i]) });
+            // Absolute DIP widths, already scaled to contentWidth by the allocator.
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(widths[i]) });
         }
 
         // Row 0 holds the column headers, so data rows start at 1.
