@@ -13,5 +13,5 @@ internal static class DemarrageVelopack
     /// its install and update hooks before the WPF application starts.
     /// </summary>
     [ModuleInitializer]
-    internal static void Initialiser() => global::Velopack.VelopackApp.Build().Run();
+    internal static void Initialiser() => VelopackApp.Build().Run();
 }

@@ -95,9 +95,9 @@ public static class MilitaryFixedDocumentFactory
     private const double MmToDip = 3.7795275590551185;
 
     public static FixedDocument Create(
-        LanbeLia.Domain.Printing.MilitaryTableModel table,
-        LanbeLia.Domain.Models.EnteteMilitaire entete,
-        LanbeLia.Domain.Enums.FormatPapier format,
+        MilitaryTableModel table,
+        EnteteMilitaire entete,
+        FormatPapier format,
         bool landscape)
     {
         var size = PaperCatalog.For(format, landscape);
@@ -126,27 +126,27 @@ public static class MilitaryFixedDocumentFactory
     }
 
     private static FrameworkElement BuildPageVisual(
-        LanbeLia.Domain.Printing.MilitaryTableModel table,
-        LanbeLia.Domain.Models.EnteteMilitaire entete,
+        MilitaryTableModel table,
+        EnteteMilitaire entete,
         double pageWidth,
         double pageHeight,
         double margin,
-        LanbeLia.Domain.Enums.FormatPapier format)
+        FormatPapier format)
     {
         // Margins apply on both sides; for instance a 793.7 DIP page with a 37.8 DIP margin leaves
         // 718.1 DIP for content.
         double contentWidth = pageWidth - margin * 2;
 
         // Colonnes toujours reportées intégralement ; allocation proportionnelle.
-        var widths = LanbeLia.Domain.Printing.StarGridAllocator.Allocate(
+        var widths = StarGridAllocator.Allocate(
             table.Columns.Select(c => c.Star).ToList(), contentWidth);
 
         // Larger sheets get larger text; A3, A4 and any other format fall back to 7.5 points.
         double fontSize = format switch
         {
-            LanbeLia.Domain.Enums.FormatPapier.A0 => 14,
-            LanbeLia.Domain.Enums.FormatPapier.A1 => 11,
-            LanbeLia.Domain.Enums.FormatPapier.A2 => 9,
+            FormatPapier.A0 => 14,
+            FormatPapier.A1 => 11,
+            FormatPapier.A2 => 9,
             _ => 7.5
         };
 
@@ -190,7 +190,7 @@ public static class MilitaryFixedDocumentFactory
             // A group header spans every column and ignores its cell values.
             if (model.IsGroupHeader)
             {
-                var groupCell = CreateCell(model.GroupTitle, fontSize, System.Windows.FontWeights.Bold, System.Windows.Media.Brushes.Black, new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(210, 220, 210)), LanbeLia.Domain.Enums.AlignementCellule.Gauche);
+                var groupCell = CreateCell(model.GroupTitle, fontSize, System.Windows.FontWeights.Bold, System.Windows.Media.Brushes.Black, new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(210, 220, 210)), AlignementCellule.Gauche);
                 Grid.SetRow(groupCell, row);
                 Grid.SetColumn(groupCell, 0);
                 Grid.SetColumnSpan(groupCell, table.Columns.Count);
@@ -226,7 +226,7 @@ public static class MilitaryFixedDocumentFactory
         return root;
     }
 
-    private static UIElement CreateHeader(LanbeLia.Domain.Models.EnteteMilitaire entete, double fontSize)
+    private static UIElement CreateHeader(EnteteMilitaire entete, double fontSize)
     {
         var panel = new StackPanel();
         panel.Children.Add(Centered(entete.Pays, fontSize, System.Windows.FontWeights.Bold));
@@ -252,7 +252,7 @@ public static class MilitaryFixedDocumentFactory
         TextAlignment = System.Windows.TextAlignment.Center
     };
 
-    private static Border CreateCell(string text, double fontSize, System.Windows.FontWeight weight, System.Windows.Media.Brush foreground, System.Windows.Media.Brush background, LanbeLia.Domain.Enums.AlignementCellule alignement) => new()
+    private static Border CreateCell(string text, double fontSize, System.Windows.FontWeight weight, System.Windows.Media.Brush foreground, System.Windows.Media.Brush background, AlignementCellule alignement) => new()
     {
         BorderBrush = System.Windows.Media.Brushes.Black,
         BorderThickness = new Thickness(0.5),
@@ -266,8 +266,8 @@ public static class MilitaryFixedDocumentFactory
             Foreground = foreground,
             TextAlignment = alignement switch
             {
-                LanbeLia.Domain.Enums.AlignementCellule.Centre => System.Windows.TextAlignment.Center,
-                LanbeLia.Domain.Enums.AlignementCellule.Droite => System.Windows.TextAlignment.Right,
+                AlignementCellule.Centre => System.Windows.TextAlignment.Center,
+                AlignementCellule.Droite => System.Windows.TextAlignment.Right,
                 _ => System.Windows.TextAlignment.Left
             },
             TextWrapping = System.Windows.TextWrapping.Wrap
