@@ -64,7 +64,7 @@ public sealed class PrecedenceBrushConverter : IValueConverter
     {
         // Resource keys that are not found return null, so the line gets no accent colour.
         var ressources = System.Windows.Application.Current.Resources;
-        return value as string switch
+        return (value as string) switch
         {
             "Flash" => ressources["Brush.Danger"],
             "Immediat" => new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(224, 138, 46)),
@@ -82,7 +82,7 @@ public sealed class EtatDistributionLibelleConverter : IValueConverter
     /// <summary>
     /// Unknown states are shown as their raw text, and null as an empty string.
     /// </summary>
-    public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value as string switch
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => (value as string) switch
     {
         "EnAttenteEnvoi" => "⏳ en attente d'envoi",
         "Envoye" => "✓ envoyé",

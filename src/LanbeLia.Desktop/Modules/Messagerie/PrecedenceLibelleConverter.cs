@@ -10,7 +10,7 @@ public sealed class PrecedenceLibelleConverter : IValueConverter
     /// Unrecognised and null values show as "Routine"; matching is case-sensitive on the stored
     /// names.
     /// </summary>
-    public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value as string switch
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => (value as string) switch
     {
         "Flash" => "FLASH",
         "Immediat" => "IMMÉDIAT",
