@@ -184,13 +184,13 @@ public static class MilitaryFixedDocumentFactory
         }
 
         int row = 1;
-        foreach (var model in table.Rows)
+        foreach (var tableRow in table.Rows)
         {
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             // A group header spans every column and ignores its cell values.
-            if (model.IsGroupHeader)
+            if (tableRow.IsGroupHeader)
             {
-                var groupCell = CreateCell(model.GroupTitle, fontSize, System.Windows.FontWeights.Bold, System.Windows.Media.Brushes.Black, new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(210, 220, 210)), AlignementCellule.Gauche);
+                var groupCell = CreateCell(tableRow.GroupTitle, fontSize, System.Windows.FontWeights.Bold, System.Windows.Media.Brushes.Black, new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(210, 220, 210)), AlignementCellule.Gauche);
                 Grid.SetRow(groupCell, row);
                 Grid.SetColumn(groupCell, 0);
                 Grid.SetColumnSpan(groupCell, table.Columns.Count);
@@ -202,7 +202,7 @@ public static class MilitaryFixedDocumentFactory
                 {
                     // Rows with fewer cells than columns are padded with empty text so every
                     // column keeps a bordered cell.
-                    string text = c < model.Cells.Count ? model.Cells[c] : string.Empty;
+                    string text = c < tableRow.Cells.Count ? tableRow.Cells[c] : string.Empty;
                     var cell = CreateCell(text, fontSize, System.Windows.FontWeights.Normal,   System.Windows.Media.Brushes.Black, System.Windows.Media.Brushes.White, table.Columns[c].Alignement);
                     Grid.SetRow(cell, row);
                     Grid.SetColumn(cell, c);
