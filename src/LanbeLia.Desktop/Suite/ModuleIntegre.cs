@@ -84,7 +84,7 @@ public sealed class ModuleMesTaches(IFenetreService fenetres, IServiceScopeFacto
     public override async Task<string?> BadgeAsync()
     {
         // The badge is computed outside any window, so it checks the session itself; a closed
-        // session or missing Planifier right yields no badge and never touches the database.
+        // session or missing Planification right yields no badge and never touches the database.
         if (!session.EstOuverte || !session.AAcces(Accreditations.Planification))
         {
             return null;
@@ -148,7 +148,7 @@ public sealed class ModuleAdministration(IFenetreService fenetres) : ModuleInteg
     public override int Ordre => 50;
 
     /// <summary>
-    /// Both the administrator flag and the Administrer accreditation are required; either one alone
+    /// Both the administrator flag and the Administration accreditation are required; either one alone
     /// is refused.
     /// </summary>
     public override string? MotifIndisponible(ISessionUtilisateur session)
